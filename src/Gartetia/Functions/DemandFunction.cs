@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using Common;
+using Gartetia.Markets;
+using Gartetia.Sectors;
+using Gartetia.Utils;
+
+namespace Gartetia.Functions
+{
+    /// <summary>
+    /// Base for demand functions; levelized cost and coefficient throw unless a subclass overrides
+    /// them.
+    /// </summary>
+    abstract class DemandFunction : IFunction
+    {
+        protected DemandFunction() : base() {
+        }
+
+        public abstract double CalcDemand(List<IInput> inputs, double consumption, string regionName, string sectorName,
+                                          double shutdownCoef, double subsecShare, double techShare, int aPeriod,
+                                          double capitalStock = 0.0, double alphaZero = 0, double sigma = 0,
+                                          double IBT = 0, IInput parentInput = null);
+
+        /// <summary>
+        /// Zero by default; subclasses may override to report costs.
+        /// </summary>
+        public virtual double CalcCosts(List<IInput> inputs, string regionName, double alphaZero, int period) {
+            return 0;
+        }
+
+        public virtual double CalcLevelizedCost(List<IInput> inputs, string regionName, string sectorName,
+                                                int period, double alphaZero, double sigma,
+                                                IInput parentInput)
+        {
+            throw new NotImplementedException();
+        }
+
+        public virtual double CalcCoefficient(List<IInput> inputs, int consumption, string regionName, string sectorName, int period,
+                                              double sigma = 0, double TBT = 0, double capitalStock = 0, IInput parentInput = null)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

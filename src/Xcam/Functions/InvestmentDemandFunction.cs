@@ -1,0 +1,11 @@
+using Xcam.Utils;
+
+namespace Xcam.Functions
+{
+    /// <summary>
+    /// Adds nothing beyond DemandFunction; all behaviour is inherited.
+    /// </summary>
+    class InvestmentDemandFunction : DemandFunction
+    {
+    }
+}

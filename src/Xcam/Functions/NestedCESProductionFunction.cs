@@ -1,0 +1,11 @@
+using Xcam.Utils;
+
+namespace Xcam.Functions
+{
+    /// <summary>
+    /// Declares no members of its own, so all behaviour comes from ProductionFunction.
+    /// </summary>
+    class NestedCESProductionFunction : ProductionFunction
+    {
+    }
+}

@@ -1,0 +1,55 @@
+using System.IO;
+
+using Xcam.Containers;
+using Xcam.Utils;
+
+using static Xcam.Utils.Logger;
+
+namespace Xcam.Solutions
+{
+	/// <summary>
+	/// NOT SUPPORTED - Replaced by BisectionNRSolver
+	/// </summary>
+	/// <remarks>
+	/// <para>This is only for reference.</para>
+	/// </remarks>
+	internal class BisectPolicyNRSolver : Solver
+	{
+		private SolverComponent _logNewtonRaphson;
+		private SolverComponent _bisectAll;
+		private SolverComponent _bisectOne;
+		private SolverComponent _bisectPolicy;
+
+		private double _defaultSolutionTolerance = 0.001;
+		private double _defaultSolutionFloor = 0.0001;
+		private double _calibrationTolerance = 0.01;
+
+		private int _maxModelCalcs = 2000;
+
+		/// <summary>
+		/// Creates the four components but defines no Solve override and no use for them; it is
+		/// kept for reference only.
+		/// </summary>
+		public BisectPolicyNRSolver(World world)
+			: base(world)
+		{
+			_calcCounter = world.CalcCounter;
+
+			// Each component shares the world's calc counter, so its evaluations count toward the
+			// same period and total counts.
+			_logNewtonRaphson = SolverComponent.Create(LogNewtonRaphson.XmlNameStatic,world,_calcCounter);
+			_bisectAll = SolverComponent.Create(BisectAll.XmlNameStatic,world,_calcCounter);
+			_bisectOne = SolverComponent.Create(BisectOne.XmlNameStatic,world,_calcCounter);
+			_bisectPolicy = SolverComponent.Create(BisectPolicy.XmlNameStatic,world,_calcCounter);
+		}
+
+		public static new string XmlNameStatic
+		{
+			get { return "BisectPolicyNRSolver"; }
+		}
+
+		internal override void Init()
+		{
+		}
+	}
+}

@@ -1,0 +1,37 @@
+using Xcam.Containers;
+using Xcam.Utils;
+
+namespace Xcam.Solutions
+{
+	/// <summary>
+	/// Provides solution functionality for lognewtonraphsonsavederiv solver components.
+	/// </summary>
+	/// <remarks>
+	/// <para>See the model documentation for details.</para>
+	/// </remarks>
+	internal class LogNewtonRaphsonSaveDeriv : SolverComponent 
+	{
+		/// <summary>
+		/// Holds only the XML name; all solving behaviour comes from the SolverComponent base.
+		/// </summary>
+		public LogNewtonRaphsonSaveDeriv(World world, CalcCounter calcCounter) : base(world, calcCounter)
+		{
+			// empty
+		}
+
+		/// <summary>
+		/// This string is the key SolverComponent.Create uses to select this type, so the tag and
+		/// the string must match.
+		/// </summary>
+		public static new string XmlNameStatic
+		{
+			get { return "log-newton-raphson-save-deriv-solver-component" ; }
+		}
+
+		internal override string XmlName
+		{
+			get { return XmlNameStatic ; }
+		}
+
+	}
+}

@@ -1,0 +1,10 @@
+namespace Xcam.Utils
+{
+    public interface INamed
+    {
+        /// <summary>
+        /// Read-only name of the item.
+        /// </summary>
+        string Name { get; }
+    }
+}
