@@ -2,14 +2,14 @@ using Common;
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using Gartetia.Containers;
-using Gartetia.Emissions;
-using Gartetia.Markets;
-using Gartetia.Sectors;
-using Gartetia.Technologies;
-using Gartetia.Utils;
+using Xcam.Containers;
+using Xcam.Emissions;
+using Xcam.Markets;
+using Xcam.Sectors;
+using Xcam.Technologies;
+using Xcam.Utils;
 
-namespace Gartetia.Functions
+namespace Xcam.Functions
 {
     /// <summary>
     /// Building node holding floor area per period; its nested service inputs get their demand from

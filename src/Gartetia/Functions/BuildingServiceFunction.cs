@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
-using Gartetia.Containers;
-using Gartetia.Markets;
-using Gartetia.Technologies;
-using Gartetia.Emissions;
-using Gartetia.Sectors;
-using Gartetia.Utils;
+using Xcam.Containers;
+using Xcam.Markets;
+using Xcam.Technologies;
+using Xcam.Emissions;
+using Xcam.Sectors;
+using Xcam.Utils;
 
-namespace Gartetia.Functions
+namespace Xcam.Functions
 {
     /// <summary>
     /// Splits building floor area into service demands: demand = size x coefficient x thermal load

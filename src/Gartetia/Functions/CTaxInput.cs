@@ -1,22 +1,22 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using Gartetia.Technologies;
-using Gartetia.Containers;
-using Gartetia.Emissions;
-using Gartetia.Markets;
-using Gartetia.Policies;
-using Gartetia.Resources;
-using Gartetia.Sectors;
-using Gartetia.Utils;
+using Xcam.Technologies;
+using Xcam.Containers;
+using Xcam.Emissions;
+using Xcam.Markets;
+using Xcam.Policy;
+using Xcam.Resources;
+using Xcam.Sectors;
+using Xcam.Utils;
 using Common;
 
-namespace Gartetia.Functions
+namespace Xcam.Functions
 {
     /// <summary>
     /// Carbon tax input, priced as market price x CO2 price x fuel carbon coefficient.
     /// </summary>
-    public class CTaxInput : GartetiaInput
+    public class CTaxInput : XcamInput
     {
         public static string XmlNameStatic { get { return "ctax-input"; } }
         public override string XmlName { get { return XmlNameStatic; } }

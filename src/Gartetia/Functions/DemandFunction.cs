@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Common;
-using Gartetia.Markets;
-using Gartetia.Sectors;
-using Gartetia.Utils;
+using Xcam.Markets;
+using Xcam.Sectors;
+using Xcam.Utils;
 
-namespace Gartetia.Functions
+namespace Xcam.Functions
 {
     /// <summary>
     /// Base for demand functions; levelized cost and coefficient throw unless a subclass overrides

@@ -1,6 +1,6 @@
 using System.Xml;
 
-namespace Gartetia.LandAllocators
+namespace Xcam.LandAllocators
 {
     class CarbonLandLeaf : LandLeaf
     {

@@ -1,14 +1,14 @@
 using System.Xml;
 using Common;
 using System;
-using Gartetia.Utils;
-using Gartetia.Utils.Logger;
-using Gartetia.CarbonModels;
-using Gartetia.Markets;
-using Gartetia.Containers;
-using Gartetia.Functions;
+using Xcam.Utils;
+using static Xcam.Utils.Logger;
+using Xcam.CarbonModels;
+using Xcam.Markets;
+using Xcam.Containers;
+using Xcam.Functions;
 
-namespace Gartetia.LandAllocators
+namespace Xcam.LandAllocators
 {
     /// <summary>
     /// The ILandAllocator implementation that forms the top of the Land allocator tree
@@ -193,7 +193,7 @@ namespace Gartetia.LandAllocators
         /// <param name="profitRate">value of the profit rate</param>
         /// <param name="period">period to set the value for</param>
         public override void SetProfitRate (string regionName, string productName, double profitRate, int period) {
-            LandAllocatorItem curr = FindChild (productName, Gartetia.LandAllocators.LandAllocatorItem.Type.Leaf);
+            LandAllocatorItem curr = FindChild (productName, Xcam.LandAllocators.LandAllocatorItem.Type.Leaf);
             if (curr != null) {
                 curr.SetProfitRate (regionName, productName, profitRate, period);
             }

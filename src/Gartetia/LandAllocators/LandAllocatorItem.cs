@@ -1,14 +1,14 @@
 using System;
 using System.Xml;
 using Common;
-using Gartetia.Containers;
-using Gartetia.Markets;
-using Gartetia.Functions;
-using Gartetia.Utils;
+using Xcam.Containers;
+using Xcam.Markets;
+using Xcam.Functions;
+using Xcam.Utils;
 
 
 
-namespace Gartetia.LandAllocators
+namespace Xcam.LandAllocators
 {
     /// <summary>
     /// Base class for LandAllocators.

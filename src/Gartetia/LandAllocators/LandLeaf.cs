@@ -1,13 +1,13 @@
 using System;
 using System.Xml;
 using Common;
-using Gartetia.CarbonModels;
-using Gartetia.Containers;
-using Gartetia.Markets;
-using Gartetia.Functions;
-using Gartetia.Utils;
+using Xcam.CarbonModels;
+using Xcam.Containers;
+using Xcam.Markets;
+using Xcam.Functions;
+using Xcam.Utils;
 
-namespace Gartetia.LandAllocators
+namespace Xcam.LandAllocators
 {
     /// <summary>
     /// Class that represents a leaf node in the land allocator. This is a specific land use.

@@ -1,12 +1,12 @@
 using Common;
 using System.Collections.Generic;
 using System;
-using Gartetia.Containers;
-using Gartetia.Technologies;
-using Gartetia.Utils;
-using Gartetia.Utils.Logger;
+using Xcam.Containers;
+using Xcam.Technologies;
+using Xcam.Utils;
+using static Xcam.Utils.Logger;
 
-namespace Gartetia.Markets
+namespace Xcam.Markets
 {
     /// <summary>
     /// The marketplace contains all the markets in the whole simulation worldwide. Most of the heavy lifting for the solution algorithm is done within.
@@ -18,7 +18,7 @@ namespace Gartetia.Markets
         /// large so that it cannot pass for a real price.
         /// </summary>
         public const double NoMarketPrice = 1e+06; /// < if there is no market, this is returned when its price is queried
-        private Gartetia.Containers.MarketDependencyFinder _dependencyFinder;
+        private Xcam.Containers.MarketDependencyFinder _dependencyFinder;
         /// <summary>
         /// The field is static, so every Marketplace instance shares this flag, clones included.
         /// </summary>
@@ -620,7 +620,7 @@ namespace Gartetia.Markets
                 // -1 visits every period. Any other value visits periods 0 through period
                 // inclusive.
                 if (period == -1) { // visit all periods
-                    foreach (Gartetia.Markets.Market market in Market.Markets) {
+                    foreach (Xcam.Markets.Market market in Market.Markets) {
                         market.Accept (visitor, period);
                     }
                 } else {

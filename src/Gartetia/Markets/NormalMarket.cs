@@ -1,4 +1,4 @@
-namespace Gartetia.Markets
+namespace Xcam.Markets
 {
     /// <summary>
     /// Used to represent the solvable market for a particular good in a region

@@ -1,6 +1,6 @@
-using Gartetia.Utils;
+using Xcam.Utils;
 
-namespace Gartetia.Markets
+namespace Xcam.Markets
 {
     /// <summary>
     /// Used for markets with a single demand but multiple supplies.  Demand and supply are delegated to an additional

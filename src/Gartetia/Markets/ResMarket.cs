@@ -1,7 +1,7 @@
 using System;
-using Gartetia.Utils;
+using Xcam.Utils;
 
-namespace Gartetia.Markets
+namespace Xcam.Markets
 {
     /// <summary>
     /// Most regular supply markets use this class, for use when the market is solved for a "fixed" supply such as produciton or resource depletion.
@@ -43,7 +43,7 @@ namespace Gartetia.Markets
             {
                 // Prices below SmallNumber, including zero and negative ones, fall back to
                 // DefaultPrice.
-                if (lastPrice < Gartetia.Utils.Util.SmallNumber)
+                if (lastPrice < Xcam.Utils.Util.SmallNumber)
                     _price = DefaultPrice;
                 else
                     _price = lastPrice;
@@ -54,7 +54,7 @@ namespace Gartetia.Markets
         {
             if (_solveMarket)
             {
-                if (lastPrice < Gartetia.Utils.Util.SmallNumber)
+                if (lastPrice < Xcam.Utils.Util.SmallNumber)
                     _price = DefaultPrice;
                 else
                     _price = lastPrice;

@@ -1,4 +1,4 @@
-namespace Gartetia.Markets
+namespace Xcam.Markets
 {
     /// <summary>
     /// Utility class for allowing the split-supply PriceMakrets to be solved

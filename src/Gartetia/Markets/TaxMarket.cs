@@ -1,4 +1,4 @@
-namespace Gartetia.Markets
+namespace Xcam.Markets
 {
     /// <summary>
     /// Used for taxes. It's limited as it can only capture supply that originates from farther "downstream".  If supply is available,

@@ -1,6 +1,6 @@
-using Gartetia.Utils;
+using Xcam.Utils;
 
-namespace Gartetia.Markets
+namespace Xcam.Markets
 {
     /// <summary>
     /// Used for a trial demand market that simply allows demand to be subtracted from something else (and hence arrive at some new

@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using Common;
-using Gartetia.Containers;
-using Gartetia.Demographics;
-using Gartetia.Functions;
-using Gartetia.LandAllocators;
-using Gartetia.Markets;
-using Gartetia.Sectors;
-using Gartetia.Utils;
+using Xcam.Containers;
+using Xcam.Demographics;
+using Xcam.Functions;
+using Xcam.LandAllocators;
+using Xcam.Markets;
+using Xcam.Sectors;
+using Xcam.Utils;
 
-namespace Gartetia.Technologies {
+namespace Xcam.Technologies {
 	/// <summary>
 	/// Must-take generator whose output needs backup capacity; it splits its input between a
 	/// variable resource and backup energy, and prices the backup capacity through an added

@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Xml;
-using Gartetia.Utils;
-using Gartetia.Containers;
+using Xcam.Utils;
+using Xcam.Containers;
 using Common;
-using Gartetia.LandAllocators;
-using Gartetia.Sectors;
-using Gartetia.Markets;
+using Xcam.LandAllocators;
+using Xcam.Sectors;
+using Xcam.Markets;
 
-namespace Gartetia.Technologies {
+namespace Xcam.Technologies {
 	/// <summary>
 	/// Side output equal to the primary output times a ratio. It earns no value, has no emissions,
 	/// and adds its amount as demand in a trial market.

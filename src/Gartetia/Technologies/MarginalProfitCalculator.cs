@@ -1,9 +1,9 @@
 using System;
-using Gartetia.Functions;
-using Gartetia.Utils;
+using Xcam.Functions;
+using Xcam.Utils;
 using Common;
 
-namespace Gartetia.Technologies {
+namespace Xcam.Technologies {
 	public class MarginalProfitCalculator {
 		public MarginalProfitCalculator(Technology tech) {
 			_technology = tech;

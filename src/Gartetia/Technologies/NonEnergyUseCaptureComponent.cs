@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using Common;
-using Gartetia.Containers;
-using Gartetia.Functions;
-using Gartetia.Markets;
-using Gartetia.Utils;
+using Xcam.Containers;
+using Xcam.Functions;
+using Xcam.Markets;
+using Xcam.Utils;
 
-namespace Gartetia.Technologies
+namespace Xcam.Technologies
 {
     /// <summary>
     /// Removes a fixed fraction of one gas (CO2 by default) with no storage cost and no input

@@ -1,6 +1,6 @@
-using Gartetia.Utils;
+using Xcam.Utils;
 
-namespace Gartetia.Technologies {
+namespace Xcam.Technologies {
 	/// <summary>
 	/// Maps an XML element name to a new output object; returns null for unknown names, so check
 	/// IsOfType first.

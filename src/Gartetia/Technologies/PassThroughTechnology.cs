@@ -1,13 +1,13 @@
 using System.Xml;
 using Common;
-using Gartetia.Containers;
-using Gartetia.Functions;
-using Gartetia.LandAllocators;
-using Gartetia.Markets;
-using Gartetia.Sectors;
-using Gartetia.Utils;
+using Xcam.Containers;
+using Xcam.Functions;
+using Xcam.LandAllocators;
+using Xcam.Markets;
+using Xcam.Sectors;
+using Xcam.Utils;
 
-namespace Gartetia.Technologies {
+namespace Xcam.Technologies {
 	/// <summary>
 	/// Demand is the variable demand plus a fixed output read from a price market named after the
 	/// energy input.

@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using Gartetia.Utils;
-using Gartetia.Containers;
-using Gartetia.Markets;
+using Xcam.Utils;
+using Xcam.Containers;
+using Xcam.Markets;
 using Common;
-using Gartetia.Functions;
-using Gartetia.LandAllocators;
+using Xcam.Functions;
+using Xcam.LandAllocators;
 
-namespace Gartetia.Technologies {
+namespace Xcam.Technologies {
 	/// <summary>
 	/// The shutdown coefficient decays geometrically with age, whatever the profit rate.
 	/// </summary>

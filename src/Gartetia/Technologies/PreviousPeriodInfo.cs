@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using Gartetia.Functions;
+using Xcam.Functions;
 
-namespace Gartetia.Technologies {
+namespace Xcam.Technologies {
 	/// <summary>
 	/// Carries the inputs and the first-tech flag from the previous period into InitCalc.
 	/// </summary>

@@ -1,7 +1,7 @@
 using Common;
-using Gartetia.Utils;
+using Xcam.Utils;
 
-namespace Gartetia.Technologies {
+namespace Xcam.Technologies {
 	class ProductionStateFactory {
 		/// <summary>
 		/// A fixedOutput of -1 means there is no fixed output. The vintage state applies strictly

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using Gartetia.Functions;
-using Gartetia.Markets;
+using Xcam.Functions;
+using Xcam.Markets;
 
-namespace Gartetia.Technologies
+namespace Xcam.Technologies
 {
 	/// <summary>
 	/// Production state for capacity that has been shut down: it is never new, never operating and

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using Common;
-using Gartetia.Functions;
-using Gartetia.Markets;
-using Gartetia.Utils;
+using Xcam.Functions;
+using Xcam.Markets;
+using Xcam.Utils;
 
-namespace Gartetia.Technologies
+namespace Xcam.Technologies
 {
 	/// <summary>
 	/// Retires capacity along a logistic curve of age: the coefficient is

@@ -3,13 +3,13 @@ using System.Linq;
 using System.Text;
 using Common;
 
-using Gartetia.Utils;
-using Gartetia.Functions;
-using Gartetia.Markets;
-using Gartetia.LandAllocators;
-using Gartetia.Containers;
+using Xcam.Utils;
+using Xcam.Functions;
+using Xcam.Markets;
+using Xcam.LandAllocators;
+using Xcam.Containers;
 
-namespace Gartetia.Technologies
+namespace Xcam.Technologies
 {
 	/// <summary>
 	/// Output class to represent Energy or materials flows from/to a supply sector

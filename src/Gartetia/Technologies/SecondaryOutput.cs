@@ -4,14 +4,14 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 
-using Gartetia.Utils;
-using Gartetia.Functions;
-using Gartetia.Markets;
-using Gartetia.LandAllocators;
-using Gartetia.Containers;
+using Xcam.Utils;
+using Xcam.Functions;
+using Xcam.Markets;
+using Xcam.LandAllocators;
+using Xcam.Containers;
 using Common;
 
-namespace Gartetia.Technologies
+namespace Xcam.Technologies
 {
 	/// <summary>
 	/// By-product output, fixed as a ratio of primary output, with its own market, price and CO2

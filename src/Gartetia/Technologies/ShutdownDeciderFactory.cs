@@ -1,4 +1,4 @@
-namespace Gartetia.Technologies
+namespace Xcam.Technologies
 {
 	class ShutdownDeciderFactory
 	{

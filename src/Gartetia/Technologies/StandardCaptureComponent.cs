@@ -4,12 +4,12 @@ using System.Linq;
 using System.Xml;
 using Common;
 
-using Gartetia.Utils;
-using Gartetia.Functions;
-using Gartetia.Demographics;
-using Gartetia.Markets;
+using Xcam.Utils;
+using Xcam.Functions;
+using Xcam.Demographics;
+using Xcam.Markets;
 
-namespace Gartetia.Technologies
+namespace Xcam.Technologies
 {
 	/// <summary>
 	/// Captures a fraction of one target gas, sends it to a storage market and charges energy and
@@ -120,7 +120,7 @@ namespace Gartetia.Technologies
 			// unattractive.
 			if( targetGasPrice == unknownMarketPrice || targetGasPrice == 0 )
 			{
-				return Gartetia.Utils.Util.LargeNumber;
+				return Xcam.Utils.Util.LargeNumber;
 			}
 			else if( storePrice == unknownMarketPrice )
 			{

@@ -1,4 +1,4 @@
-namespace Gartetia.Technologies
+namespace Xcam.Technologies
 {
 	/// <summary>
 	/// Holds only the XML element name used for technical-change data.

@@ -3,16 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 
-using Gartetia.Utils;
-using Gartetia.Functions;
-using Gartetia.Markets;
-using Gartetia.LandAllocators;
-using Gartetia.Containers;
-using Gartetia.Demographics;
-using Gartetia.Technologies;
+using Xcam.Utils;
+using Xcam.Functions;
+using Xcam.Markets;
+using Xcam.LandAllocators;
+using Xcam.Containers;
+using Xcam.Demographics;
+using Xcam.Technologies;
 using Common;
 
-namespace Gartetia.Technologies
+namespace Xcam.Technologies
 {
 	/// <summary>
 	/// Technology class which allows for a a single technology in a subsector to be defined as many generations (each with possibly multiple vintages).

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using Common;
-using Xcam.Data;
 using Xcam.Markets;
 using Xcam.Reporting;
 using Xcam.Resources;

@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using System.Xml.XPath;
 using Xcam.Markets;
 using Xcam.Policy;
+using Xcam.Reporting;
 using Xcam.Technologies;
 using Xcam.Utils;
 

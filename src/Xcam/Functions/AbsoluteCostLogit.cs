@@ -5,7 +5,6 @@ using System.Xml;
 using Common;
 using Xcam.Containers;
 using Xcam.Markets;
-using Xcam.Region;
 using Xcam.Sectors;
 using Xcam.Utils;
 

@@ -3,7 +3,6 @@ namespace Xcam.Functions;
 using System.Collections.Generic;
 using Xcam.Containers;
 using Xcam.Markets;
-using Xcam.Region;
 using Xcam.Sectors;
 using Xcam.Utils;
 

@@ -4,7 +4,6 @@ namespace Xcam.Functions
     using Xcam.Containers;
     using System.Xml;
     using Xcam.Markets;
-    using Xcam.Region;
     using Common;
 
     /// <summary>

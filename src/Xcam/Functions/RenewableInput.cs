@@ -2,12 +2,10 @@ using System.Collections.Generic;
 using System.Xml;
 using Xcam.Utils;
 using Xcam.Markets;
-using Xcam.Outputs;
 using Xcam.Emissions;
 using Xcam.Sectors;
 using Xcam.Containers;
 using Xcam.Technologies;
-using Xcam_Resource_Base;
 using Common;
 
 namespace Xcam.Functions

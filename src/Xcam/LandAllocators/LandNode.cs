@@ -8,7 +8,6 @@ using Xcam.Utils;
 using Xcam.CarbonModels;
 using Xcam.Functions;
 using Xcam.Markets;
-using Xcam.Region;
 using Xcam.Sectors;
 
 /// <summary>

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Common;
 using Xcam.Containers;
-using Xcam.Objects;
 using Xcam.Policy;
-using Xcam.ScenarioInfo;
 using Xcam.Sectors;
 using Xcam.Utils;
 

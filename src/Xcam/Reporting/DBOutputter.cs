@@ -10,7 +10,6 @@ using Xcam.Technologies;
 
 using Xcam.Functions;
 using Xcam.Resources;
-using Xcam.Runners;
 using Xcam.Sectors;
 using Xcam.Utils;
 using Xcam.CarbonModels;

@@ -4,7 +4,7 @@ using Common;
 using Xcam;
 using Xcam.Reporting;
 using Xcam.Sectors;
-using Xcam.Utils.Logger;
+using static Xcam.Utils.Logger;
 
 
 namespace Xcam.Reporting

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Xcam.Utils.Logger;
+using static Xcam.Utils.Logger;
 
 using Common;
 

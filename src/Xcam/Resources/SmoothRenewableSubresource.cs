@@ -4,6 +4,7 @@ using Xcam.Utils;
 using Common;
 using Xcam.Containers;
 using Xcam.Markets;
+using Xcam.Technologies;
 
 namespace Xcam.Resources
 {

@@ -4,6 +4,7 @@ using Xcam.Containers;
 using Xcam.Functions;
 using Xcam.Markets;
 using Xcam.Utils;
+using Common;
 using static Common.PeriodDataTable;
 
 namespace Xcam.Sectors

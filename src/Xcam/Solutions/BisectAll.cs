@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using Common;
 using Xcam.Containers;
-using Xcam.Policies;
 using Xcam.Utils;
 using static Xcam.Utils.Logger;
 

@@ -6,7 +6,6 @@ using Common;
 using Xcam.Climates;
 using Xcam.Containers;
 using Xcam.Markets;
-using Xcam.Policies;
 using Xcam.Utils;
 using static Xcam.Utils.Logger;
 

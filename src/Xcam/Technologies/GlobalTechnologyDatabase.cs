@@ -1,8 +1,6 @@
 namespace Xcam.Technologies
 {
     using Common;
-    using IContainable = Xcam.Containers.IContainable;
-    using IContainer = Xcam.Containers.IContainer;
     using Logger = Xcam.Utils.Logger;
     using TupleComparer = Xcam.Utils.TupleComparer;
     using Util = Xcam.Utils.Util;

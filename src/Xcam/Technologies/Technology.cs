@@ -9,7 +9,6 @@ using Xcam.Functions;
 using Xcam.LandAllocators;
 using Xcam.Markets;
 using Xcam.Demographics;
-using Xcam.Interfaces;
 
 namespace Xcam.Technologies {
 

@@ -4,6 +4,7 @@ using Xcam.Utils;
 using Xcam.Functions;
 using Xcam.LandAllocators;
 using Xcam.Containers;
+using Xcam.Emissions;
 namespace Xcam.Technologies
 {
     /// <summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using Common = Xcam.Containers;
+using Xcam.Containers;
 using F = Xcam.Functions;
 using Mrk = Xcam.Markets;
 
@@ -13,7 +13,7 @@ namespace Xcam.Utils
         /// as zero emissions.
         /// </summary>
         internal static double GetCO2Coef(string regionName, string goodName, int period, Mrk.Marketplace mp, bool mustExist = true) {
-            Common.Info info = mp.GetMarketInfo(goodName, regionName, period, mustExist);
+            Info info = mp.GetMarketInfo(goodName, regionName, period, mustExist);
             if(info == null)
                 return 0;
             return info.GetDouble("CO2coefficient", false);
@@ -117,7 +117,7 @@ namespace Xcam.Utils
             // Logs if the region name is passed where the good name belongs, which would catch
             // swapped arguments.
             Util.Assert(goodName != "USA", "GetPriceReceived", @"D:\Proejct_VS\Main\src\XcamCore\Util\base\Util.cs");
-            Common.Info info = mp.GetMarketInfo(goodName, regionName, period, true);
+            Info info = mp.GetMarketInfo(goodName, regionName, period, true);
             Util.Assert(info != null, "GetPriceReceived", @"D:\Proejct_VS\Main\src\XcamCore\Util\base\Util.cs");
             // The true flag asks for the value to exist in the market info.
             return info.GetDouble("priceReceived", true);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 
-using Common = Xcam.Containers;
+using Xcam.Containers;
 
 namespace Xcam.Utils
 {
@@ -232,8 +232,8 @@ namespace Xcam.Utils
     }
 
     // comparer for ordering vertices based on their id
-    struct VertexComparer : IComparer<Common.CalcVertex> {
-        public int Compare(Common.CalcVertex left, Common.CalcVertex right) {
+    struct VertexComparer : IComparer<CalcVertex> {
+        public int Compare(CalcVertex left, CalcVertex right) {
             // Subtraction can overflow when ids lie far apart in sign, which would invert the
             // order.
             return left.Id - right.Id;
