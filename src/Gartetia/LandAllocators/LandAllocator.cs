@@ -81,7 +81,7 @@ namespace Xcam.LandAllocators
             // initialisation runs.
             info.SetString("negative-emiss-market", _negEmissMarketName);
 
-            base.CompleteInit(regionName, regionInfo, marketplace);
+            base.CompleteInit(regionName, info, marketplace);
 
             // The check runs after the base initialisation, and a negative scale stops the run
             // with an exception.
@@ -165,7 +165,7 @@ namespace Xcam.LandAllocators
             double error = GetCalLandAllocation (LandAllocatorItem.AllocationType.Managed, period) + GetCalLandAllocation (LandAllocatorItem.AllocationType.Unmanaged, period) - (_landAllocation as TimeVector<double>) [period];
             double percentError = error / (_landAllocation as TimeVector<double>) [period];
             if (Math.Abs (percentError) > 0.001) {
-                string.Format ("The sum of land areas in region {0} exceeds the land allocation by {1} ({2}%) in period {3}", regionName, error, percentError * 100, period);
+                Logger.Default.Log (Level.Warning, string.Format ("The sum of land areas in region {0} exceeds the land allocation by {1} ({2}%) in period {3}", regionName, error, percentError * 100, period));
             }
         }
 

@@ -149,6 +149,20 @@ namespace Xcam.LandAllocators
 
         internal virtual void ResetCalLandAllocation( String regionName, double v, int techPeriod) { }
 
+        /// <summary>
+        /// Copy with its own period vectors, so changes to the copy leave this item untouched.
+        /// </summary>
+        internal virtual LandAllocatorItem Clone()
+        {
+            LandAllocatorItem clone = MemberwiseClone() as LandAllocatorItem;
+            clone._profitRate = _profitRate.Clone();
+            clone._calibrationProfitRate = _calibrationProfitRate.Clone();
+            clone._share = _share.Clone();
+            clone._shareWeight = _shareWeight.Clone();
+            clone._ghostUnormalizedShare = _ghostUnormalizedShare.Clone();
+            return clone;
+        }
+
         #endregion
 
         public abstract bool IsUnmanagedLandLeaf { get; }
@@ -186,7 +200,7 @@ namespace Xcam.LandAllocators
         protected string _name;
         private   Type   _type;
 
-        protected LandAllocatorItem _parent = null;
+        protected internal LandAllocatorItem _parent = null;
         protected string _landExpansionCostName = string.Empty; 
         protected bool _isLandExpansionCost = false;
 

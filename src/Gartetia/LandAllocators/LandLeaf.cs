@@ -23,7 +23,7 @@ namespace Xcam.LandAllocators
             get { return XmlNameStatic; }
         }
 
-        public LandLeaf(LandAllocatorItem parent, String name)
+        public LandLeaf(LandAllocatorItem parent, String name = "")
             : base(parent, Type.Leaf)
         {
             _name = name;
@@ -143,7 +143,7 @@ namespace Xcam.LandAllocators
         internal override void InitCalc(String regionName, int period)
         {
             //! Use last period's share weight in years prior to the initial land allocator calc year (they're used in computing subsidies).
-            if (period > 1)
+            if (period > 0)
             {
                 if (!_shareWeight[period].IsInited)
                 {
@@ -336,7 +336,7 @@ namespace Xcam.LandAllocators
             }
             
             double landConstraintCost = _marketplace.GetPrice(_landConstraintPolicy, aRegionName, aPeriod, false);
-            string policyType = _marketplace.GetMarketInfo(_landConstraintPolicy, aRegionName).GetString("policy-type");
+            string policyType = _marketplace.GetMarketInfo(_landConstraintPolicy, aRegionName, aPeriod, true).GetString("policy-type");
             if (policyType == "tax")
             {
                 // A tax is a cost, so its price turns negative. Any other type, including an
@@ -396,6 +396,17 @@ namespace Xcam.LandAllocators
             // do nothing here because leaf managed and unmanaged land don't have the need to compute an average profit rate of the 2 land types
         }
 
+        internal override LandAllocatorItem Clone()
+        {
+            LandLeaf clone = base.Clone() as LandLeaf;
+            clone._readinLandAllocation = _readinLandAllocation.Clone();
+            clone._landAllocation = _landAllocation.Clone();
+            clone._isNewTech = _isNewTech.Clone();
+            clone._carbonPriceIncreaseRate = _carbonPriceIncreaseRate.Clone();
+            clone._carbonContentCalc = _carbonContentCalc?.Clone();
+            return clone;
+        }
+
         internal override void ResetCalLandAllocation(String regionName, double newLandAllocation, int period ) {
             _readinLandAllocation[ period ] = newLandAllocation;
         }
@@ -437,7 +448,7 @@ namespace Xcam.LandAllocators
             //! Have the consumer assigned a price to this type of land?  If so, store the land allocation in markets to calculate cost next period.
             if (_landConstraintPolicy != "")
             {
-                string policyType = _marketplace.GetMarketInfo(_landConstraintPolicy, regionName).GetString("policy-type");
+                string policyType = _marketplace.GetMarketInfo(_landConstraintPolicy, regionName, period, true).GetString("policy-type");
                 // A tax adds the area to demand, and a subsidy adds it to supply. Any other policy
                 // type adds nothing to the market, even though GetLandConstraintCost treats it as
                 // a subsidy.
@@ -452,8 +463,8 @@ namespace Xcam.LandAllocators
 
         internal override void CalcLUCEmissions(String regionName, int period, int endYear, bool storeFullEmiss)
         {
-            _lastCalcCO2Value = _carbonContentCalc.Calc(period, endYear, storeFullEmiss ? CarbonCalcMode.Full :
-                                                                                          CarbonCalcMode.Future);
+            _lastCalcCO2Value = _carbonContentCalc.Calc(period, endYear, storeFullEmiss ? CarbonCalcMode.eStoreResults :
+                                                                                          CarbonCalcMode.eReturnTotal);
 
             //! Don't store full C emissions (e.g., in solve, need to add residual emissions).
             if (!storeFullEmiss)

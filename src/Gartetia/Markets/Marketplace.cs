@@ -18,7 +18,7 @@ namespace Xcam.Markets
         /// large so that it cannot pass for a real price.
         /// </summary>
         public const double NoMarketPrice = 1e+06; /// < if there is no market, this is returned when its price is queried
-        private Xcam.Containers.MarketDependencyFinder _dependencyFinder;
+        private MarketDependencyFinder _dependencyFinder;
         /// <summary>
         /// The field is static, so every Marketplace instance shares this flag, clones included.
         /// </summary>
@@ -206,9 +206,9 @@ namespace Xcam.Markets
         /// <returns>The market info.</returns>
         /// <param name="goodName">Good name.</param>
         /// <param name="regionName">Region name.</param>
-        /// <param name="period">Period.</param>
+        /// <param name="period">Period; market info that holds for all periods sits on period 0.</param>
         /// <param name="mustExist">If set to <c>true</c> must exist.</param>
-        public Info GetMarketInfo (string goodName, string regionName, int period, bool mustExist)
+        public Info GetMarketInfo (string goodName, string regionName, int period = 0, bool mustExist = true)
         {
             // -1 means the locator has no market for this region and good.
             int pos = _marketLocator.GetMarketNumber (regionName, goodName);
@@ -420,6 +420,18 @@ namespace Xcam.Markets
             }
             return -1;
         }
+        /// <summary>
+        /// Numbers every market container once, in the order of the market list, so the number
+        /// equals the market's index there. The numbering is the same in every period.
+        /// </summary>
+        /// <param name="period">Period.</param>
+        internal void AssignMarketSerialNumbers (int period)
+        {
+            for (int i = 0; i < _markets.Count; i++) {
+                _markets [i].SerialNumber = i;
+            }
+        }
+
         /// <summary>
         /// Markets are not cached; this does nothing.
         /// </summary>

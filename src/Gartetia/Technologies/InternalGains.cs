@@ -141,7 +141,7 @@ namespace Xcam.Technologies {
 		}
 
 		public virtual string GetOutputUnits(string regionName) {
-			return _marketplace.GetMarketInfo(SectorUtil.GetTrialMarketName(_trialMarketName), regionName, 0).GetString("output-unit", false);
+			return _marketplace.GetMarketInfo(SectorUtil.GetTrialMarketName(_trialMarketName), regionName, 0, true).GetString("output-unit", false);
 		}
 
 		string _name = "internal-gains";

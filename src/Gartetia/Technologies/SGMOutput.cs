@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Common;
@@ -40,6 +41,24 @@ namespace Xcam.Technologies
 		/// Ouput class type descriptor
 		/// </summary>
 		public virtual string XmlReportingName{ get { return "output-SGM"; } }
+
+		/// <summary>
+		/// Made by BaseTechnology, not read from XML, so there is nothing to parse.
+		/// </summary>
+		public virtual void ParseXml( System.Xml.XmlNode aNode )
+		{
+		}
+
+		/// <summary>
+		/// Clones get fresh per-period storage and find their market again in InitCalc.
+		/// </summary>
+		public virtual IOutput Clone()
+		{
+			SGMOutput clone = MemberwiseClone() as SGMOutput;
+			clone._physicalOutputs = new PeriodVector<MyValue>();
+			clone._cachedMarket = null;
+			return clone;
+		}
 		#endregion
 
 		#region Simulation
@@ -86,6 +105,40 @@ namespace Xcam.Technologies
 		public virtual PeriodVector<MyValue> PhysicalOutputs { get { return _physicalOutputs; } }
 
 		/// <summary>
+		/// Stores the output and adds it to supply through the market cached in InitCalc.
+		/// </summary>
+		public virtual void SetPhysicalOutput( double primaryOutput, string regionName, ICaptureComponent captureComponent, int period )
+		{
+			_physicalOutputs[ period ] = primaryOutput;
+			_cachedMarket.AddToSupply( _name, regionName, "", _physicalOutputs[ period ], period, _marketplace );
+		}
+
+		public virtual List<Tuple<string, double>> CalcPhysicalOutput( double primaryOutput, string regionName, ICaptureComponent captureComponent, int period )
+		{
+			return new List<Tuple<string, double>>() { new Tuple<string, double>( _name, primaryOutput ) };
+		}
+
+		/// <summary>
+		/// The output is the sector's own good, so it adds no secondary value.
+		/// </summary>
+		public virtual double GetValue( string regionName, ICaptureComponent captureComponent, int period )
+		{
+			return 0;
+		}
+
+		/// <summary>
+		/// Physical output valued at the market price of the period.
+		/// </summary>
+		public virtual double GetCurrencyOutput( int period )
+		{
+			return _physicalOutputs[ period ] * _marketplace.GetPrice( _name, _regionName, period, false );
+		}
+
+		public virtual void PostCalc( string regionName, int period )
+		{
+		}
+
+		/// <summary>
 		/// Emissions rate from this resource
 		/// </summary>
 		/// <param name="ghgName"></param>
@@ -108,6 +161,12 @@ namespace Xcam.Technologies
 		public virtual void SendLandAllocator( ILandAllocator landAllocator, string name )
 		{
 		}
+
+		public virtual void Accept( IVisitor visitor, int period )
+		{
+			visitor.StartVisitOutput( this, period );
+			visitor.EndVisitOutput( this, period );
+		}
 		#endregion
 
 		#region Reporting
@@ -117,6 +176,12 @@ namespace Xcam.Technologies
 			var marketInfo = _marketplace.GetMarketInfo( _name, regionName, 0, true );
 			string _outputUnit = marketInfo.GetString( "output-unit", false );
 			return _outputUnit;
+		}
+
+		public virtual void PresentDataTable( PeriodDataTable table, PeriodDataTable vintageTable, int period )
+		{
+			string title = this.GetType().Name + "[" + _name + "]";
+			vintageTable.AddRow( _physicalOutputs, title, "PhysicalOutput" );
 		}
 		#endregion
 

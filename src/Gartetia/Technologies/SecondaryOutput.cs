@@ -53,7 +53,7 @@ namespace Xcam.Technologies
 		/// <summary>
 		/// When no market-name is given, the by-product trades in the technology's own region.
 		/// </summary>
-		private string GetMarketName( string regionName )
+		protected string GetMarketName( string regionName )
 		{
 			if( String.IsNullOrEmpty( _marketName ) )
 			{

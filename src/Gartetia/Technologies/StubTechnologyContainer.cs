@@ -113,6 +113,14 @@ namespace Xcam.Technologies
 			_technology.InitCalc( regionName, sectorName, subsecInfo, demographic, period );
 		}
 
+		/// <summary>
+		/// Passed on to the wrapped technology, which exists once CompleteInit has run.
+		/// </summary>
+		public virtual void InterpolateAndParse( XmlNode item )
+		{
+			_technology.InterpolateAndParse( item );
+		}
+
 		public virtual void PostCalc( string regionName, int period )
 		{
 			_technology.PostCalc( regionName, period );

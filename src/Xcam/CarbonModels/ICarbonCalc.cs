@@ -40,5 +40,6 @@ namespace Xcam.CarbonModels
         string XmlName { get; }
         double GetNetLandUseChangeEmissionAbove(int year);
         double GetNetLandUseChangeEmissionBelow(int year);
+        ICarbonCalc Clone();
     }
 }

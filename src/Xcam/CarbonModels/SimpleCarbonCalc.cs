@@ -210,8 +210,8 @@ namespace Xcam.CarbonModels
                     calcMode != CarbonCalcMode.eReverseCalc ? _landLeaf.GetLandAllocation(_landLeaf.Name, period - 1)
                     : _savedLandAllocation[period - 1];
 
-                //Get change in land area allocated to landleaf between previous and current period
-                double landAreaChange = _landLeaf.GetLandAllocation(_landLeaf.Name, period) - prevLandArea;
+                //Get the yearly change in land area allocated to landleaf between previous and current period
+                double landAreaChange = (_landLeaf.GetLandAllocation(_landLeaf.Name, period) - prevLandArea) / (currYear - prevYear);
                 double prevCarbonBase = prevLandArea * GetActualBelowGroundCarbonDensity(year);
 
                 year++;
@@ -381,6 +381,32 @@ namespace Xcam.CarbonModels
         public double GetNetLandUseChangeEmissionBelow(int year)
         {
             return _totalEmissionsBelow[year];
+        }
+
+        /// <summary>
+        /// Copy with its own emission and stock vectors; the sigmoid table is shared.
+        /// </summary>
+        public virtual ICarbonCalc Clone()
+        {
+            SimpleCarbonCalc clone = MemberwiseClone() as SimpleCarbonCalc;
+            clone._totalEmissions = CopyYears(_totalEmissions);
+            clone._totalEmissionsAbove = CopyYears(_totalEmissionsAbove);
+            clone._totalEmissionsBelow = CopyYears(_totalEmissionsBelow);
+            clone._carbonStock = CopyYears(_carbonStock);
+            clone._landUse = _landUse.Clone();
+            clone._savedCarbonStock = _savedCarbonStock.Clone();
+            clone._savedLandAllocation = _savedLandAllocation.Clone();
+            return clone;
+        }
+
+        private static YearVector<double> CopyYears(YearVector<double> years)
+        {
+            YearVector<double> copy = new YearVector<double>(CarbonModelUtil.StartYear, CarbonModelUtil.EndYear, 0);
+            for (int year = CarbonModelUtil.StartYear; year <= CarbonModelUtil.EndYear; year++)
+            {
+                copy[year] = years[year];
+            }
+            return copy;
         }
 
     }

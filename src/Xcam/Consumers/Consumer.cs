@@ -138,6 +138,20 @@ namespace Xcam.Consumers
             SectorUtil.FillMissingPeriodVectorInterpolated( this._subregionalIncomeShare );
         }
 
+        /// <summary>
+        /// The base copies outputs, gases and the nested inputs; the subregional vectors are copied
+        /// here so the clone shares none of them.
+        /// </summary>
+        public override BaseTechnology Clone()
+        {
+            XcamConsumer clone = base.Clone() as XcamConsumer;
+            clone._subregionalPopulation = _subregionalPopulation.Clone();
+            clone._subregionalIncome = _subregionalIncome.Clone();
+            clone._subregionalPopulationShare = _subregionalPopulationShare.Clone();
+            clone._subregionalIncomeShare = _subregionalIncomeShare.Clone();
+            return clone;
+        }
+
         private void InitTechVintageVector()
         {
             Modeltime modeltime = Modeltime.Instance;

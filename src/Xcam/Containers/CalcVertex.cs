@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Xcam.Containers
 {
     /// <summary>
@@ -15,6 +17,16 @@ namespace Xcam.Containers
         public int Id { get; private set; }
 
         public IActivity Activity { get; private set; }
+
+        /// <summary>
+        /// The dependency item whose price or demand vertex list holds this vertex.
+        /// </summary>
+        internal DependencyItem Item { get; set; }
+
+        /// <summary>
+        /// The vertices that must be calculated after this one.
+        /// </summary>
+        internal List<CalcVertex> OutEdges { get; } = new List<CalcVertex>();
 
         public override string ToString() { return Activity?.ToString() ?? Id.ToString(); }
     }

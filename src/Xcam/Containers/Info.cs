@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using Xcam.Utils;
 
 namespace Xcam.Containers
 {
     /// <summary>
     /// A store of named values for an object (region, sector, market, technology). A key that is
-    /// not set here is looked up in the parent's Info, and so on up the chain.
+    /// not set here is looked up in the parent's Info, and so on up the chain. A missing key reads
+    /// as 0, false or ""; with mustExist the miss is also logged, as the marketplace does.
     /// </summary>
     public class Info
     {
@@ -52,7 +54,7 @@ namespace Xcam.Containers
         {
             if (!Find(key, out value) && mustExist)
             {
-                throw new KeyNotFoundException(string.Format("Info of {0}: {1} is not set", OwnerName, key));
+                Logger.Default.Log(Logger.Level.Notice, string.Format("Info of {0}: {1} is not set", OwnerName, key));
             }
             return value != null;
         }

@@ -225,8 +225,8 @@ namespace Xcam.Containers
                     market.RestoreReadinPrice();
                 }
             }
-            // With no stop period, the loop runs periods 0 to 21 inclusive.
-            int maxPeriod = stopPeriod == -1? 21 : stopPeriod;
+            // With no stop period, the loop runs through the last model period.
+            int maxPeriod = stopPeriod == -1? Modeltime.Instance.MaxPeriod - 1 : stopPeriod;
             for (int per = 0; per <= maxPeriod; ++per)
             {
                 // Cancellation clears the flag and returns without building a database, so

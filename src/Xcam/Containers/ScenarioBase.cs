@@ -104,6 +104,15 @@ namespace Xcam.Containers
             }
         }
 
+        /// <summary>
+        /// Without a configuration no solver config file is read; only the parsed solvers and
+        /// the default solver are set up.
+        /// </summary>
+        protected void InitSolvers()
+        {
+            InitSolvers(null);
+        }
+
         protected void InitSolvers(Configuration config)
         {
             // The solver config goes through the same ParseXml, so it may also carry other

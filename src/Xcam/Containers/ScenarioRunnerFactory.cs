@@ -11,7 +11,32 @@ namespace Xcam.Containers
             return
                 type == SingleScenarioRunner.XmlNameStatic ||
                 type == BatchRunner.XmlNameStatic ||
-                type == PolicyTargetRunner.XmlNameStatic;
+                type == PolicyTargetRunner.XmlNameStatic ||
+                type == MACGeneratorScenarioRunner.XmlNameStatic;
+        }
+
+        /// <summary>
+        /// Makes the runner with the given XML name, or null for a name IsOfType rejects.
+        /// </summary>
+        public static IScenarioRunner Create(string type)
+        {
+            if (type == SingleScenarioRunner.XmlNameStatic)
+            {
+                return new SingleScenarioRunner();
+            }
+            if (type == BatchRunner.XmlNameStatic)
+            {
+                return new BatchRunner();
+            }
+            if (type == PolicyTargetRunner.XmlNameStatic)
+            {
+                return new PolicyTargetRunner();
+            }
+            if (type == MACGeneratorScenarioRunner.XmlNameStatic)
+            {
+                return new MACGeneratorScenarioRunner();
+            }
+            return null;
         }
 
         public static IScenarioRunner CreateDefault(List<string> excludedTypes)

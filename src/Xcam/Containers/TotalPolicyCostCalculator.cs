@@ -35,6 +35,18 @@ namespace Xcam.Containers
         double _globalDiscountedCost;
 
         /// <summary>
+        /// The gas comes from "AbatedGasForCostCurves" (CO2) and the number of reduced-tax trials
+        /// from "numPointsForCO2CostCurve" (5).
+        /// </summary>
+        internal TotalPolicyCostCalculator(SingleScenarioRunner singleScenario)
+        {
+            _singleScenario = singleScenario;
+            Configuration conf = Configuration.Instance;
+            _ghgName = conf.GetString("AbatedGasForCostCurves", "CO2");
+            _numPoints = conf.GetInt("numPointsForCO2CostCurve", 5);
+        }
+
+        /// <summary>
         /// This optional function re-runs the scenario at various values of the CO2 tax to 
         /// trace out the marginal abatement cost curves for each region and period.
         /// </summary>
@@ -42,10 +54,9 @@ namespace Xcam.Containers
         /// <returns>True on success, false on failure. </returns>
         internal bool CalculateAbatementCostCurve(Marketplace marketplace)
         {
-            // A price equal to NoMarketPrice for the gas in "USA" in period 1 means no policy
-            // market exists, so there is nothing to trace. The check relies on a region with that
-            // name existing.
-            if (marketplace.GetPrice(_ghgName, "USA", 1, true) == NoMarketPrice)
+            // A price equal to NoMarketPrice for the gas in the first region in period 1 means no
+            // policy market exists, so there is nothing to trace.
+            if (marketplace.GetPrice(_ghgName, _singleScenario.Scenario.World.Regions[0].Name, 1, true) == NoMarketPrice)
             {
                 Logger.Default.Log(Logger.Level.Notice, "Skipping cost curve calculations for non-policy model run." );
                 return true;
@@ -287,16 +298,26 @@ namespace Xcam.Containers
             costCurvesInfo.Add( node );
 
             Modeltime mt = Modeltime.Instance;
-            // Writes one empty CostCurves element per period, carrying only the year.
+            // Writes one CostCurves element per period, holding each region's curve of emissions
+            // reduction (x) against tax (y).
             for( int p = 0; p < mt.MaxPeriod; p++ )
             {
                 int year = Modeltime.Instance.PeriodToYear(p);
                 XElement curveNode = new XElement( "CostCurves", new XAttribute( "year", year ) );
+                foreach( var curve in this._periodCostCurves[ p ] )
+                {
+                    curveNode.Add( CurveToXml( curve.Key, curve.Value ) );
+                }
                 node.Add( curveNode );
             }
 
+            // Each region's curve of year (x) against that period's abatement cost (y).
             node = new XElement( "RegionalCostCurvesByPeriod" );
             costCurvesInfo.Add( node );
+            foreach( var curve in this._regionalCostCurves )
+            {
+                node.Add( CurveToXml( curve.Key, curve.Value ) );
+            }
 
             node = new XElement( "RegionalUndiscountedCosts" );
             costCurvesInfo.Add( node );
@@ -319,6 +340,16 @@ namespace Xcam.Containers
 
             // The file name is hard coded for now
             costCurvesInfo.Save("cost_curves.xml");
+        }
+
+        private static XElement CurveToXml( string name, Curve curve )
+        {
+            XElement curveNode = new XElement( PointSetCurve.XmlNameStatic, new XAttribute( "name", name ) );
+            foreach( var pair in curve.GetSortedPairs() )
+            {
+                curveNode.Add( new XElement( "DataPoint", new XElement( "x", pair.Item1 ), new XElement( "y", pair.Item2 ) ) );
+            }
+            return curveNode;
         }
     }
 }

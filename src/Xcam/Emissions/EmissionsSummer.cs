@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Common;
 using Xcam.Utils;
 
@@ -24,8 +25,15 @@ namespace Xcam.Emissions
 			// Only count shared gases, like CO2.
 			if( ghg.Name == _ghgName ) {
 				// Periods with no matching gas are never added to, so their entry stays
-				// uninitialised.
-				_emissionsByPeriod[ period ] += ghg.GetEmission( period );
+				// uninitialised. Period -1 adds the gas's emissions of every period.
+				if( period == -1 ) {
+					for( int per = 0; per < _emissionsByPeriod.Length; per++ ) {
+						_emissionsByPeriod[ per ] += ghg.GetEmission( per );
+					}
+				}
+				else {
+					_emissionsByPeriod[ period ] += ghg.GetEmission( period );
+				}
 			}
 		}
 
@@ -47,10 +55,45 @@ namespace Xcam.Emissions
 	}
     
 	/// <summary>
-	/// A class to wrap an EmissionsSummer or another GroupedEmissionsSummer for gases that
+	/// A class to wrap EmissionsSummers, whose emissions it adds together, for gases that
 	/// have multiple underlying gases, e.g. CO2 Abs.
 	/// </summary>
 	class GroupedEmissionsSummer : DefaultVisitor
 	{
+		/// <summary>
+		/// The summers that each visited gas is passed to.
+		/// </summary>
+		List<EmissionsSummer> _emissionsSummers = new List<EmissionsSummer>();
+
+		/// <summary>
+		/// Adds a summer whose gas is summed with the others.
+		/// </summary>
+		/// <param name="summer">The summer.</param>
+		internal void AddEmissionsSummer( EmissionsSummer summer ) { _emissionsSummers.Add( summer ); }
+
+		/// <summary>
+		/// Passes the visited gas to every summer; each counts only its own gas.
+		/// </summary>
+		/// <param name="ghg">The visted Emission.</param>
+		/// <param name="period">The period.</param>
+		public override void StartVisitGHG( Emission ghg, int period )
+		{
+			foreach( EmissionsSummer summer in _emissionsSummers ) {
+				summer.StartVisitGHG( ghg, period );
+			}
+		}
+
+		/// <summary>
+		/// Gets the emissions of all the summers added together.
+		/// </summary>
+		/// <param name="period">Period.</param>
+		internal double GetEmissions( int period )
+		{
+			double sum = 0;
+			foreach( EmissionsSummer summer in _emissionsSummers ) {
+				sum += summer.GetEmissions( period );
+			}
+			return sum;
+		}
 	}
 }

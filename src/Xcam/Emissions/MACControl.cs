@@ -88,7 +88,7 @@ namespace Xcam.Emissions
 				_zeroCostPhaseInTime = XmlHelper.GetValue<int>( node );
 			}
 			else if( node.Name == "mac-price-conversion" ) {
-				_covertPriceValue = XmlHelper.GetValue<MyValue>( node );
+				_covertPriceValue = XmlHelper.GetValue<double>( node );
 			}
 			else if( node.Name == "market-name" ) {
 				_priceMarketName = XmlHelper.GetValue<string>( node );

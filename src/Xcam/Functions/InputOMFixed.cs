@@ -126,6 +126,11 @@ namespace Xcam.Functions
             return _adjustedCoefficients[period];
         }
 
+        public override void SetCoefficient(double coefficient, int period)
+        {
+            _adjustedCoefficients[period] = coefficient;
+        }
+
         public override double GetCO2EmissionsCoefficient(string ghgName, int period)
         {
             // OM-fixed has no emissions

@@ -106,6 +106,11 @@ namespace Xcam.Functions
             return _adjustedCoefficients[period];
         }
 
+        public override void SetCoefficient(double coefficient, int period)
+        {
+            _adjustedCoefficients[period] = coefficient;
+        }
+
         public override double GetCO2EmissionsCoefficient(string ghgName, int period)
         {
             return 0;

@@ -58,6 +58,17 @@ namespace Xcam.Functions
             _adjustedCoefficients[period] = 1f;
         }
 
+        /// <summary>
+        /// The per-period vectors are replaced so the clone and the source never share state.
+        /// </summary>
+        public override IInput Clone()
+        {
+            InputSubsidy clone = MemberwiseClone() as InputSubsidy;
+            clone._adjustedCoefficients = new PeriodVector<MyValue>(1.0);
+            clone._physicalDemand = new PeriodVector<MyValue>();
+            return clone;
+        }
+
         public override double GetCalibrationQuantity(int period)
         {
             return -1; // subsidy has no calibration quantity
@@ -133,6 +144,11 @@ namespace Xcam.Functions
             _physicalDemand[period] = physicalDemand;
             // The subsidy is added to market supply, the opposite side from a tax.
             _marketplace.AddToSupply(_name, regionName, _physicalDemand[period], period);
+        }
+
+        public override void CopyParam(IInput input, int period)
+        {
+            input.CopyParamsInto(this, period);
         }
 
         public override double GetCarbonContent(int period)

@@ -61,6 +61,18 @@ namespace Xcam.Functions
             _adjustedCoefficients[period] = 1f;
         }
 
+        /// <summary>
+        /// The per-period vectors are replaced so the clone and the source never share state.
+        /// </summary>
+        public override IInput Clone()
+        {
+            InputTax clone = MemberwiseClone() as InputTax;
+            clone._adjustedCoefficients = new PeriodVector<MyValue>();
+            clone._adjustedCoefficients.Assign(1.0f);
+            clone._physicalDemand = new PeriodVector<MyValue>();
+            return clone;
+        }
+
         public override double GetCalibrationQuantity(int period)
         {
             return -1; // tax has no calibration quantity
@@ -138,6 +150,11 @@ namespace Xcam.Functions
             _physicalDemand[period] = physicalDemand;
             // The tax is added to market demand, mirroring how a subsidy adds to supply.
             _marketplace.AddToDemand(_name, regionName, "InputTax", _physicalDemand[period], period);
+        }
+
+        public override void CopyParam(IInput input, int period)
+        {
+            input.CopyParamsInto(this, period);
         }
 
         public override double GetCarbonContent(int period)

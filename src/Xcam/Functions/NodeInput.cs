@@ -202,7 +202,27 @@ namespace Xcam.Functions
             return GetCurrencyDemand(period);
         }
 
+        /// <summary>
+        /// A node's physical demand is its currency demand, so the demand handed down by the
+        /// parent's function becomes the output that drives this node's own children.
+        /// </summary>
+        public virtual void SetPhysicalDemand(double physicalDemand, double subsecShare, double techShare, string regionName, int period)
+        {
+            _nodeCurrencyDemand = physicalDemand;
+        }
+
         public virtual PeriodVector<MyValue> PhysicalDemands { get { return null; } }
+
+        /// <summary>
+        /// Writes this node's price, coefficient and demand.
+        /// </summary>
+        public virtual void PresentDataTable(PeriodDataTable table, PeriodDataTable vintageTable, int period)
+        {
+            string rowHeader = _name + " [" + XmlReportingName + "]";
+            table.SetData(period, _pricePaid, rowHeader, "price");
+            table.SetData(period, _alphaCoef, rowHeader, "<Coef");
+            table.SetData(period, _nodeCurrencyDemand, rowHeader, "demand");
+        }
 
         public virtual void Accept(IVisitor visitor, int period)
         {

@@ -8,8 +8,8 @@ using Xcam.Utils;
 namespace Xcam.Functions
 {
     /// <summary>
-    /// Contract for production functions. Demand, levelized cost and coefficient are each worked
-    /// out over a list of inputs, and some arguments have default values.
+    /// Contract for production functions. Demand, cost, levelized cost and coefficient are each
+    /// worked out over a list of inputs, and some arguments have default values.
     /// </summary>
     abstract class ProductionFunction : IFunction
     {
@@ -20,6 +20,19 @@ namespace Xcam.Functions
                                           IInput parentInput = null);
         abstract public double CalcLevelizedCost(List<IInput> inputs, string regionName, string sectorName, int period, double alphaZero, double sigma, IInput parentInput);
         abstract public double CalcCoefficient(List<IInput> inputs, int consumption, string regionName, string sectorName, int period, double sigma = 0, double TBT = 0, double capitalStock = 0, IInput parentInput = null);
+
+        /// <summary>
+        /// Cost per unit of output: the coefficient-weighted sum of the prices paid, over alphaZero.
+        /// </summary>
+        public virtual double CalcCosts(List<IInput> inputs, string regionName, double alphaZero, int period)
+        {
+            double totalCost = 0;
+            foreach (IInput input in inputs)
+            {
+                totalCost += input.GetCoefficient(period) * input.GetPricePaid(regionName, period);
+            }
+            return totalCost / alphaZero;
+        }
     }
 
     /// <summary>

@@ -223,5 +223,10 @@ namespace Xcam.Functions
         }
 
         public string Category => $"{XmlReportingName}({Name})";
+
+        /// <summary>
+        /// Writes nothing; inputs with values to report override it.
+        /// </summary>
+        public virtual void PresentDataTable(PeriodDataTable table, PeriodDataTable vintageTable, int period) { }
     }
 }

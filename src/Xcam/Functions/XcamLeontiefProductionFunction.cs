@@ -40,5 +40,28 @@ namespace Xcam.Functions
             // yields infinity or NaN.
             return inputSum / alphaZero;
         }
+
+        /// <summary>
+        /// Price of one unit of output, the same as CalcCosts.
+        /// </summary>
+        public double CalcLevelizedCost(List<IInput> inputs, string regionName, string sectorName, int period, double alphaZero, double sigma, IInput parentInput = null)
+        {
+            return CalcCosts(inputs, regionName, alphaZero, period);
+        }
+
+        /// <summary>
+        /// Sets each child's coefficient to its demand per unit of the parent's demand, and returns
+        /// an alphaZero of 1. The parent is parentInput when given, else the first entry of inputs.
+        /// </summary>
+        public double CalcCoefficient(List<IInput> inputs, int consumption, string regionName, string sectorName, int period, double sigma = 0, double TBT = 0, double capitalStock = 0, IInput parentInput = null)
+        {
+            IInput parent = parentInput ?? inputs[0];
+            double output = parent.GetPhysicalDemand(period);
+            for (int i = parentInput == null ? 1 : 0; i < inputs.Count; i++)
+            {
+                inputs[i].SetCoefficient(inputs[i].GetPhysicalDemand(period) / output, period);
+            }
+            return 1;
+        }
     }
 }

@@ -149,7 +149,7 @@ public class LandNode: LandAllocatorItem
 
         // For land nodes, you only need to initialize shareweight on the initial year.
         // Cover the case where it is not present for some reason.
-        if( period > 1 )
+        if( period > 0 )
         {
             // If the current period isn't inited, copy from previous period.
             if( !_shareWeight[ period ].IsInited )
@@ -169,6 +169,35 @@ public class LandNode: LandAllocatorItem
         {
             _carbonCalc.InitCalc( period );
         }
+    }
+
+    /// <summary>
+    /// Passes the profit rate on to the leaf of that product name below this node.
+    /// </summary>
+    public override void SetProfitRate( string regionName, string productName, double profitRate, int period )
+    {
+        var leaf = FindChild( productName, Type.Leaf );
+        if( leaf != null )
+        {
+            leaf.SetProfitRate( regionName, productName, profitRate, period );
+        }
+    }
+
+    /// <summary>
+    /// Deep copy: the children are cloned with the copy as their parent.
+    /// </summary>
+    internal override LandAllocatorItem Clone()
+    {
+        LandNode clone = base.Clone() as LandNode;
+        clone._children = new List<LandAllocatorItem>();
+        foreach( var child in _children )
+        {
+            var childClone = child.Clone();
+            childClone._parent = clone;
+            clone._children.Add( childClone );
+        }
+        clone._carbonCalc = _carbonCalc?.Clone();
+        return clone;
     }
 
     public override void SetSoilTimeScale( int timeScale )
@@ -403,7 +432,7 @@ public class LandNode: LandAllocatorItem
         string regionName, int period, int endYear, bool storeFullEmiss )
     {
         // calculate emissions for the node
-        _carbonCalc?.Calc( period, endYear, storeFullEmiss ? CarbonCalcMode.CALC_FULL : CarbonCalcMode.CALC_INITIAL_STOCK );
+        _carbonCalc?.Calc( period, endYear, storeFullEmiss ? CarbonCalcMode.eStoreResults : CarbonCalcMode.eReturnTotal );
 
         // now proceed to do the same for our children
         for( int i = 0; i < _children.Count; i++ )

@@ -61,6 +61,13 @@ namespace Xcam.LandAllocators
             } // end of for
         } // end of ParseXml
 
+        /// <summary>
+        /// The visitor has no land-use-history visit, so nothing is visited.
+        /// </summary>
+        public void Accept( IVisitor visitor, int period )
+        {
+        }
+
         public SortedDictionary<int , double> HistoricalLand => _historicalLand;
 
         public double HistoricAboveGroundCarbonDensity => _historicAboveGroundCarbonDensity;

@@ -123,7 +123,7 @@ namespace Xcam.Markets
             }
         }
 
-        internal void AddToDemand(string goodName, string regionName, string sectorName, string subsecName, string techName, MyValue demand, double subsecShare, double techShare, double coef, int period, Marketplace marketplace, bool mustExist)
+        internal void AddToDemand(string goodName, string regionName, string sectorName, string subsecName, string techName, MyValue demand, double subsecShare, double techShare, double coef, int period, Marketplace marketplace, bool mustExist = true)
         {
             Util.Assert(goodName == _goodName);
             Util.Assert(regionName == _regionName);

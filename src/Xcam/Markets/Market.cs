@@ -39,6 +39,10 @@ namespace Xcam.Markets
         protected MarketType _type;
         // Prices read from file at start of year,only these are to be saved at end of year.
         private double _readinPrice;
+        // Values kept by StoreInfo for RestoreInfo.
+        private MyValue _storedPrice;
+        private MyValue _storedDemand;
+        private MyValue _storedSupply;
         // Used to check for new calculation of supply/demand
         public static int CalcCount;
         /// <summary>
@@ -194,6 +198,30 @@ namespace Xcam.Markets
             return MemberwiseClone() as Market;
         }
 
+        /// <summary>
+        /// Takes over every value of market, so a market that replaces it in the same container
+        /// starts from the same state. The Info object is shared, not copied.
+        /// </summary>
+        protected void Copy(Market market)
+        {
+            _container = market._container;
+            _price = market._price;
+            _demand = market._demand;
+            _supply = market._supply;
+            _originalPrice = market._originalPrice;
+            _forecastPrice = market._forecastPrice;
+            _forecastDemand = market._forecastDemand;
+            _year = market._year;
+            _period = market._period;
+            _info = market._info;
+            _solveMarket = market._solveMarket;
+            _type = market._type;
+            _readinPrice = market._readinPrice;
+            _storedPrice = market._storedPrice;
+            _storedDemand = market._storedDemand;
+            _storedSupply = market._storedSupply;
+        }
+
         public double SolverDemand { get { return _demand; } }
         /*!
         * \brief Add demand to a market.
@@ -285,6 +313,20 @@ namespace Xcam.Markets
         // Store prices used in calibration and restore afterwards.
         internal void StoreOriginalPrice() { _originalPrice = _price; }
         internal void RestoreOriginalPrice() { _price = _originalPrice; }
+
+        // Store price, demand and supply before a trial and restore them afterwards.
+        internal void StoreInfo()
+        {
+            _storedPrice = _price;
+            _storedDemand = _demand;
+            _storedSupply = _supply;
+        }
+        internal void RestoreInfo()
+        {
+            _price = _storedPrice;
+            _demand = _storedDemand;
+            _supply = _storedSupply;
+        }
 
         // Prices read from file at start of year,only these are to be saved at end of year.
         public void StoreReadinPrice() { _readinPrice = _price; }

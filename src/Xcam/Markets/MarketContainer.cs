@@ -78,13 +78,25 @@ namespace Xcam.Markets
         public string Name { get; private set; }
         public string RegionName { get; private set; }
         public string GoodName { get; private set; }
-        public int SerialNumber { get; private set; }
+        public int SerialNumber { get; internal set; }
 
         internal void AddRegion(string regionName)
         {
             if (!_containedRegions.Contains(regionName))
             {
                 _containedRegions.Add(regionName);
+            }
+        }
+
+        /// <summary>
+        /// Replaces the market of every period by a price market that forwards its supply and
+        /// demand to the same period's market of demandContainer.
+        /// </summary>
+        internal void ResetToPriceMarket(MarketContainer demandContainer)
+        {
+            for (int per = 0; per < _markets.Length; per++)
+            {
+                _markets[per] = new PriceMarket(_markets[per], demandContainer[per]);
             }
         }
 

@@ -88,6 +88,62 @@ namespace Xcam.Sectors
 
         #region IBackupCalculator Members
 
+        public virtual void InitCalc(Info techInfo)
+        {
+            // Nothing to calculate
+        }
+
+        /// <summary>
+        /// Backup capacity per unit of new capacity. The backup fraction is the full
+        /// max-backup-fraction while the technology serves little of the sector and decays as
+        /// exp(-(share/0.15)^backup-exponent) beyond; for example, a share of 0.15 keeps
+        /// 0.4 * e^-1 ≈ 0.147. The fraction is turned into capacity with the technology's
+        /// capacity factor.
+        /// </summary>
+        public virtual double GetMarginalBackupCapacity(string sector, string electricSector, string resource, string region, double techCapacityFactor, double reserveMargin, double aveGridCapacityFactor, int period, Marketplace marketplace)
+        {
+            Util.Assert(!string.IsNullOrEmpty(sector));
+            Util.Assert(!string.IsNullOrEmpty(electricSector));
+            Util.Assert(!string.IsNullOrEmpty(resource));
+            Util.Assert(!string.IsNullOrEmpty(region));
+
+            double share = GetShare(sector, region, period, marketplace);
+            double fraction = _maxBackupFraction * Math.Exp(-Math.Pow(share / _maxSectorLoadServed, _backupExponent));
+            return SectorUtil.ConvertEnergyToCapacity(techCapacityFactor, fraction);
+        }
+
+        /// <summary>
+        /// Average of the marginal fraction over shares from 0 to the current share, in closed
+        /// form through the lower incomplete gamma function:
+        /// max * s/n * γ(1/n, (x/s)^n) / x, with s = 0.15, n = backup-exponent, x = share. At a
+        /// share of about 0 the average is the marginal value, max-backup-fraction.
+        /// </summary>
+        public virtual double GetAverageBackupCapacity(string sector, string electricSector, string resource, string region, double techCapacityFactor, double reserveMargin, double aveGridCapacityFactor, int period, Marketplace marketplace)
+        {
+            Util.Assert(!string.IsNullOrEmpty(electricSector));
+            Util.Assert(!string.IsNullOrEmpty(resource));
+            Util.Assert(!string.IsNullOrEmpty(region));
+
+            double share = GetShare(sector, region, period, marketplace);
+            double fraction = _maxBackupFraction;
+            if (share >= Util.VerySmallNumber)
+            {
+                double integral = _maxSectorLoadServed / _backupExponent
+                    * MathNet.Numerics.SpecialFunctions.GammaLowerIncomplete(1 / _backupExponent,
+                        Math.Pow(share / _maxSectorLoadServed, _backupExponent));
+                fraction = _maxBackupFraction * integral / share;
+            }
+            return SectorUtil.ConvertEnergyToCapacity(techCapacityFactor, fraction);
+        }
+
+        /// <summary>
+        /// The share of the sector the technology serves: its trial supply, between 0 and 1.
+        /// </summary>
+        private double GetShare(string sector, string region, int period, Marketplace marketplace)
+        {
+            return Math.Min(Math.Max(SectorUtil.GetTrialSupply(region, sector, period, marketplace), 0.0), 1.0);
+        }
+
         #region Parametric and Stochastic methods
 
         public List<ParameterDef> GetParameters()

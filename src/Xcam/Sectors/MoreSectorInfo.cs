@@ -9,5 +9,16 @@ namespace Xcam.Sectors
     public class MoreSectorInfo : IRoundTrippable, IParsable
     {
         public static string XmlNameStatic { get { return "moreSectorInfo"; } }
+
+        /// <summary>
+        /// The type holds no values, so any child element is unknown.
+        /// </summary>
+        public virtual void ParseXml( System.Xml.XmlNode aNode )
+        {
+            foreach( System.Xml.XmlNode node in aNode.ChildNodes )
+            {
+                XmlHelper.ProcessUnknownNode( this, node.Name );
+            }
+        }
     }
 }

@@ -21,6 +21,14 @@ namespace Xcam.Sectors
 
         public override string Name { get { return _name; } }
 
+        /// <summary>
+        /// Every field is a string or a value, so a member-wise copy is independent.
+        /// </summary>
+        internal override FinalDemand Clone()
+        {
+            return MemberwiseClone() as NegativeEmissionsFinalDemand;
+        }
+
         public override void ParseXml( XmlNode aNode )
         {
             _name = XmlHelper.GetAttr<string>( aNode, "name" );

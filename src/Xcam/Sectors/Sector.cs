@@ -121,7 +121,7 @@ namespace Xcam.Sectors
                 else if( nodeName == ObjectMetaInfo.XmlNameStatic )
                 {
                     // Meta-info values are copied into the sector info during CompleteInit.
-                    XmlHelper.ParseContainerNode( node, _objectMetaInfos, "name" );
+                    XmlHelper.ParseContainerNode<ObjectMetaInfo, ObjectMetaInfo>( node, _objectMetaInfos, "name" );
                 }
                 else if( nodeName == Subsector.XmlNameStatic )
                 {

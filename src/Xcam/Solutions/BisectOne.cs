@@ -10,10 +10,10 @@ namespace Xcam.Solutions
 	/// <para>See the model documentation for details.</para>
 	/// </remarks>
 	internal class BisectOne
-		: SolverComponent 
+		: BisectAll
 	{
 		/// <summary>
-		/// Holds only the XML name; all solving behaviour comes from the SolverComponent base.
+		/// Holds only the XML name; the bisection comes from BisectAll.
 		/// </summary>
 		public BisectOne(World world, CalcCounter calcCounter)
 			: base(world, calcCounter)

@@ -11,10 +11,10 @@ namespace Xcam.Solutions
 	/// <para>See the model documentation for details.</para>
 	/// </remarks>
 	internal class BisectPolicy
-		: SolverComponent 
+		: BisectAll
 	{
 		/// <summary>
-		/// Holds only the XML name; all solving behaviour comes from the SolverComponent base.
+		/// Holds only the XML name; the bisection comes from BisectAll.
 		/// </summary>
 		public BisectPolicy(World world, CalcCounter calcCounter)
 			: base(world, calcCounter)

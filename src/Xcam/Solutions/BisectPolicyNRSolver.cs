@@ -11,9 +11,9 @@ namespace Xcam.Solutions
 	/// NOT SUPPORTED - Replaced by BisectionNRSolver
 	/// </summary>
 	/// <remarks>
-	/// <para>This is only for reference.</para>
+	/// <para>Parses and solves as a UserConfigurableSolver that starts with its four components.</para>
 	/// </remarks>
-	internal class BisectPolicyNRSolver : Solver
+	internal class BisectPolicyNRSolver : UserConfigurableSolver
 	{
 		private SolverComponent _logNewtonRaphson;
 		private SolverComponent _bisectAll;
@@ -27,8 +27,7 @@ namespace Xcam.Solutions
 		private int _maxModelCalcs = 2000;
 
 		/// <summary>
-		/// Creates the four components but defines no Solve override and no use for them; it is
-		/// kept for reference only.
+		/// Creates the four components, which Solve runs in this order each round.
 		/// </summary>
 		public BisectPolicyNRSolver(World world)
 			: base(world)
@@ -41,6 +40,7 @@ namespace Xcam.Solutions
 			_bisectAll = SolverComponent.Create(BisectAll.XmlNameStatic,world,_calcCounter);
 			_bisectOne = SolverComponent.Create(BisectOne.XmlNameStatic,world,_calcCounter);
 			_bisectPolicy = SolverComponent.Create(BisectPolicy.XmlNameStatic,world,_calcCounter);
+			_solverComponents.AddRange(new[] { _logNewtonRaphson, _bisectAll, _bisectOne, _bisectPolicy });
 		}
 
 		public static new string XmlNameStatic

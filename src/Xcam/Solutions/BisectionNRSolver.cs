@@ -161,7 +161,7 @@ namespace Xcam.Solutions
 			
 			// If we care about it, warn when model doesn't calibrate.  This should
 			// have been dealt with in computeSD.
-			if (Configuration.Instance.IsCalibrationActive && !_world.IsAllCalibrated(period, _calibrationTolerance, all: true))
+			if (Configuration.Instance.IsCalibrationActive && !_world.IsAllCalibrated(period, _calibrationTolerance, printWarnings: true))
 			{
 				msg = string.Format("Model did not calibrate successfully in period {0}", period);
 				Default.Log(Level.Warning, msg);

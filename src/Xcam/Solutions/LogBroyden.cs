@@ -448,7 +448,7 @@ namespace Xcam.Solutions
 					msg = String.Format("f0= {0}, fnew= {1}",f0, fnew);
 					SolverLog.Log(Level.None, msg);
 
-					SolverLibrary.fdjac(F, xnew, fxnew, J, ziterate:true, printjac: false);
+					SolverLibrary.fdjac(F, xnew, fxnew, J, true, false);
 					neval += x.Count;
 				}
 				else

@@ -16,11 +16,11 @@ namespace Xcam.Solutions
     {
 
         #region member variables
-        private int _maxIterations;
+        protected int _maxIterations;
         private ISolutionInfoFilter _solutionInfoFilter;
         /*  FTOL  =  The result of an individual entry in F(x) must be less than FTOL. This corresponds to 'pseudoprice' in relation to a market. 
          *  It is inveresely dependent on the size of a quantity and should ideally be tested once before we perform our main solve. */
-        private double _FTOL;
+        protected double _FTOL;
         #endregion
 
         public LogNRbt(Containers.World world, CalcCounter calcCounter) 
@@ -331,7 +331,7 @@ namespace Xcam.Solutions
                 }
 
                 // Recalc the Jacobian
-                SolverLibrary.fdjac(F, x, fx, J, useAnalytic: true, useCentral: false);
+                SolverLibrary.fdjac(F, x, fx, J, true, false);
 
                 neval += x.Count;
             }

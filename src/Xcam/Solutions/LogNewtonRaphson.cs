@@ -9,14 +9,16 @@ namespace Xcam.Solutions
 	/// <remarks>
 	/// <para>See the model documentation for details.</para>
 	/// </remarks>
-	internal class LogNewtonRaphson : SolverComponent 
+	internal class LogNewtonRaphson : LogNRbt
 	{
 		/// <summary>
-		/// Holds only the XML name; all solving behaviour comes from the SolverComponent base.
+		/// The Newton steps come from LogNRbt. BisectionNRSolver creates this component without
+		/// XML, so it starts with the limits LogBroyden also defaults to.
 		/// </summary>
 		public LogNewtonRaphson(World world, CalcCounter calcCounter) : base(world, calcCounter)
 		{
-			// empty
+			_maxIterations = 250;
+			_FTOL = 0.0001;
 		}
 
 		/// <summary>

@@ -9,10 +9,10 @@ namespace Xcam.Solutions
 	/// <remarks>
 	/// <para>See the model documentation for details.</para>
 	/// </remarks>
-	internal class LogNewtonRaphsonSaveDeriv : SolverComponent 
+	internal class LogNewtonRaphsonSaveDeriv : LogNewtonRaphson
 	{
 		/// <summary>
-		/// Holds only the XML name; all solving behaviour comes from the SolverComponent base.
+		/// Holds only the XML name; the Newton steps and their defaults come from LogNewtonRaphson.
 		/// </summary>
 		public LogNewtonRaphsonSaveDeriv(World world, CalcCounter calcCounter) : base(world, calcCounter)
 		{

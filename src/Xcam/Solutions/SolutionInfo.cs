@@ -44,6 +44,11 @@ namespace Xcam.Solutions
         internal double RelativeED => SolverLibrary.GetRelativeED(ED, Demand, _solutionFloor);
         // return demand-supply from linked market
         internal double ED => Demand - Supply;
+        /// <summary>
+        /// log(demand) - log(supply), each floored at the solution floor: zero when the market
+        /// clears and of the same sign as ED, e.g. demand 2, supply 1 gives log 2.
+        /// </summary>
+        internal double LogED => Math.Log(Math.Max(Demand, _solutionFloor)) - Math.Log(Math.Max(Supply, _solutionFloor));
         public double EDLeft => _EDL;
         public double EDRight => _EDR;
         /// <summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using Xcam.Containers;
 using Xcam.Markets;
 using Xcam.Utils;
@@ -274,6 +275,34 @@ namespace Xcam.Solutions
             }
             Logger.SolverLog.Log(Level.None, "\n");
             return _unsolved;
+        }
+
+        /// <summary>
+        /// Writes the supply and demand curve of each unsolved market to outfile: the market's
+        /// price is set from 0.5 to 1.5 times its current value in steps of 0.1, with the other
+        /// prices held, and the model is run at each. The prices and the model state are then
+        /// restored.
+        /// </summary>
+        internal void FindAndPrintSD(World world, Marketplace marketplace, int period, string outfile)
+        {
+            using (StreamWriter writer = new StreamWriter(outfile))
+            {
+                writer.WriteLine("Market, Price, Supply, Demand");
+                foreach (SolutionInfo info in GetUnsolvedSet())
+                {
+                    double price = info.Price;
+                    for (int i = -5; i <= 5; i++)
+                    {
+                        info.Price = price * (1 + 0.1 * i);
+                        marketplace.NullSuppliesAndDemands(period);
+                        world.Calc(period);
+                        writer.WriteLine($"{info.Name}, {info.Price}, {info.Supply}, {info.Demand}");
+                    }
+                    info.Price = price;
+                }
+            }
+            marketplace.NullSuppliesAndDemands(period);
+            world.Calc(period);
         }
 
         /// <summary>

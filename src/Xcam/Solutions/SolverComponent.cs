@@ -28,7 +28,8 @@ namespace Xcam.Solutions
             FailureSolutionSizeChanged = 4,
             FailureSingularMatrix = 5,
             FailureZeroGradient = 6,
-            FailureUnknown = 7
+            FailureUnknown = 7,
+            Failure = 8
         }
 
         internal abstract string XmlName { get; }

@@ -47,7 +47,7 @@ namespace Xcam.TargetFinder
         public string Name => XmlNameStatic;
         public Scenario Scenario => _singleScenario.Scenario;
 
-        void ParseXml(XmlNode root)
+        internal void ParseXml(XmlNode root)
         {
             // The configuration can be parsed only once; SetupScenarios skips reading the file
             // once this flag is set.
@@ -128,7 +128,7 @@ namespace Xcam.TargetFinder
         public bool SetupScenarios(string name, List<string> scenComponents)
         {
             _singleScenario = new SingleScenarioRunner();
-            bool success = _singleScenario.SetupScenarios(name, null);
+            bool success = _singleScenario.SetupScenarios(name, scenComponents);
 
             // Resize the initialized time vector to the size of the number of periods.
             _numForwardLooking = new PeriodVector<int>();
@@ -200,7 +200,7 @@ namespace Xcam.TargetFinder
             for (int i = modeltime.FinalCalibrationPeriod + 1; i < modeltime.MaxPeriod; ++i)
             {
                 // Find the policy price if it is bound.
-                double price = marketplace.GetPrice(_taxName, "USA", i, false);
+                double price = marketplace.GetPrice(_taxName, Scenario.World.Regions[0].Name, i, false);
                 // A price of 1e6 is treated as unbound and leaves that period's tax at 0.
                 if (price != 1e6)
                 {
@@ -291,10 +291,24 @@ namespace Xcam.TargetFinder
         }
     }
 
-    class ITarget
+    interface ITarget
     {
-        public static int UseMaxTargetYearFlag { get; set; }
-        public int YearOfMaxTargetValue { get; set; }
+        /// <summary>
+        /// Target year that stands for the year in which the target's value peaks.
+        /// </summary>
+        public static int UseMaxTargetYearFlag => -1;
+        int YearOfMaxTargetValue { get; }
+
+        /// <summary>
+        /// Reads the results of the latest run that the target is measured on.
+        /// </summary>
+        void Update(Scenario scenario, string gas);
+
+        /// <summary>
+        /// The distance of the latest run from the target in the year, relative to the target;
+        /// positive when above it.
+        /// </summary>
+        double GetStatus(int year);
     }
 
     partial class Target

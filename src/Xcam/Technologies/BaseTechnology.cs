@@ -149,7 +149,72 @@ namespace Xcam.Technologies {
 
 		internal bool IsInitialYear { get { return _isInitialYear; } }
 	
-		public int Year { get { return _year; } }
+		public int Year { get { return _year; } internal set { _year = value; } }
+
+		/// <summary>
+		/// Copies this technology for a new vintage. Outputs, gases and the nested inputs are
+		/// copied, and expenditures start empty, so the copy shares no per-period results.
+		/// </summary>
+		public virtual BaseTechnology Clone()
+		{
+			BaseTechnology clone = MemberwiseClone() as BaseTechnology;
+			clone._outputs = new List<IOutput>();
+			foreach( IOutput output in _outputs ) {
+				clone._outputs.Add( output.Clone() );
+			}
+			clone._ghgs = new List<Emission>();
+			foreach( Emission ghg in _ghgs ) {
+				clone._ghgs.Add( ghg.Clone() );
+			}
+			clone._ghgNameMap = new Dictionary<string, int>( _ghgNameMap );
+			if( _nestedInputRoot != null ) {
+				clone._nestedInputRoot = _nestedInputRoot.Clone() as INestedInput;
+			}
+			clone._leafInputs = new List<IInput>();
+			clone._expenditures = new PeriodVector<Expenditure>();
+			for ( int per = 0; per < clone._expenditures.Length; ++per ) {
+				clone._expenditures[ per ] = new Expenditure();
+			}
+			if( _sequestrationDevice != null ) {
+				clone._sequestrationDevice = _sequestrationDevice.Clone();
+			}
+			return clone;
+		}
+
+		/// <summary>
+		/// The physical amount of the primary output, the first output.
+		/// </summary>
+		public virtual double GetOutput( int period )
+		{
+			return _outputs[ 0 ].GetPhysicalOutput( period );
+		}
+
+		/// <summary>
+		/// Drops the nested inputs that were read in with neither a coefficient nor a base-year
+		/// currency demand: they can never be demanded.
+		/// </summary>
+		internal void RemoveEmptyInputs()
+		{
+			if( NestedInputRoot != null ) {
+				RemoveEmptyInputs( NestedInputRoot );
+			}
+			_leafInputs.RemoveAll( IsEmptyInput );
+		}
+
+		void RemoveEmptyInputs( NodeInput node )
+		{
+			node.NestedInputs.RemoveAll( input => !( input is NodeInput ) && IsEmptyInput( input ) );
+			foreach( INestedInput input in node.NestedInputs ) {
+				if( input is NodeInput ) {
+					RemoveEmptyInputs( input as NodeInput );
+				}
+			}
+		}
+
+		static bool IsEmptyInput( IInput input )
+		{
+			return input.GetCoefficient( 0 ) == 0 && input.GetCurrencyDemand( 0 ) == 0;
+		}
 
         /// <summary>
         /// Virtual method checks whether this is a new investment. Overrided to true in Technology

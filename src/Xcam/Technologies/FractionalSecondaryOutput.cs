@@ -143,6 +143,16 @@ namespace Xcam.Technologies
             return outputLevel * fractionProduced;
         }
 
+        /// <summary>
+        /// The output this primary output would give at the current price, under this output's
+        /// name.
+        /// </summary>
+        public virtual System.Collections.Generic.List<Tuple<string, double>> CalcPhysicalOutput(double primaryOutput, string regionName, ICaptureComponent captureComponent, int period)
+        {
+            return new System.Collections.Generic.List<Tuple<string, double>>() {
+                new Tuple<string, double>(Name, CalcPhysicalOutputInternal(regionName, primaryOutput, period)) };
+        }
+
         public virtual double GetPhysicalOutput(int period)
         {
             // SetPhysicalOutput must have run for this period first.

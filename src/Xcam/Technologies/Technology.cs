@@ -32,6 +32,11 @@ namespace Xcam.Technologies {
 		/// </summary>
 		protected const double FixedOutputDefault = -1.0;
 
+		/// <summary>
+		/// Name of the non-energy input that carries a technology's own (backstop) cost.
+		/// </summary>
+		protected const string BACK_STOP_NAME = "backstop";
+
 		protected string _name;
 		protected int _year; // model time year for this period
 		protected int _lifetimeYears = -1;

@@ -128,6 +128,41 @@ namespace Xcam.Utils
         }
 
         /// <summary>
+        /// Returns the x for a y value, the inverse of GetY: a stored y gives its x, otherwise x is
+        /// interpolated between the first pair of neighbouring points whose y values bracket it.
+        /// Outside every pair, the two nearest points by y are used to extrapolate. Example: y = 15
+        /// between (0,10) and (10,20) gives 5. An empty set gives Double.MinValue.
+        /// </summary>
+        internal override double GetX(double yValue) {
+            if (_pointSet.ContainsY(yValue)) {
+                return _pointSet.GetX(yValue);
+            }
+
+            var pairs = _pointSet.GetSortedPairs();
+            if (pairs.Count == 0) {
+                return Double.MinValue;
+            }
+            if (pairs.Count == 1) {
+                return pairs[0].Item1;
+            }
+
+            for (int i = 1; i < pairs.Count; ++i) {
+                double y1 = pairs[i - 1].Item2;
+                double y2 = pairs[i].Item2;
+                if (Math.Min(y1, y2) <= yValue && yValue <= Math.Max(y1, y2) && y1 != y2) {
+                    return LinearInterpolateX(yValue, pairs[i - 1].Item1, y1, pairs[i].Item1, y2);
+                }
+            }
+
+            // Not bracketed: extrapolate from the end whose y is nearer.
+            int last = pairs.Count - 1;
+            if (Math.Abs(yValue - pairs[0].Item2) <= Math.Abs(yValue - pairs[last].Item2)) {
+                return LinearInterpolateX(yValue, pairs[0].Item1, pairs[0].Item2, pairs[1].Item1, pairs[1].Item2);
+            }
+            return LinearInterpolateX(yValue, pairs[last - 1].Item1, pairs[last - 1].Item2, pairs[last].Item1, pairs[last].Item2);
+        }
+
+        /// <summary>
         /// Example: x = 5 between (0,10) and (10,20) gives 15. If x1 == x2 this divides by zero, so
         /// callers must pass two distinct x values.
         /// </summary>

@@ -125,9 +125,8 @@ namespace Xcam.Utils
 
         //! Return a string containing the directory that is part of the file path.
         internal static string GetFolderOfFile(string filePath) {
-            // Splits on backslash only; a path with no backslash gives -1 here and Substring then
-            // throws.
-            int loc = filePath.LastIndexOf('\\');
+            // Splits on either separator, so "log/x.log" and "log\\x.log" both give "log".
+            int loc = filePath.LastIndexOfAny(new[] { '\\', '/' });
             string res = filePath.Substring(0, loc);
             return res;
         }

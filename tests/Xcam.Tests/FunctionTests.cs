@@ -1,0 +1,245 @@
+using System.Collections.Generic;
+using System.Xml;
+using Xcam.Functions;
+using Xunit;
+
+namespace Xcam.Tests
+{
+    /// <summary>
+    /// Production and demand functions on two inputs, looked up by name as a node input does.
+    /// The inputs are node inputs holding a coefficient, a price and the demand a function sets.
+    /// </summary>
+    [Collection("Global")]
+    public class FunctionTests
+    {
+        const int Period = 1;
+
+        /// <summary>
+        /// A node input whose price and income elasticities are given; NodeInput reads none from
+        /// XML.
+        /// </summary>
+        class ElasticNode : NodeInput
+        {
+            public double PriceElasticity;
+            public double IncomeElasticity;
+            public override double GetPriceElasticity(int period) { return PriceElasticity; }
+            public override double GetIncomeElasticity(int period) { return IncomeElasticity; }
+        }
+
+        static NodeInput Leaf(double coefficient, double price, double priceElasticity = 0, double incomeElasticity = 0)
+        {
+            var input = new ElasticNode { PriceElasticity = priceElasticity, IncomeElasticity = incomeElasticity };
+            input.SetCoefficient(coefficient, Period);
+            input.SetPrice("r", price, Period);
+            return input;
+        }
+
+        static NodeInput WithDemand(double demand, double price = 1)
+        {
+            var input = new NodeInput();
+            input.SetPrice("r", price, Period);
+            input.SetPhysicalDemand(demand, 1, 1, "r", Period);
+            return input;
+        }
+
+        static NodeInput ParseNode(string xml)
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml(xml);
+            var node = new NodeInput();
+            node.ParseXml(doc.DocumentElement);
+            return node;
+        }
+
+        static double Demand(string function, List<IInput> inputs, double output, double alphaZero = 1, double sigma = 0,
+                             double parentPrice = 0, double capitalStock = 0)
+        {
+            return FunctionManager.GetFunction(function).CalcDemand(inputs, output, "r", "s", 1, 1, 1, Period,
+                                                                    capitalStock, alphaZero, sigma, parentPrice);
+        }
+
+        [Fact]
+        public void LeontiefDemandsAreFixedProportionsAndCostIsTheWeightedPrice()
+        {
+            var a = Leaf(0.2, 10);
+            var b = Leaf(0.3, 20);
+            var inputs = new List<IInput> { a, b };
+            IFunction leontief = FunctionManager.GetFunction("Leontief");
+
+            Assert.Equal(25, Demand("Leontief", inputs, 100, alphaZero: 2), 9);
+            Assert.Equal(10, a.GetPhysicalDemand(Period), 9);
+            Assert.Equal(15, b.GetPhysicalDemand(Period), 9);
+            // (0.2 * 10 + 0.3 * 20) / 2
+            Assert.Equal(4, leontief.CalcCosts(inputs, "r", 2, Period), 9);
+            Assert.Equal(4, leontief.CalcLevelizedCost(inputs, "r", "s", Period, 2, 0, null), 9);
+        }
+
+        [Fact]
+        public void LeontiefCalibrationSetsDemandPerUnitOfTheParentsDemand()
+        {
+            var a = WithDemand(10);
+            var b = WithDemand(40);
+            var inputs = new List<IInput> { WithDemand(50), a, b };
+
+            Assert.Equal(1, FunctionManager.GetFunction("Leontief").CalcCoefficient(inputs, 0, "r", "s", Period), 9);
+            Assert.Equal(0.2, a.GetCoefficient(Period), 9);
+            Assert.Equal(0.8, b.GetCoefficient(Period), 9);
+        }
+
+        [Fact]
+        public void NodeInputSplitsItsOutputByNestedCesWithItsOwnPriceAndSigma()
+        {
+            NodeInput root = ParseNode("<nodeInput name='root'><prodDmdFnType>NestedCES</prodDmdFnType><Sigma1>0.5</Sigma1></nodeInput>");
+            NodeInput a = ParseNode("<nodeInput name='a'><prodDmdFnType>Leontief</prodDmdFnType></nodeInput>");
+            NodeInput b = ParseNode("<nodeInput name='b'><prodDmdFnType>Leontief</prodDmdFnType></nodeInput>");
+            root.NestedInputs.Add(b);
+            root.NestedInputs.Add(a);
+            root.CompleteInit("r", "s", "", "", null, null);
+            root.InitCalc("r", "s", false, false, null, Period);
+            a.SetCoefficient(0.5, Period);
+            a.SetPrice("r", 1, Period);
+            b.SetCoefficient(0.5, Period);
+            b.SetPrice("r", 4, Period);
+
+            // P = (0.5 * 1^0.5 + 0.5 * 4^0.5)^2 = 2.25
+            double price = FunctionManager.GetFunction("NestedCES").CalcLevelizedCost(new List<IInput> { a, b }, "r", "s", Period, 1, 0.5, null);
+            Assert.Equal(2.25, price, 9);
+            root.SetPrice("r", price, Period);
+
+            // demand = 0.5 * 10 * (2.25 / p)^0.5: the cheaper input takes twice the quantity.
+            Assert.Equal(11.25, root.CalcInputDemand("r", "s", Period, 10, 1, 1), 9);
+            Assert.Equal(7.5, a.GetPhysicalDemand(Period), 9);
+            Assert.Equal(3.75, b.GetPhysicalDemand(Period), 9);
+        }
+
+        [Fact]
+        public void NestedCesCalibrationGivesBackTheDemandsAtTheCalibratedPrice()
+        {
+            var a = WithDemand(30, 1);
+            var b = WithDemand(10, 2);
+            IFunction ces = FunctionManager.GetFunction("NestedCES");
+
+            // unit price 50 / 40 = 1.25; a = 0.75 * (1 / 1.25)^0.5 and 0.25 * (2 / 1.25)^0.5
+            Assert.Equal(1, ces.CalcCoefficient(new List<IInput> { WithDemand(40), a, b }, 0, "r", "s", Period, 0.5), 9);
+            Assert.Equal(0.670820393, a.GetCoefficient(Period), 8);
+            Assert.Equal(0.316227766, b.GetCoefficient(Period), 8);
+
+            var inputs = new List<IInput> { a, b };
+            double price = ces.CalcLevelizedCost(inputs, "r", "s", Period, 1, 0.5, null);
+            Assert.Equal(1.25, price, 9);
+            Assert.Equal(40, Demand("NestedCES", inputs, 40, sigma: 0.5, parentPrice: price), 9);
+            Assert.Equal(30, a.GetPhysicalDemand(Period), 9);
+        }
+
+        [Fact]
+        public void LogitSharesMoveWithRelativePrices()
+        {
+            var a = Leaf(1, 1);
+            var b = Leaf(1, 2);
+            var inputs = new List<IInput> { a, b };
+
+            // shares 1/1 : 1/2, that is 2/3 and 1/3; price 2/3 * 1 + 1/3 * 2
+            Assert.Equal(4.0 / 3, FunctionManager.GetFunction("Logit").CalcLevelizedCost(inputs, "r", "s", Period, 1, 1, null), 9);
+            Assert.Equal(30, Demand("Logit", inputs, 30, sigma: 1), 9);
+            Assert.Equal(20, a.GetPhysicalDemand(Period), 9);
+            Assert.Equal(10, b.GetPhysicalDemand(Period), 9);
+        }
+
+        [Fact]
+        public void LogitCalibrationWeighsSharesByPriceToTheSigma()
+        {
+            var a = WithDemand(20, 1);
+            var b = WithDemand(10, 2);
+
+            FunctionManager.GetFunction("Logit").CalcCoefficient(new List<IInput> { WithDemand(30), a, b }, 0, "r", "s", Period, 1);
+            Assert.Equal(2.0 / 3, a.GetCoefficient(Period), 9);
+            Assert.Equal(2.0 / 3, b.GetCoefficient(Period), 9);
+        }
+
+        [Fact]
+        public void XcamLeontiefLevelizedCostAndCalibration()
+        {
+            IFunction leontief = FunctionManager.GetFunction("minicam-leontief");
+            var inputs = new List<IInput> { Leaf(0.2, 10), Leaf(0.3, 20) };
+            Assert.Equal(4, leontief.CalcLevelizedCost(inputs, "r", "s", Period, 2, 0), 9);
+
+            var a = WithDemand(10);
+            var b = WithDemand(40);
+            Assert.Equal(1, leontief.CalcCoefficient(new List<IInput> { a, b }, 0, "r", "s", Period, parentInput: WithDemand(50)), 9);
+            Assert.Equal(0.2, a.GetCoefficient(Period), 9);
+            Assert.Equal(0.8, b.GetCoefficient(Period), 9);
+        }
+
+        [Fact]
+        public void PriceElasticityDemandFallsWithPrice()
+        {
+            var a = Leaf(0.5, 4, -0.5);
+            var b = Leaf(0.5, 1, -0.5);
+            var inputs = new List<IInput> { a, b };
+
+            // 0.5 * 100 * 4^-0.5 = 25 and 0.5 * 100 * 1 = 50
+            Assert.Equal(75, Demand("minicam-price-elasticity", inputs, 100), 9);
+            Assert.Equal(25, a.GetPhysicalDemand(Period), 9);
+            Assert.Equal(2.5, FunctionManager.GetFunction("minicam-price-elasticity").CalcCosts(inputs, "r", 1, Period), 9);
+
+            FunctionManager.GetFunction("minicam-price-elasticity").CalcCoefficient(new List<IInput> { WithDemand(100), a }, 0, "r", "s", Period);
+            Assert.Equal(0.5, a.GetCoefficient(Period), 9);
+        }
+
+        [Fact]
+        public void HouseholdDemandFollowsIncomeAndPriceElasticities()
+        {
+            var a = Leaf(2, 4, -0.5, 0.5);
+            var b = Leaf(1, 2, -1, 1);
+
+            // 2 * 100^0.5 * 4^-0.5 = 10 and 1 * 100 / 2 = 50
+            Assert.Equal(60, Demand("HouseholdDemandFn", new List<IInput> { a, b }, 100), 9);
+            Assert.Equal(10, a.GetPhysicalDemand(Period), 9);
+            Assert.Equal(0, FunctionManager.GetFunction("HouseholdDemandFn").CalcCosts(new List<IInput> { a, b }, "r", 1, Period));
+        }
+
+        [Fact]
+        public void GovernmentSpendsItsBudgetInFixedShares()
+        {
+            var a = Leaf(0.25, 5);
+            var b = Leaf(0.75, 3);
+
+            Assert.Equal(30, Demand("GovtDemandFn", new List<IInput> { a, b }, 100), 9);
+            Assert.Equal(5, a.GetPhysicalDemand(Period), 9);
+            Assert.Equal(25, b.GetPhysicalDemand(Period), 9);
+        }
+
+        [Fact]
+        public void InvestmentSpendsTheCapitalStockInFixedShares()
+        {
+            var a = Leaf(0.4, 2);
+            var b = Leaf(0.6, 3);
+
+            Assert.Equal(20, Demand("InvestDemandFn", new List<IInput> { a, b }, 999, capitalStock: 50), 9);
+            Assert.Equal(10, a.GetPhysicalDemand(Period), 9);
+            Assert.Equal(10, b.GetPhysicalDemand(Period), 9);
+        }
+
+        [Fact]
+        public void TradeDemandFollowsPriceNotDomesticOutput()
+        {
+            var a = Leaf(30, 4, -0.5);
+            var b = Leaf(10, 1, -0.5);
+
+            Assert.Equal(25, Demand("TradeDemandFn", new List<IInput> { a, b }, 1000), 9);
+            Assert.Equal(15, a.GetPhysicalDemand(Period), 9);
+        }
+
+        [Fact]
+        public void UtilityDemandIsSubsistencePlusShareOfTheIncomeLeft()
+        {
+            var a = Leaf(10, 1, 0, 0.6);
+            var b = Leaf(5, 2, 0, 0.4);
+
+            // 100 - (10 * 1 + 5 * 2) = 80 left: 10 + 0.6 * 80 / 1 and 5 + 0.4 * 80 / 2
+            Assert.Equal(79, Demand("UtilityDemandFunction", new List<IInput> { a, b }, 100), 9);
+            Assert.Equal(58, a.GetPhysicalDemand(Period), 9);
+            Assert.Equal(21, b.GetPhysicalDemand(Period), 9);
+        }
+    }
+}
