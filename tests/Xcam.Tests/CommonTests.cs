@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Xml;
 using Common;
 using Xcam.Containers;
+using Xcam.Emissions;
+using Xcam.Markets;
 using Xcam.Sectors;
 using Xcam.Utils;
 using Xunit;
@@ -144,6 +146,22 @@ namespace Xcam.Tests
             Assert.Equal(new double[] { 4, 4, 8, 8, 8 },
                 new double[] { exponents[0], exponents[1], exponents[2], exponents[3], exponents[4] });
             Assert.True(exponents[0].IsInited && exponents[4].IsInited);
+        }
+
+        [Fact]
+        public void MacControlScalesTheCarbonPriceByTheParsedConversion()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<mac-control name=\"mac\"><mac-reduction tax=\"0\">0</mac-reduction>"
+                + "<mac-reduction tax=\"10\">0.5</mac-reduction><mac-price-conversion>2</mac-price-conversion></mac-control>");
+            MACControl control = new MACControl();
+            control.ParseXml(doc.DocumentElement);
+            Marketplace marketplace = new Marketplace();
+            marketplace.CreateMarket("R1", "R1", "CO2", MarketType.Normal);
+            marketplace.SetPrice("CO2", "R1", 2.5, 4);
+
+            // 2.5 * 2 = 5 on the line from (0, 0) to (10, 0.5) gives 0.25.
+            Assert.Equal(0.25, control.GetEmissionsReduction("R1", 4, null, marketplace), 12);
         }
 
         [Fact]

@@ -23,13 +23,15 @@ namespace Xcam.Tests
         }
 
         /// <summary>
-        /// Root of 40 with a node "crops" (logit exponent 2) holding wheat and corn at 20 each,
-        /// both with the given carbon element; the node optionally has a node-carbon-calc.
+        /// Root of 40 with a node "crops" (logit exponent 2) holding wheat and corn at 20 each (a
+        /// history stock of 10 a unit), both with the given carbon element; the node optionally
+        /// has a node-carbon-calc.
         /// </summary>
         static LandAllocator Parse(string wheatCarbon, string cornCarbon, bool nodeCalc)
         {
             string leaf = "<LandLeaf name=\"{0}\"><landAllocation year=\"2005\">20</landAllocation>"
-                + "<land-use-history><allocation year=\"2005\">20</allocation></land-use-history>{1}</LandLeaf>";
+                + "<land-use-history><allocation year=\"2005\">20</allocation><above-ground-carbon-density>10</above-ground-carbon-density>"
+                + "</land-use-history>{1}</LandLeaf>";
             string xml = "<LandAllocatorRoot name=\"root\"><landAllocation year=\"2005\" fillout=\"1\">40</landAllocation>"
                 + "<soilTimeScale>10</soilTimeScale>"
                 + "<relative-cost-logit><logit-exponent year=\"2005\" fillout=\"1\">2</logit-exponent></relative-cost-logit>"

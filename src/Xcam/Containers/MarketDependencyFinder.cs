@@ -349,7 +349,7 @@ namespace Xcam.Containers
         /// <summary>
         /// Cuts one edge of the cycle between a dependency and its dependent, at a dependency that
         /// may be broken. A price edge is cut first, so the dependent reads the dependency's price
-        /// from its market; its market is reset to a price market with a trial demand market.
+        /// from its market; that market is reset to a price market with a trial demand market.
         /// </summary>
         private void BreakCycle(List<CalcVertex> cycle)
         {
@@ -393,7 +393,9 @@ namespace Xcam.Containers
             Logger.DependencyFinderLog.Log(Logger.Level.Notice, string.Format("Breaking cycle at {0}: {1} no longer precedes {2}.",
                 owner, edge.Item1, edge.Item2));
 
-            if (owner.LinkedMarket != -1 && _brokenItems.Add(owner))
+            // An item with one activity calculates no price of its own; its dependents read its
+            // market either way, so it gets no trial markets.
+            if (owner.LinkedMarket != -1 && owner.LastPriceVertex != owner.FirstDemandVertex && _brokenItems.Add(owner))
             {
                 int demandMarket = _marketplace.ResetToPriceMarket(owner.LinkedMarket);
                 if (demandMarket != -1)

@@ -233,9 +233,7 @@ namespace Xcam.Utils
     // comparer for ordering vertices based on their id
     struct VertexComparer : IComparer<CalcVertex> {
         public int Compare(CalcVertex left, CalcVertex right) {
-            // Subtraction can overflow when ids lie far apart in sign, which would invert the
-            // order.
-            return left.Id - right.Id;
+            return left.Id.CompareTo(right.Id);
         }
     }
 

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Xml;
+using System.Xml.Linq;
+using Common;
+using Xcam.Containers;
+using Xcam.Markets;
+using Xcam.Utils;
+using Xunit;
+
+namespace Xcam.Tests
+{
+    /// <summary>
+    /// The regional job: the example scenario is the base run, and the sub-region R1-north of
+    /// input/regional/r1-north.xml is run at its prices.
+    /// </summary>
+    [Collection("Global")]
+    public class RegionalTests
+    {
+        /// <summary>
+        /// Runs in a copy of the repository's sys and input folders, so the runs' log and output
+        /// files stay out of the tree.
+        /// </summary>
+        private static string CopyExample([CallerFilePath] string testFile = "")
+        {
+            string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testFile), "..", ".."));
+            string dir = Path.Combine(Path.GetTempPath(), "xcam-regional-" + Guid.NewGuid().ToString("N"));
+            foreach (string file in Directory.GetFiles(Path.Combine(root, "sys"), "*", SearchOption.AllDirectories)
+                .Concat(Directory.GetFiles(Path.Combine(root, "input"), "*", SearchOption.AllDirectories)))
+            {
+                string target = Path.Combine(dir, Path.GetRelativePath(root, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            Directory.CreateDirectory(Path.Combine(dir, "log"));
+            string cfgTMP = Path.Combine(dir, "sys", "configuration.xml"); if (!File.ReadAllText(cfgTMP).Contains("regional-data")) File.WriteAllText(cfgTMP, File.ReadAllText(cfgTMP).Replace("<Files>", "<Files><Value name=\"regional-data\">input/regional/regional-data.xml</Value>")); // TEMP-H8
+            return dir;
+        }
+
+        private static double Value(XElement db, string good, string region, int year, string item)
+        {
+            XElement market = db.Descendants("market").Single(m => (string)m.Element("MarketGoodOrFuel") == good
+                && (string)m.Element("MarketRegion") == region && (int)m.Attribute("year") == year);
+            return (double)market.Element(item);
+        }
+
+        [Fact]
+        public void RegionRunsAtTheBaseRunPricesWithItsOwnSupplyAndDemand()
+        {
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(CopyExample());
+            try
+            {
+                Configuration.FileName = null;
+                Configuration.Instance.Reload();
+                SingleScenarioRunner runner = new SingleScenarioRunner();
+                runner.SetupScenarios("base", null);
+                runner.RunScenarios(-1, null);
+
+                // The caller's part: one MarketInfo per market of the base run.
+                Dictionary<(string, string), MarketInfo> marketInfoMap = new Dictionary<(string, string), MarketInfo>();
+                foreach (MarketContainer container in runner.Scenario.World.Marketplace.Markets)
+                {
+                    MarketInfo info = new MarketInfo { Good = container.GoodName, Region = container.RegionName, Prices = new PeriodVector<double>() };
+                    info.Regions.AddRange(container.ContainedRegions);
+                    info.IsGlobal = container.RegionName == "global";
+                    info.IsTraded = !info.IsGlobal && container.ContainedRegions.Count > 1;
+                    info.IsTrialSupply = container[0].Type == MarketType.TrialValue;
+                    for (int per = 0; per < Modeltime.Instance.MaxPeriod; ++per)
+                    {
+                        info.Prices[per] = container.GetMarket(per).Price;
+                    }
+                    marketInfoMap[(info.Region, info.Good)] = info;
+                }
+
+                XmlDocument gtdb = new XmlDocument();
+                gtdb.Load("input/regional/gtdb.xml");
+                RegionalScenario regional = new RegionalScenario("R1-north", marketInfoMap, XElement.Load("input/regional/gtdb.xml"),
+                    gtdb.DocumentElement, null, new List<string> { "input/regional/r1-north.xml" });
+                regional.Run();
+
+                // Oil keeps the base run's prices (1, 2, 2) although R1-north reads in none; fuel
+                // costs the oil it uses, and its demand of 4 in 2005 falls with price elasticity
+                // -1 to 4 / 2 = 2, which the unlimited oil supply meets.
+                XElement db = regional.Database.Root;
+                File.WriteAllText("/tmp/h8-regional-db.xml", db.ToString()); // TEMP-H8
+                foreach (var kv in marketInfoMap) Console.Error.WriteLine("TEMP-H8 " + kv.Key + " " + string.Join(",", Enumerable.Range(0, 3).Select(i => kv.Value.Prices[i])) + " " + string.Join(",", Enumerable.Range(0, 3).Select(i => runner.Scenario.World.Marketplace.GetDemand(kv.Key.Item2, kv.Key.Item1, i))) + " solv " + runner.Scenario.World.Marketplace.GetMarket(kv.Key.Item2, kv.Key.Item1, 0).IsSolvable);
+                int[] years = { 2005, 2010, 2015 };
+                double[] demands = { 4, 2, 2 };
+                for (int per = 0; per < years.Length; ++per)
+                {
+                    Assert.Equal(marketInfoMap[("R1", "oil")].Prices[per], Value(db, "oil", "R1-north", years[per], "price"));
+                    Assert.Equal(per == 0 ? 1 : 2, Value(db, "oil", "R1-north", years[per], "price"), 6);
+                    Assert.Equal(Value(db, "oil", "R1-north", years[per], "price"), Value(db, "fuel", "R1-north", years[per], "price"), 6);
+                    Assert.Equal(demands[per], Value(db, "fuel", "R1-north", years[per], "demand"), 6);
+                    Assert.Equal(demands[per], Value(db, "oil", "R1-north", years[per], "supply"), 6);
+                }
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+                Configuration.FileName = null;
+            }
+        }
+    }
+}
