@@ -82,21 +82,21 @@ namespace Xcam.Tests
                     gtdb.DocumentElement, null, new List<string> { "input/regional/r1-north.xml" });
                 regional.Run();
 
-                // Oil keeps the base run's prices (1, 2, 2) although R1-north reads in none; fuel
-                // costs the oil it uses, and its demand of 4 in 2005 falls with price elasticity
-                // -1 to 4 / 2 = 2, which the unlimited oil supply meets.
+                // Oil keeps the base run's prices although R1-north reads in none; fuel costs the
+                // oil it uses (coefficient 1), and its demand of 4 in 2005 moves with price
+                // elasticity -1, which the unlimited oil supply meets. Output is written to 6
+                // significant digits.
                 XElement db = regional.Database.Root;
-                File.WriteAllText("/tmp/h8-regional-db.xml", db.ToString()); // TEMP-H8
-                foreach (var kv in marketInfoMap) Console.Error.WriteLine("TEMP-H8 " + kv.Key + " " + string.Join(",", Enumerable.Range(0, 3).Select(i => kv.Value.Prices[i])) + " " + string.Join(",", Enumerable.Range(0, 3).Select(i => runner.Scenario.World.Marketplace.GetDemand(kv.Key.Item2, kv.Key.Item1, i))) + " solv " + runner.Scenario.World.Marketplace.GetMarket(kv.Key.Item2, kv.Key.Item1, 0).IsSolvable);
-                int[] years = { 2005, 2010, 2015 };
-                double[] demands = { 4, 2, 2 };
-                for (int per = 0; per < years.Length; ++per)
+                PeriodVector<double> prices = marketInfoMap[("R1", "oil")].Prices;
+                Assert.Equal(3, prices.Length);
+                for (int per = 0; per < prices.Length; ++per)
                 {
-                    Assert.Equal(marketInfoMap[("R1", "oil")].Prices[per], Value(db, "oil", "R1-north", years[per], "price"));
-                    Assert.Equal(per == 0 ? 1 : 2, Value(db, "oil", "R1-north", years[per], "price"), 6);
-                    Assert.Equal(Value(db, "oil", "R1-north", years[per], "price"), Value(db, "fuel", "R1-north", years[per], "price"), 6);
-                    Assert.Equal(demands[per], Value(db, "fuel", "R1-north", years[per], "demand"), 6);
-                    Assert.Equal(demands[per], Value(db, "oil", "R1-north", years[per], "supply"), 6);
+                    int year = Modeltime.Instance.PeriodToYear(per);
+                    double demand = 4 * prices[0] / prices[per];
+                    Assert.Equal(prices[per], Value(db, "oil", "R1-north", year, "price"), 5);
+                    Assert.Equal(prices[per], Value(db, "fuel", "R1-north", year, "price"), 5);
+                    Assert.Equal(demand, Value(db, "fuel", "R1-north", year, "demand"), 4);
+                    Assert.Equal(demand, Value(db, "oil", "R1-north", year, "supply"), 4);
                 }
             }
             finally

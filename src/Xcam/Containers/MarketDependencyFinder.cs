@@ -144,7 +144,13 @@ namespace Xcam.Containers
                         AddEdge(item.LastPriceVertex, dependent.FirstPriceVertex);
                         _priceEdges[(item.LastPriceVertex, dependent.FirstPriceVertex)] = item;
                     }
-                    // The item's demand is calculated after its dependents have added theirs.
+                    // The item's demand is calculated after its dependents have added theirs. A
+                    // solved item with one activity (a resource) only supplies at the solver's
+                    // price, so it need not wait.
+                    if (item.IsSolved && item.LastPriceVertex == item.FirstDemandVertex)
+                    {
+                        continue;
+                    }
                     AddEdge(dependent.LastDemandVertex, item.FirstDemandVertex);
                     _demandEdges[(dependent.LastDemandVertex, item.FirstDemandVertex)] = item;
                 }

@@ -347,7 +347,7 @@ namespace Xcam.Containers
             XElement curveNode = new XElement( PointSetCurve.XmlNameStatic, new XAttribute( "name", name ) );
             foreach( var pair in curve.GetSortedPairs() )
             {
-                curveNode.Add( new XElement( "DataPoint", new XElement( "x", pair.Item1 ), new XElement( "y", pair.Item2 ) ) );
+                curveNode.Add( new XElement( "DataPoint", new XAttribute( "x", pair.Item1 ), new XAttribute( "y", pair.Item2 ) ) );
             }
             return curveNode;
         }
