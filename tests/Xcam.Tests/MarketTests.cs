@@ -95,7 +95,7 @@ namespace Xcam.Tests
 
         /// <summary>
         /// The solver sets the solved oil price, so fuel's price does not wait for the oil
-        /// activity, while oil's supply follows fuel's demand. Solving oil recalculates oil and
+        /// activity, and oil only supplies at that price, so it need not wait for fuel's demand. Solving oil recalculates oil and
         /// fuel, not gas.
         /// </summary>
         [Fact]
@@ -115,9 +115,9 @@ namespace Xcam.Tests
 
             finder.CreateOrdering();
 
-            Assert.Equal(new[] { "fuel Price", "fuel Demand", "oil", "gas Price", "gas Demand" },
+            Assert.Equal(new[] { "oil", "fuel Price", "fuel Demand", "gas Price", "gas Demand" },
                 Names(finder.GetOrdering(marketplace, -1)));
-            Assert.Equal(new[] { "fuel Price", "fuel Demand", "oil" }, Names(finder.GetOrdering(marketplace, 0)));
+            Assert.Equal(new[] { "oil", "fuel Price", "fuel Demand" }, Names(finder.GetOrdering(marketplace, 0)));
             Assert.Equal(new[] { "gas Price", "gas Demand" }, Names(finder.GetOrdering(marketplace, 2)));
         }
 

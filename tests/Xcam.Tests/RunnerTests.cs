@@ -21,8 +21,6 @@ namespace Xcam.Tests
         private const string ScenarioXml = @"<scenario>
   <modeltime><start-year time-step=""5"">2005</start-year><end-year>2015</end-year>
     <final-calibration-year>2005</final-calibration-year></modeltime>
-  <solution-info-param-parser/>
-  <BisectionNRSolver name=""default"" year=""2005"" fillout=""1""/>
   <world><region name=""R1"">
     <demographics>
       <populationMiniCAM year=""2005""><totalPop>1000</totalPop></populationMiniCAM>
@@ -46,6 +44,8 @@ namespace Xcam.Tests
       <income-elasticity year=""2010"" fillout=""1"">0</income-elasticity></energy-final-demand>
     <PrimaryFuelCO2Coef name=""oil"">20</PrimaryFuelCO2Coef>
   </region></world>
+  <solution-info-param-parser/>
+  <BisectionNRSolver name=""default"" year=""2005"" fillout=""1""/>
 </scenario>";
 
         private readonly string _dir;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using System.Xml.XPath;
+using Xcam.Utils;
 using Xunit;
 
 namespace Xcam.Tests
@@ -19,6 +20,8 @@ namespace Xcam.Tests
         public static int Start(string configuration)
         {
             Directory.SetCurrentDirectory(Root);
+            Configuration.FileName = configuration;
+            Configuration.Instance.Reload();
             return Program.Main(new[] { configuration });
         }
 

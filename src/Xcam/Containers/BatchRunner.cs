@@ -209,9 +209,10 @@ namespace Xcam.Containers
                 return false;
             }
 
-            // A stop-period of -1 is the value used when the setting is absent.
+            // A stop-period of -1 is the value used when the setting is absent. Each setup builds
+            // a new world, so the run uses that world's marketplace.
             int periodToStopAt = Configuration.Instance.GetInt("stop-period", -1);
-            bool ret = _internalRunner.RunScenarios(periodToStopAt, marketplace);
+            bool ret = _internalRunner.RunScenarios(periodToStopAt, _internalRunner.Scenario.World.Marketplace);
             // Output is printed even for runs that did not solve.
             _internalRunner.PrintOutput();
 
