@@ -7,7 +7,10 @@ using System.Xml;
 using System.Xml.Linq;
 using Common;
 using Xcam.Containers;
+using Xcam.Functions;
 using Xcam.Markets;
+using Xcam.Sectors;
+using Xcam.Technologies;
 using Xcam.Utils;
 using Xunit;
 
@@ -47,6 +50,14 @@ namespace Xcam.Tests
             return (double)market.Element(item);
         }
 
+        private static RegionalScenario CreateRegional(Dictionary<(string, string), MarketInfo> marketInfoMap, string component)
+        {
+            XmlDocument gtdb = new XmlDocument();
+            gtdb.Load("input/regional/gtdb.xml");
+            return new RegionalScenario("R1-north", marketInfoMap, XElement.Load("input/regional/gtdb.xml"), gtdb.DocumentElement,
+                null, new List<string> { component });
+        }
+
         [Fact]
         public void RegionRunsAtTheBaseRunPricesWithItsOwnSupplyAndDemand()
         {
@@ -76,10 +87,7 @@ namespace Xcam.Tests
                     marketInfoMap[(info.Region, info.Good)] = info;
                 }
 
-                XmlDocument gtdb = new XmlDocument();
-                gtdb.Load("input/regional/gtdb.xml");
-                RegionalScenario regional = new RegionalScenario("R1-north", marketInfoMap, XElement.Load("input/regional/gtdb.xml"),
-                    gtdb.DocumentElement, null, new List<string> { "input/regional/r1-north.xml" });
+                RegionalScenario regional = CreateRegional(marketInfoMap, "input/regional/r1-north.xml");
                 regional.Run();
 
                 // Oil keeps the base run's prices although R1-north reads in none; fuel costs the
@@ -98,6 +106,43 @@ namespace Xcam.Tests
                     Assert.Equal(demand, Value(db, "fuel", "R1-north", year, "demand"), 4);
                     Assert.Equal(demand, Value(db, "oil", "R1-north", year, "supply"), 4);
                 }
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+                Configuration.FileName = null;
+            }
+        }
+
+        /// <summary>
+        /// The ratios of input/regional/regional-data.xml replace the read-in coefficients of 1
+        /// from the 2010 period on; the 2005 vintage keeps them.
+        /// </summary>
+        [Fact]
+        public void LoadDurationCurveSplitsElectricityFromTheSecondPeriodOn()
+        {
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(CopyExample());
+            try
+            {
+                Configuration.FileName = null;
+                Configuration.Instance.Reload();
+                RegionalScenario regional = CreateRegional(new Dictionary<(string, string), MarketInfo>(), "input/regional/r1-north-electricity.xml");
+                RegionXcam region = regional.World.Regions[0] as RegionXcam;
+                regional.UpdateForLDC(region);
+
+                double Coef(string sector, string input, int per) => ((((region.GetSector(sector) as SupplySector).GetSubsector(sector)
+                    .GetTechnology(sector) as TechnologyContainer).GetNewVintageTechnology(per) as Technology).GetInputByName(input) as EnergyInput).Coefficient;
+                Assert.Equal(0.2, Coef("electricity", "peak electricity", 1));
+                Assert.Equal(0.3, Coef("electricity", "subpeak electricity", 2));
+                Assert.Equal(0.5, Coef("electricity", "offpeak electricity", 1));
+                Assert.Equal(0.25, Coef("peak electricity", "peak generation", 1));
+                Assert.Equal(0.75, Coef("peak electricity", "intermediate generation", 1) + Coef("peak electricity", "base generation", 1) + 0.0, 10);
+                Assert.Equal(0.5, Coef("peak electricity", "base generation", 1));
+                Assert.Equal(0.4, Coef("subpeak electricity", "intermediate generation", 1));
+                Assert.Equal(0.6, Coef("subpeak electricity", "base generation", 1));
+                Assert.Equal(1, Coef("offpeak electricity", "base generation", 1));
+                Assert.Equal(1, Coef("electricity", "peak electricity", 0));
             }
             finally
             {

@@ -189,6 +189,7 @@ namespace Xcam.Solutions
 
         internal void StoreValues()
         {
+            _linkedMarket.StoreInfo();
         }
         internal void RestoreValues()
         {
