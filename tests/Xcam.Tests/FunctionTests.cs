@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Xml;
+using Xcam.Consumers;
 using Xcam.Functions;
+using Xcam.Utils;
 using Xunit;
 
 namespace Xcam.Tests
@@ -228,6 +230,29 @@ namespace Xcam.Tests
 
             Assert.Equal(25, Demand("TradeDemandFn", new List<IInput> { a, b }, 1000), 9);
             Assert.Equal(15, a.GetPhysicalDemand(Period), 9);
+        }
+
+        [Fact]
+        public void ConsumerCloneCopiesItsNestedInputsAndVectors()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<modeltime><start-year time-step='5'>2005</start-year><end-year>2015</end-year></modeltime>");
+            Modeltime.CreateFromXml(doc.DocumentElement);
+            doc.LoadXml("<gcam-consumer name='resid'><subregional-income-share year='2005'>1</subregional-income-share>"
+                        + "<nodeInput name='root'><building-node-input name='b'><base-building-size year='2005'>100</base-building-size>"
+                        + "<building-service-input name='fuel'><base-service year='2005'>5</base-service></building-service-input>"
+                        + "</building-node-input></nodeInput></gcam-consumer>");
+            var consumer = new XcamConsumer();
+            consumer.ParseXml(doc.DocumentElement);
+
+            var clone = consumer.Clone() as XcamConsumer;
+            clone.BuildingNodeInput.BuildingSizes[0] = 50;
+            clone.GetBuildingServiceInput("fuel").PhysicalDemands[0] = 1;
+            clone.SubregionalIncomeShare[0] = 0.5;
+
+            Assert.Equal(100, (double)consumer.BuildingNodeInput.BuildingSizes[0]);
+            Assert.Equal(5, consumer.GetBuildingServiceInput("fuel").GetPhysicalDemand(0));
+            Assert.Equal(1, (double)consumer.SubregionalIncomeShare[0]);
         }
 
         [Fact]

@@ -63,6 +63,7 @@ namespace Xcam.Tests
         public void Dispose()
         {
             Logger.CloseAndClearLogs();
+            Configuration.FileName = null;
             Directory.SetCurrentDirectory(_oldDir);
             Directory.Delete(_dir, true);
         }

@@ -143,8 +143,25 @@ namespace Xcam.Functions
             SectorUtil.FillMissingPeriodVectorInterpolated(_floorToSurfaceRatio);
         }
 
+        /// <summary>
+        /// The children are cloned and the per-period vectors copied, so the clone and the
+        /// original do not change each other. The satiation function is shared.
+        /// </summary>
         public virtual IInput Clone() {
-            throw new NotImplementedException();
+            var clone = MemberwiseClone() as BuildingNodeInput;
+            clone._nestedInputs = new List<INestedInput>();
+            foreach (INestedInput curr in _nestedInputs) {
+                clone._nestedInputs.Add(curr.Clone() as INestedInput);
+            }
+            clone._childInputsCache = new List<IInput>();
+            clone._buildingSizes = _buildingSizes.Clone();
+            clone._priceExponents = _priceExponents.Clone();
+            clone._shellConductance = _shellConductance.Clone();
+            clone._floorToSurfaceRatio = _floorToSurfaceRatio.Clone();
+            clone._internalGainsTrialSupply = _internalGainsTrialSupply.Clone();
+            clone._prices = _prices.Clone();
+            clone._internalGainsPerSquareMeter = _internalGainsPerSquareMeter.Clone();
+            return clone;
         }
 
         /// <summary>

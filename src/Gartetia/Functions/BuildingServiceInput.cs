@@ -61,8 +61,15 @@ namespace Xcam.Functions
             marketplace.DependencyFinder.AddDependency(techName, regionName, _name, regionName, true);
         }
 
+        /// <summary>
+        /// The per-period vectors are copied so the clone and the original do not change each
+        /// other. The satiation function is shared.
+        /// </summary>
         public virtual IInput Clone() {
-            throw new NotImplementedException();
+            var clone = MemberwiseClone() as BuildingServiceInput;
+            clone._serviceDemand = _serviceDemand.Clone();
+            clone._serviceDensity = _serviceDensity.Clone();
+            return clone;
         }
 
         public virtual void InitCalc(string regionName, string sectorName, bool isNewInvestmentPeriod, bool isTrade, Info techInfo, int period) {

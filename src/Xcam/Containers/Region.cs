@@ -249,9 +249,12 @@ namespace Xcam.Containers
             GroupedEmissionsSummer visitor = new GroupedEmissionsSummer();
             EmissionsSummer summer = new EmissionsSummer(ghgName);
             visitor.AddEmissionsSummer(summer);
-            // Period -1 is passed to the visitor, so the summer collects every period at once. The
-            // loop below then reads one point per model period.
-            Accept(visitor, -1);
+            // Each period is visited in turn, so the summer collects every period. The loop below
+            // then reads one point per model period.
+            for (int per = 0; per < modeltime.MaxPeriod; per++)
+            {
+                Accept(visitor, per);
+            }
             
             for (int per = 0; per < modeltime.MaxPeriod; per++)
             {

@@ -68,6 +68,14 @@ namespace Xcam.Functions
             SectorUtil.FillMissingPeriodVectorInterpolated(_degreeDays);
         }
 
+        public override IInput Clone()
+        {
+            var clone = base.Clone() as ThermalBuildingServiceInput;
+            clone._degreeDays = _degreeDays.Clone();
+            clone._thermalLoads = _thermalLoads.Clone();
+            return clone;
+        }
+
         /// <summary>
         /// One coefficient serves every period. The period argument is ignored.
         /// </summary>
