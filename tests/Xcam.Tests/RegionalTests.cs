@@ -29,7 +29,7 @@ namespace Xcam.Tests
         {
             _oldDir = Directory.GetCurrentDirectory();
             Directory.SetCurrentDirectory(Repo.Root);
-            Configuration.FileName = "/tmp/h8-configuration.xml"; // TEMP-H8
+            Configuration.FileName = "sys/configuration.xml";
             Configuration.Instance.Reload();
         }
 

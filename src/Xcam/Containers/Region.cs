@@ -189,14 +189,16 @@ namespace Xcam.Containers
             return true;
         }
 
-        internal void CreateEnergyBalanceTable(int period)
+        internal EnergyBalanceTable CreateEnergyBalanceTable(int period)
         {
             // The table is stored per period, replacing any earlier table for the same period, and
-            // is filled by visiting this region.
+            // is filled by visiting this region. Finish writes it to cal.log; the caller may save
+            // it with SaveToCSV.
             EnergyBalanceTable balanceTable = new EnergyBalanceTable(_name, Logger.CalLog, true, true);
             _balanceTables[period] = balanceTable;
             Accept(balanceTable, period);
             balanceTable.Finish();
+            return balanceTable;
         }
 
         /// <summary>
@@ -239,6 +241,7 @@ namespace Xcam.Containers
                 _graphPrinters[period] = new GraphPrinter(_name, fileName, condensed);
                 // The whole scenario is visited, not just this region.
                 _world.Scenario.Accept(_graphPrinters[period], period);
+                _graphPrinters[period].Finish();
             }
         }
 

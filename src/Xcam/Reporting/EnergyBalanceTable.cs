@@ -45,6 +45,10 @@ namespace Xcam.Reporting {
 
             for (int colIdx = 0; colIdx < cols.Count; colIdx++) {
                 var colStr = cols[colIdx];
+                // The Total row's own running total already sums the other columns.
+                if (colStr == "Total") {
+                    continue;
+                }
                 double val = 0, val2 = 0;
                 foreach (var row in rows) {
                     if (row.StartsWith(" ")) {
@@ -57,6 +61,11 @@ namespace Xcam.Reporting {
                 _table2.AddToType("Total", colStr, val2);
             }
 
+            if (_logger != null) {
+                StringWriter sw = new StringWriter();
+                Write(sw);
+                _logger.Log(Logger.Level.None, _regionName + sw.ToString().TrimEnd());
+            }
         }
 
  
@@ -196,11 +205,15 @@ namespace Xcam.Reporting {
         /// is not used.
         /// </summary>
         internal void SaveToCSV(string path, bool collapseEmptyColumns) {
+            using (StreamWriter sw = new StreamWriter(path)) {
+                Write(sw);
+            }
+        }
+
+        private void Write(TextWriter sw) {
             var rows = _table.GetRowLabels();
             var cols = _table.GetColLabels();
-       
-            using (StreamWriter sw = new StreamWriter(path)) {
-
+            {
                 string line = " ,";
                 foreach (string col in cols) {
                     line += col + ",";
