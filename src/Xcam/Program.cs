@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Xcam.Containers;
@@ -18,6 +19,8 @@ namespace Xcam
                 Configuration.FileName = args[0];
             }
             Logger.EnableFileLog = true;
+            Logger.LoggerCallback = Console.WriteLine;
+            Logger.EnableCallback = true;
 
             IScenarioRunner runner = ScenarioRunnerFactory.CreateDefault(new List<string>());
             string name = Path.GetFileNameWithoutExtension(string.IsNullOrEmpty(Configuration.FileName) ? "sys/configuration.xml" : Configuration.FileName);

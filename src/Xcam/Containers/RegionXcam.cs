@@ -5,7 +5,9 @@ using System.Xml;
 using Xcam.Consumers;
 using Xcam.Markets;
 using Xcam.Resources;
+using Xcam.Functions;
 using Xcam.Sectors;
+using Xcam.Technologies;
 using Xcam.Utils;
 using Xcam.Reporting;
 using System.Linq;
@@ -276,6 +278,15 @@ namespace Xcam.Containers
             {
                 _landAllocator.InitCalc(_name, period);
             }
+
+            // Sector nodes exist before Supply, which stores a sector's fixed output in its node.
+            if (XcamConfig.Instance.GetBool("generate-demand-graph", false))
+            {
+                foreach (SupplySector sector in _sectors)
+                {
+                    DemandGraph.GetGraph(_name, period).Update(sector.Name, "", "", sector.Name, 0, 1, 1, 1);
+                }
+            }
         }
 
         internal override void PostCalc(int period)
@@ -290,6 +301,50 @@ namespace Xcam.Containers
             if (_landAllocator != null)
             {
                 _landAllocator.PostCalc(_name, period);
+            }
+
+            if (XcamConfig.Instance.GetBool("generate-demand-graph", false))
+            {
+                UpdateDemandGraph(period);
+            }
+        }
+
+        /// <summary>
+        /// Links each sector to the energy inputs of its new vintages, sets the sector demands to
+        /// their outputs and logs the traversal down from every sector no other sector demands.
+        /// Sectors that take a resource are the primary energy sectors.
+        /// </summary>
+        private void UpdateDemandGraph(int period)
+        {
+            DemandGraph graph = DemandGraph.GetGraph(_name, period);
+            List<Sector> primarySectors = new List<Sector>();
+            foreach (SupplySector sector in _sectors)
+            {
+                foreach (Subsector subsec in sector.Subsectors)
+                {
+                    foreach (var techContainer in subsec.TechContainers)
+                    {
+                        Technology tech = techContainer.GetNewVintageTechnology(period) as Technology;
+                        foreach (IInput input in tech.Inputs.Where(input => input is EnergyInput))
+                        {
+                            graph.Update(sector.Name, subsec.Name, tech.Name, input.Name, input.GetPhysicalDemand(period),
+                                         subsec.Shares[period], tech.ShareInSubsector, input.GetCoefficient(period));
+                            if (GetResource(input.Name) != null && !primarySectors.Contains(sector))
+                            {
+                                primarySectors.Add(sector);
+                            }
+                        }
+                    }
+                }
+            }
+            DemandGraph.PrimaryEnergySectors = primarySectors;
+            foreach (SupplySector sector in _sectors)
+            {
+                graph.Update(sector.Name, "", "", sector.Name, sector.GetOutput(period), 1, 1, 1);
+            }
+            foreach (SupplySector sector in _sectors.Where(sector => graph.GetNode(sector.Name).InEdges.Count == 0))
+            {
+                graph.TraverseDown(sector.Name, true);
             }
         }
 

@@ -99,6 +99,11 @@ namespace Xcam.Containers
 
         internal virtual void InitCalc( int period )
         {
+            // A run builds its demand graphs anew.
+            if( period == 0 )
+            {
+                DemandGraph.Clear();
+            }
             // initialize each region
             foreach( Region currRegion in _regions )
             {

@@ -65,8 +65,8 @@ namespace Xcam.Reporting {
        
                 if (_file != null) {
                     string regLabel = Util.MakeStringGraphvizCompatible(region.Name);
-                    // The doubled brace prints a literal "{" through String.Format; this class
-                    // never writes the closing brace.
+                    // The doubled brace prints a literal "{" through String.Format; the closing
+                    // brace is written at the end of the region.
                     string line = String.Format("digraph {0} {{", regLabel);
                     _file.WriteLine(line);
                     _file.WriteLine("rankdir = \"LR\"");
@@ -84,6 +84,13 @@ namespace Xcam.Reporting {
         }
 
         public override void EndVisitRegionMiniCAM(RegionXcam region, int period) {
+            if (_correctRegion && _file != null) {
+                _file.WriteLine("}");
+            }
+        }
+
+        public override void Finish() {
+            _file?.Close();
         }
 
         private bool SectorExists(string name) {
@@ -132,8 +139,8 @@ namespace Xcam.Reporting {
             }
        
             // Keeps one edge per input-to-sector pair even when several subsectors or technologies
-            // use that input.
-            HashSet<string> energyInputs = new HashSet<string>();
+            // use that input; the edge carries their summed demand.
+            Dictionary<string, double> energyInputs = new Dictionary<string, double>();
             foreach (Subsector subsec in sector.Subsectors) {
                 foreach (ITechnologyContainer tc in subsec.TechContainers) {
                     // Only the new vintage for this period is looked at, so inputs used only by
@@ -147,14 +154,16 @@ namespace Xcam.Reporting {
                         if (input is EnergyInput) {
                             string inName = Util.MakeStringGraphvizCompatible(input.Name);
                             string line = String.Format("\t{0} -> {1}", inName, _currSectorName);
-                            if (!energyInputs.Contains(line)) {
-                                if (_file != null) {
-                                    _file.WriteLine(line);
-                                }
-                                energyInputs.Add(line);
-                            }
+                            energyInputs.TryGetValue(line, out double flow);
+                            energyInputs[line] = flow + input.GetPhysicalDemand(period);
                         }
                     }
+                }
+            }
+            // A graph that is not condensed labels each edge with its flow in this period.
+            foreach (var edge in energyInputs) {
+                if (_file != null) {
+                    _file.WriteLine(_condensed ? edge.Key : String.Format("{0} [label=\"{1:G4}\"]", edge.Key, edge.Value));
                 }
             }
         }
