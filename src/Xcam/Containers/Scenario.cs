@@ -28,6 +28,8 @@ namespace Xcam.Containers
         private List<int> _unsolvedPeriods = new List<int>();
         private bool[] _isValidPeriod;
         private XmlTextWriter _debugWriter;
+        private List<string> _components;
+        private List<GhgPolicy> _taxes = new List<GhgPolicy>();
 
         public Scenario(string name) : base(name)
         {
@@ -35,6 +37,7 @@ namespace Xcam.Containers
 
         public void Load(Configuration config, List<string> components)
         {
+            _components = components;
             var doc = new XmlDocument();
             string xmlFileName = config.GetFile("xmlInputFileName", "");
             // The main input file is optional. Components are parsed after it: configured
@@ -77,6 +80,7 @@ namespace Xcam.Containers
 
         internal void SetTax(GhgPolicy tax)
         {
+            _taxes.Add(tax);
             _world.SetTax(tax);
         }
 
@@ -145,6 +149,11 @@ namespace Xcam.Containers
             }
 
             _world.PostCalc(period);
+            // The debug reference holds the world as each period leaves it.
+            if (_debugWriter != null)
+            {
+                _world.Accept(new DBOutputter(_debugWriter, _world.Marketplace), period);
+            }
             _isValidPeriod[period] = true;
             LogPeriodEnding(period);
             RaisePeriodEvent(new PeriodEventArgs(period, true, 0));
@@ -258,10 +267,11 @@ namespace Xcam.Containers
         // Typically used to make temporary changes to a scenario while exploring policy implications.
         public Scenario Clone()
         {
-            // MemberwiseClone shares the solvers, pause event, unsolved list and debug writer with
-            // the original. Only the world is copied.
-            Scenario clone = this.MemberwiseClone() as Scenario;
-            clone._world = _world.Clone();
+            // A memberwise copy would share the markets, the calc ordering and the solvers with
+            // the original, so the copy is loaded anew from the same input and gets the same taxes.
+            Scenario clone = new Scenario(Name);
+            clone.Load(Configuration.Instance, _components);
+            _taxes.ForEach(clone.SetTax);
             return clone;
         }
     }

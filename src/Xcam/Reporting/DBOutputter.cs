@@ -70,6 +70,15 @@ namespace Xcam.Reporting
 	        _writer.Formatting = Formatting.Indented;
 	    }
 
+	    /// <summary>
+	    /// Writes into an open writer, which Finish flushes but does not close.
+	    /// </summary>
+	    public DBOutputter( XmlTextWriter writer, Marketplace marketplace )
+	    {
+	        _writer = writer;
+	        _marketplace = marketplace;
+	    }
+
 	    public XmlTextWriter XmlWriter { get { return _writer; } }
 
 	    public override void Finish()

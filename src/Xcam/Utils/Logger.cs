@@ -336,6 +336,9 @@ namespace Xcam.Utils
                     _scratch.Close();
                 }
 
+                _calError?.Close();
+                _demandGraph?.Close();
+
                 _default = null;
                 _cal = null;
                 _solver = null;
@@ -345,6 +348,8 @@ namespace Xcam.Utils
                 _depFinder = null;
                 _targetFinder = null;
                 _scratch = null;
+                _calError = null;
+                _demandGraph = null;
             }
         }
     }
