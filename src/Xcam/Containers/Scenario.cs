@@ -87,6 +87,9 @@ namespace Xcam.Containers
         // period == -1 means calculate all periods
         internal int Run(int period = -1)
         {
+            // A cancel or resume left from an earlier run does not carry into this one.
+            _cancel = false;
+            _pauseEvent.Reset();
             // The debug reference writer is opened only when not in multi-run mode. It is closed
             // in the finally block even if a period throws.
             if (!Configuration.Instance.GetBool("multi-run", false))
@@ -152,7 +155,7 @@ namespace Xcam.Containers
             // The debug reference holds the world as each period leaves it.
             if (_debugWriter != null)
             {
-                _world.Accept(new DBOutputter(_debugWriter, _world.Marketplace), period);
+                _world.Accept(new DBOutputter(null, _world.Marketplace) { XmlWriter = _debugWriter }, period);
             }
             _isValidPeriod[period] = true;
             LogPeriodEnding(period);

@@ -71,15 +71,10 @@ namespace Xcam.Reporting
 	    }
 
 	    /// <summary>
-	    /// Writes into an open writer, which Finish flushes but does not close.
+	    /// Set on an outputter made without a file name, it writes into an open writer that Finish
+	    /// flushes but does not close.
 	    /// </summary>
-	    public DBOutputter( XmlTextWriter writer, Marketplace marketplace )
-	    {
-	        _writer = writer;
-	        _marketplace = marketplace;
-	    }
-
-	    public XmlTextWriter XmlWriter { get { return _writer; } }
+	    public XmlTextWriter XmlWriter { get { return _writer; } set { _writer = value; } }
 
 	    public override void Finish()
 	    {
