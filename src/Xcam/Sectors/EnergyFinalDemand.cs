@@ -205,6 +205,12 @@ namespace Xcam.Sectors
         {
             CalcFinalDemand(regionName, demographic, gdp, period, marketplace);
             marketplace.AddToDemand(_name, regionName, "", (MyValue)_serviceDemands[period], period, true);
+            // The final-energy market, whose supply is the calibrated final energy, takes the
+            // demand as its demand.
+            if (_finalEnergyConsumer != null)
+            {
+                marketplace.AddToDemand(SectorUtil.CreateTFEMarketName(_name), regionName, "", (MyValue)_serviceDemands[period], period, true);
+            }
         }
 
         private double CalcFinalDemand(string regionName, Demographic demographic, GDP gdp, int period, Marketplace marketplace)
