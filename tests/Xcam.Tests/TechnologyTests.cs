@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Xml;
 using Xcam.Containers;
 using Xcam.Functions;
@@ -74,9 +73,7 @@ namespace Xcam.Tests
         [Fact]
         public void TechnologyProducesItsOutputsAtTheTechChangedCost()
         {
-            string config = Path.GetTempFileName();
-            File.WriteAllText(config, "<Configuration/>");
-            Configuration.FileName = config;
+            Configuration.FileName = "sys/configuration.xml";
             Configuration.Instance.Reload();
 
             Marketplace marketplace = Markets(("elec", 10), ("heat", 5));
