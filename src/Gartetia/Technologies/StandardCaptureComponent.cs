@@ -19,11 +19,11 @@ namespace Xcam.Technologies
 	{
 		public static string XmlNameStatic { get { return "standard-capture-component"; } }
 
-		public string XmlName { get { return XmlNameStatic; } }
+		public virtual string XmlName { get { return XmlNameStatic; } }
 
 		public bool IsSameType( string xmlName )
 		{
-			return xmlName == XmlNameStatic;
+			return xmlName == XmlName;
 		}
 
 		public virtual void ParseXml( XmlNode aNode )
@@ -54,11 +54,19 @@ namespace Xcam.Technologies
 				{
 					_targetGas = XmlHelper.GetValue<string>( node );
 				}
-				else
+				else if( !ParseDerivedClassXml( node ) )
 				{
 					XmlHelper.ProcessUnknownNode( this, node.Name );
 				}
 			}
+		}
+
+		/// <summary>
+		/// Lets a derived component read its own elements; true when the node was read.
+		/// </summary>
+		protected virtual bool ParseDerivedClassXml( XmlNode node )
+		{
+			return false;
 		}
 
 		public virtual void CompleteInit( string regionName, string sectorName, Marketplace marketplace )
@@ -87,7 +95,7 @@ namespace Xcam.Technologies
 		/// Applies the capture penalties in place; call this once per period, since repeated calls
 		/// compound them. For example, 0.25 raises an energy coefficient of 2 to 2.5.
 		/// </summary>
-		public void AdjustInputs( string regionName, List<IInput> inputs, int period )
+		public virtual void AdjustInputs( string regionName, List<IInput> inputs, int period )
 		{
 			for( int i = 0; i < inputs.Count; ++i )
 			{
@@ -250,11 +258,11 @@ namespace Xcam.Technologies
 		#region Data Members 
 		const double unknownMarketPrice = 1e6;
 		String _storageMarket;
-		String _targetGas;
-		double _removeFraction;
+		protected String _targetGas;
+		protected double _removeFraction;
 		double _storageCost;
 		double _intensityPenalty;
-		double _nonEnergyCostPenalty;
+		protected double _nonEnergyCostPenalty;
 		Marketplace _marketplace;
 		#endregion
 
