@@ -4,6 +4,7 @@ using System.Xml;
 using Xcam.Containers;
 using Xcam.Functions;
 using Xcam.Markets;
+using Xcam.Sectors;
 using Xcam.Technologies;
 using Xcam.Utils;
 using Xunit;
@@ -212,6 +213,27 @@ namespace Xcam.Tests
             Assert.Equal(1 / (1 + Math.Pow(0.9, 6)), decider.CalcShutdownCoef(null, 0, Region, "elec", 2005, 2, null), 9);
             Assert.Equal(0, decider.CalcShutdownCoef(null, -1, Region, "elec", 2005, 2, null), 9);
             Assert.Equal(0.6, capped.CalcShutdownCoef(null, -1, Region, "elec", 2005, 2, null), 9);
+        }
+
+        /// <summary>
+        /// An output share of 0.3 at grid and wind capacity factors 0.6 and 0.4 is a capacity share
+        /// of 0.45; with a reserve margin of 0.15 the marginal backup fraction is 0.45 / 0.6 and
+        /// the average 1 - ln(4) / 3, each per unit of output at the 0.4 capacity factor. No wind
+        /// output needs no backup.
+        /// </summary>
+        [Fact]
+        public void WindBackupGrowsWithWindCapacityAgainstTheReserveMargin()
+        {
+            var marketplace = new Marketplace();
+            SectorUtil.CreateTrialSupplyMarket(Region, "wind", new Info(null, "wind"), null, marketplace);
+            marketplace.SetPrice(SectorUtil.GetTrialMarketName("wind"), Region, 0.3, 2);
+            marketplace.SetPrice(SectorUtil.GetTrialMarketName("wind"), Region, 0, 3);
+            IBackupCalculator calc = BackupCalculatorFactory.CreateAndParse(Xml("<wind-backup-calculator/>"));
+            double perOutput = 8760 * 0.4 * 3.6e-6;
+
+            Assert.Equal(0.75 / perOutput, calc.GetMarginalBackupCapacity("wind", "elec", "wind-resource", Region, 0.4, 0.15, 0.6, 2, marketplace), 9);
+            Assert.Equal((1 - Math.Log(4) / 3) / perOutput, calc.GetAverageBackupCapacity("wind", "elec", "wind-resource", Region, 0.4, 0.15, 0.6, 2, marketplace), 9);
+            Assert.Equal(0, calc.GetAverageBackupCapacity("wind", "elec", "wind-resource", Region, 0.4, 0.15, 0.6, 3, marketplace));
         }
     }
 }
