@@ -22,6 +22,22 @@ namespace Xcam.Functions
                                           double IBT = 0, IInput parentInput = null);
 
         /// <summary>
+        /// Sets each input's physical demand to demandOf(input) and returns their sum.
+        /// </summary>
+        protected static double SetDemands(List<IInput> inputs, Func<IInput, double> demandOf, double subsecShare,
+                                           double techShare, string regionName, int period)
+        {
+            double totalDemand = 0;
+            foreach (IInput input in inputs)
+            {
+                double demand = demandOf(input);
+                input.SetPhysicalDemand(demand, subsecShare, techShare, regionName, period);
+                totalDemand += demand;
+            }
+            return totalDemand;
+        }
+
+        /// <summary>
         /// Zero by default; subclasses may override to report costs.
         /// </summary>
         public virtual double CalcCosts(List<IInput> inputs, string regionName, double alphaZero, int period) {

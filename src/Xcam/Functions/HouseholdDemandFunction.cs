@@ -20,16 +20,10 @@ namespace Xcam.Functions
                                           double capitalStock = 0.0, double alphaZero = 0, double sigma = 0,
                                           double IBT = 0, IInput parentInput = null)
         {
-            double totalDemand = 0;
-            foreach (IInput input in inputs)
-            {
-                double demand = input.GetCoefficient(aPeriod)
-                                * Math.Pow(consumption, input.GetIncomeElasticity(aPeriod))
-                                * Math.Pow(input.GetPricePaid(regionName, aPeriod), input.GetPriceElasticity(aPeriod));
-                input.SetPhysicalDemand(demand, subsecShare, techShare, regionName, aPeriod);
-                totalDemand += demand;
-            }
-            return totalDemand;
+            return SetDemands(inputs, input => input.GetCoefficient(aPeriod)
+                                          * Math.Pow(consumption, input.GetIncomeElasticity(aPeriod))
+                                          * Math.Pow(input.GetPricePaid(regionName, aPeriod), input.GetPriceElasticity(aPeriod)),
+                              subsecShare, techShare, regionName, aPeriod);
         }
     }
 }

@@ -29,15 +29,9 @@ namespace Xcam.Functions
             }
             double supernumeraryIncome = consumption - subsistenceCost;
 
-            double totalDemand = 0;
-            foreach (IInput input in inputs)
-            {
-                double demand = input.GetCoefficient(aPeriod)
-                                + input.GetIncomeElasticity(aPeriod) * supernumeraryIncome / input.GetPricePaid(regionName, aPeriod);
-                input.SetPhysicalDemand(demand, subsecShare, techShare, regionName, aPeriod);
-                totalDemand += demand;
-            }
-            return totalDemand;
+            return SetDemands(inputs, input => input.GetCoefficient(aPeriod)
+                                          + input.GetIncomeElasticity(aPeriod) * supernumeraryIncome / input.GetPricePaid(regionName, aPeriod),
+                              subsecShare, techShare, regionName, aPeriod);
         }
     }
 }

@@ -11,12 +11,12 @@ namespace Xcam.Functions
     /// Demand that scales with output and falls with price: each input's demand is its coefficient
     /// times the output over alphaZero, times its price to the power of its price elasticity.
     /// </summary>
-    class XcamPriceElasticityFunction : IFunction
+    class XcamPriceElasticityFunction : ProductionFunction
     {
         /// <summary>
         /// Example: coefficient 0.5, output 100, price 4, elasticity -0.5 and alphaZero 1 give 25.
         /// </summary>
-        public double CalcDemand(List<IInput> inputs, double consumption, string regionName, string sectorName, double shutdownCoef, double subsecShare, double techShare, int aPeriod, double capitalStock = 0, double alphaZero = 0, double sigma = 0, double IBT = 0, IInput parentInput = null)
+        public override double CalcDemand(List<IInput> inputs, double consumption, string regionName, string sectorName, double shutdownCoef, double subsecShare, double techShare, int aPeriod, double capitalStock = 0, double alphaZero = 0, double sigma = 0, double IBT = 0, IInput parentInput = null)
         {
             double totalDemand = 0;
             foreach (IInput input in inputs)
@@ -30,22 +30,9 @@ namespace Xcam.Functions
         }
 
         /// <summary>
-        /// Coefficient-weighted sum of the prices paid, over alphaZero.
-        /// </summary>
-        public double CalcCosts(List<IInput> inputs, string regionName, double alphaZero, int period)
-        {
-            double totalCost = 0;
-            foreach (IInput input in inputs)
-            {
-                totalCost += input.GetCoefficient(period) * input.GetPricePaid(regionName, period);
-            }
-            return totalCost / alphaZero;
-        }
-
-        /// <summary>
         /// Price of one unit of output, the same as CalcCosts.
         /// </summary>
-        public double CalcLevelizedCost(List<IInput> inputs, string regionName, string sectorName, int period, double alphaZero, double sigma, IInput parentInput = null)
+        public override double CalcLevelizedCost(List<IInput> inputs, string regionName, string sectorName, int period, double alphaZero, double sigma, IInput parentInput)
         {
             return CalcCosts(inputs, regionName, alphaZero, period);
         }
@@ -55,7 +42,7 @@ namespace Xcam.Functions
         /// of the parent's demand at an alphaZero of 1, which it returns. The parent is parentInput
         /// when given, else the first entry of inputs.
         /// </summary>
-        public double CalcCoefficient(List<IInput> inputs, int consumption, string regionName, string sectorName, int period, double sigma = 0, double TBT = 0, double capitalStock = 0, IInput parentInput = null)
+        public override double CalcCoefficient(List<IInput> inputs, int consumption, string regionName, string sectorName, int period, double sigma = 0, double TBT = 0, double capitalStock = 0, IInput parentInput = null)
         {
             IInput parent = parentInput ?? inputs[0];
             double output = parent.GetPhysicalDemand(period);
