@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using System.Xml.XPath;
 using Xcam.Containers;
 using Xcam.TargetFinder;
 using Xcam.Utils;
@@ -150,10 +151,16 @@ namespace Xcam.Tests
             Assert.IsType<PolicyTargetRunner>(runner);
             var marketplace = runner.Scenario.World.Marketplace;
             Assert.Equal(0, marketplace.GetPrice("CO2", "R1", 0));
+            // The DB holds the run at the taxes found, not the baseline run.
+            XElement db = XElement.Load(Path.Combine(Directory.GetDirectories(Path.Combine("out", "xcam_db")).Single(), "global.xml"));
             for (int per = 1; per <= 2; ++per)
             {
-                Assert.True(marketplace.GetPrice("CO2", "R1", per) > 0);
+                double tax = marketplace.GetPrice("CO2", "R1", per);
+                Assert.True(tax > 0);
                 Assert.InRange(marketplace.GetDemand("CO2", "R1", per), 80 * 0.99, 80 * 1.01);
+                XElement market = db.XPathSelectElement($"world/Marketplace/market[@name='globalCO2'][@year='{2005 + 5 * per}']");
+                Assert.Equal(tax, (double)market.Element("price"), tax * 1e-5);
+                Assert.InRange((double)market.Element("demand"), 80 * 0.99, 80 * 1.01);
             }
             runner.Cleanup();
         }

@@ -189,7 +189,7 @@ namespace Xcam.TargetFinder
         {
             Logger.TargetFinderLog.Log(Level.Notice, "Performing the baseline run.");
 
-            bool success = _singleScenario.RunScenarios(singlePeriod, marketplace);
+            Scenario.Run(singlePeriod);
 
             var modeltime = Modeltime.Instance;
 
@@ -225,7 +225,7 @@ namespace Xcam.TargetFinder
 
             // Do the initial target run to determine taxes necessary to hit the initial target year,
             // assumed to be the overshoot year
-            success = SolveInitialTarget(taxes, policyTarget, _maxIterations, _tolerance);
+            bool success = SolveInitialTarget(taxes, policyTarget, _maxIterations, _tolerance);
             if(success)
             {
                 var initialTargetYear = _initialTargetYear == ITarget.UseMaxTargetYearFlag ? policyTarget.YearOfMaxTargetValue : _initialTargetYear;
@@ -270,6 +270,8 @@ namespace Xcam.TargetFinder
 
             Logger.TargetFinderLog.Log(Level.Notice, tempStr);
             
+            // The DB holds the last trial run of the search: the scenario at the taxes found.
+            Scenario.PrintOutputDB();
             _singleScenario.PrintOutput();
             
             // The cost curve is built only after the target search has succeeded.
