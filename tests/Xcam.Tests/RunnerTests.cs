@@ -12,9 +12,9 @@ using Xunit;
 namespace Xcam.Tests
 {
     /// <summary>
-    /// The batch, target-finder and cost-curve jobs on a one-region model (2005, 2010, 2015) whose
-    /// only fuel emits 20 per unit and whose demand falls as its price rises. Each test works in
-    /// its own folder, which is the current directory while it runs.
+    /// The batch job on the example (sys/batch.xml), and the target-finder and cost-curve jobs on a
+    /// one-region model (2005, 2010, 2015) whose only fuel emits 20 per unit and whose demand falls
+    /// as its price rises. Every other test works in its own folder, the current directory while it runs.
     /// </summary>
     [Collection("Global")]
     public class RunnerTests : IDisposable
@@ -104,24 +104,14 @@ namespace Xcam.Tests
         [Fact]
         public void BatchRunsEveryCombinationOfFileSetsUnderItsOwnName()
         {
-            File.WriteAllText("cheap.xml", OilPrice(1));
-            File.WriteAllText("dear.xml", OilPrice(3));
-            File.WriteAllText("notax.xml", Tax(0, 0));
-            File.WriteAllText("tax.xml", Tax(50, 100));
-            File.WriteAllText("batch.xml", "<batch>"
-                + "<ComponentSet name=\"oil\"><FileSet name=\"cheap\"><Value name=\"f\">cheap.xml</Value></FileSet>"
-                + "<FileSet name=\"dear\"><Value name=\"f\">dear.xml</Value></FileSet></ComponentSet>"
-                + "<ComponentSet name=\"policy\"><FileSet name=\"-notax\"><Value name=\"f\">notax.xml</Value></FileSet>"
-                + "<FileSet name=\"-tax\"><Value name=\"f\">tax.xml</Value></FileSet></ComponentSet></batch>");
-            Configure("<Value name=\"BatchFileName\">batch.xml</Value>", "<Value name=\"BatchMode\">1</Value>");
+            // The example batch, started as the user starts it: its oil files set the cost of the
+            // oil's second grade, so the four DBs differ in the 2010 oil price.
+            Assert.Equal(0, Repo.Start("sys/batch.xml"));
 
-            IScenarioRunner runner = Run("ignored");
-            Assert.IsType<BatchRunner>(runner);
-            runner.Cleanup();
-
-            var names = Directory.GetDirectories(Path.Combine("out", "xcam_db"))
-                .Select(d => Path.GetFileName(d).Split('_')[0]).OrderBy(n => n);
-            Assert.Equal(new[] { "cheap-notax", "cheap-tax", "dear-notax", "dear-tax" }, names);
+            var prices = new[] { "notax-oillow", "notax-oilhigh", "tax-oillow", "tax-oilhigh" }
+                .Select(name => (double)XElement.Load(Path.Combine(Repo.LatestRun(name), "marketplace.xml"))
+                    .XPathSelectElement("market[@name='R1oil'][@year='2010']/price"));
+            Assert.Equal(4, prices.Distinct().Count());
         }
 
         [Fact]
