@@ -1,5 +1,9 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Xml;
+using System.Xml.Linq;
+using System.Xml.XPath;
 using Xcam.CarbonModels;
 using Xcam.Containers;
 using Xcam.LandAllocators;
@@ -85,6 +89,28 @@ namespace Xcam.Tests
             Assert.Equal(30, root.GetLandAllocation("wheat", 1), 9);
             Assert.Equal(10, root.GetLandAllocation("corn", 1), 9);
             Assert.Equal(40, root.Children[0].GetLandAllocation("crops", 1), 9);
+        }
+
+        /// <summary>
+        /// The land example (sys/land.xml) started as the user starts it: in every period the corn
+        /// and forest leaves share the land of 100, and the corn market gets the corn leaf's area
+        /// times the yield.
+        /// </summary>
+        [Fact]
+        public void LandExampleSuppliesTheYieldOfTheAllocatedLand()
+        {
+            Assert.Equal(0, Repo.Start("sys/land.xml"));
+            string run = Repo.LatestRun("land");
+            XElement region = XElement.Load(Path.Combine(run, "R1.xml"));
+            XElement markets = XElement.Load(Path.Combine(run, "marketplace.xml"));
+            foreach (int year in new[] { 2005, 2010, 2015 })
+            {
+                double Area(string leaf) => (double)region.Descendants("LandLeaf").Single(l => (string)l.Attribute("name") == leaf)
+                    .Elements("land-allocation").Single(a => (int)a.Attribute("year") == year);
+                double yield = (double)region.Descendants("AgProductionTechnology").Single(t => (int)t.Attribute("year") == year).Element("yield");
+                Assert.Equal(100, Area("corn") + Area("forest"), 3);
+                Assert.Equal(yield * Area("corn"), (double)markets.XPathSelectElement($"market[@name='R1corn'][@year='{year}']/supply"), 3);
+            }
         }
 
         [Fact]

@@ -102,7 +102,8 @@ namespace Xcam.Tests
 
         /// <summary>
         /// The ratios of input/regional/regional-data.xml replace the read-in coefficients of 1
-        /// from the 2010 period on; the 2005 vintage keeps them.
+        /// from the 2010 period on; the 2005 vintage keeps them. Run, every electricity and
+        /// generation good is priced from its own inputs.
         /// </summary>
         [Fact]
         public void LoadDurationCurveSplitsElectricityFromTheSecondPeriodOn()
@@ -111,8 +112,9 @@ namespace Xcam.Tests
             RegionXcam region = regional.World.Regions[0] as RegionXcam;
             regional.UpdateForLDC(region);
 
-            double Coef(string sector, string input, int per) => ((((region.GetSector(sector) as SupplySector).GetSubsector(sector)
-                .GetTechnology(sector) as TechnologyContainer).GetNewVintageTechnology(per) as Technology).GetInputByName(input) as EnergyInput).Coefficient;
+            Technology Tech(string sector, int per) => ((region.GetSector(sector) as SupplySector).GetSubsector(sector)
+                .GetTechnology(sector) as TechnologyContainer).GetNewVintageTechnology(per) as Technology;
+            double Coef(string sector, string input, int per) => (Tech(sector, per).GetInputByName(input) as EnergyInput).Coefficient;
             Assert.Equal(0.2, Coef("electricity", "peak electricity", 1));
             Assert.Equal(0.3, Coef("electricity", "subpeak electricity", 2));
             Assert.Equal(0.5, Coef("electricity", "offpeak electricity", 1));
@@ -123,6 +125,21 @@ namespace Xcam.Tests
             Assert.Equal(0.6, Coef("subpeak electricity", "base generation", 1));
             Assert.Equal(1, Coef("offpeak electricity", "base generation", 1));
             Assert.Equal(1, Coef("electricity", "peak electricity", 0));
+
+            // The unlimited oil, with no base-run or read-in price, keeps the market's first price
+            // of 1; peak, intermediate and base generation burn 2, 1.5 and 1.2 of it.
+            regional.Run();
+            XElement db = regional.Database.Root;
+            foreach (string sector in new[] { "peak generation", "intermediate generation", "base generation",
+                "peak electricity", "subpeak electricity", "offpeak electricity", "electricity" })
+            {
+                for (int per = 0; per < Modeltime.Instance.MaxPeriod; ++per)
+                {
+                    int year = Modeltime.Instance.PeriodToYear(per);
+                    Assert.Equal(Tech(sector, per).GetEnergyInputs().Sum(input => input.Coefficient * Value(db, input.Name, year, "price")),
+                        Value(db, sector, year, "price"), 4);
+                }
+            }
         }
     }
 }

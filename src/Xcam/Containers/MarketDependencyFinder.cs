@@ -137,17 +137,18 @@ namespace Xcam.Containers
                     {
                         continue;
                     }
-                    // The solver sets the price of a solved item, so its dependents do not wait
-                    // for its calculation.
-                    if (!item.IsSolved)
+                    // The solver sets the price of a solved item, and an item whose single activity
+                    // is both its price and its demand step (a resource) calculates only its
+                    // supply, so the dependents of either do not wait for its calculation.
+                    if (!item.IsSolved && (item.PriceVertices.Count > 1 || item.LastPriceVertex != item.FirstDemandVertex))
                     {
                         AddEdge(item.LastPriceVertex, dependent.FirstPriceVertex);
                         _priceEdges[(item.LastPriceVertex, dependent.FirstPriceVertex)] = item;
                     }
                     // The item's demand is calculated after its dependents have added theirs. A
-                    // solved item with one activity (a resource) only supplies at the solver's
-                    // price, so it need not wait.
-                    if (item.IsSolved && item.LastPriceVertex == item.FirstDemandVertex)
+                    // solved item with one activity and no other (a resource) only supplies at the
+                    // solver's price, so it need not wait.
+                    if (item.IsSolved && item.PriceVertices.Count == 1 && item.LastPriceVertex == item.FirstDemandVertex)
                     {
                         continue;
                     }
