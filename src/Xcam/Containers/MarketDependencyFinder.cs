@@ -131,6 +131,7 @@ namespace Xcam.Containers
                     AddEdge(item.LastPriceVertex, item.FirstDemandVertex);
                 }
 
+                bool oneActivity = item.PriceVertices.Count == 1 && item.LastPriceVertex == item.FirstDemandVertex;
                 foreach (DependencyItem dependent in item.DependentList)
                 {
                     if (dependent.PriceVertices.Count == 0)
@@ -140,7 +141,7 @@ namespace Xcam.Containers
                     // The solver sets the price of a solved item, and an item whose single activity
                     // is both its price and its demand step (a resource) calculates only its
                     // supply, so the dependents of either do not wait for its calculation.
-                    if (!item.IsSolved && (item.PriceVertices.Count > 1 || item.LastPriceVertex != item.FirstDemandVertex))
+                    if (!item.IsSolved && !oneActivity)
                     {
                         AddEdge(item.LastPriceVertex, dependent.FirstPriceVertex);
                         _priceEdges[(item.LastPriceVertex, dependent.FirstPriceVertex)] = item;
@@ -148,7 +149,7 @@ namespace Xcam.Containers
                     // The item's demand is calculated after its dependents have added theirs. A
                     // solved item with one activity and no other (a resource) only supplies at the
                     // solver's price, so it need not wait.
-                    if (item.IsSolved && item.PriceVertices.Count == 1 && item.LastPriceVertex == item.FirstDemandVertex)
+                    if (item.IsSolved && oneActivity)
                     {
                         continue;
                     }
