@@ -162,6 +162,12 @@ namespace Xcam.Tests
             Assert.Equal(50, marketplace.GetSupply("RES", Region, 2), 9);
             Assert.Equal(10, fractional.CalcPhysicalOutput(100, Region, null, 2)[0].Item2, 9);
             Assert.Equal(25, residue.GetPhysicalOutput(2), 9);
+
+            // A later vintage's clone producing 50 in the same period keeps its own amount.
+            IOutput laterFractional = fractional.Clone();
+            laterFractional.SetPhysicalOutput(50, Region, null, 2);
+            Assert.Equal(5, laterFractional.GetPhysicalOutput(2), 9);
+            Assert.Equal(10, fractional.GetPhysicalOutput(2), 9);
         }
 
         /// <summary>
@@ -194,6 +200,12 @@ namespace Xcam.Tests
             Assert.Equal(0, capture.GetSequesteredAmount("CO2", false, 2));
             Assert.Equal(0, capture.CalcSequesteredAmount(Region, "CH4", 100, 2));
             Assert.Equal(3, capture.GetStorageCost(Region, "CO2", 2));
+
+            // A later vintage's clone emitting 50 in the same period stores its own 45.
+            ICaptureComponent laterCapture = capture.Clone();
+            laterCapture.CalcSequesteredAmount(Region, "CO2", 50, 2);
+            Assert.Equal(45, laterCapture.GetSequesteredAmount("CO2", true, 2), 9);
+            Assert.Equal(90, capture.GetSequesteredAmount("CO2", true, 2), 9);
         }
 
         /// <summary>

@@ -86,9 +86,14 @@ namespace Xcam.Technologies
 		{
 		}
 
+		/// <summary>
+		/// Gets a fresh sequestered vector so the clone does not share results.
+		/// </summary>
 		public virtual ICaptureComponent Clone()
 		{
-			return MemberwiseClone() as ICaptureComponent;
+			StandardCaptureComponent component = MemberwiseClone() as StandardCaptureComponent;
+			component._sequesteredAmount = new PeriodVector< double >();
+			return component;
 		}
 
 		/// <summary>

@@ -293,13 +293,13 @@ namespace Xcam.Technologies
         }
 
         /// <summary>
-        /// This is problematic because the fraction-produced and output-ratio might
-        /// be different, since they share object copies.
+        /// Clones get fresh per-period storage, so a clone never shows another vintage's output.
         /// </summary>
-        /// <returns>Memberwise clone</returns>
         public virtual IOutput Clone()
         {
-            return this.MemberwiseClone() as FractionalSecondaryOutput;
+            FractionalSecondaryOutput clone = this.MemberwiseClone() as FractionalSecondaryOutput;
+            clone._physicalOutputs = new Common.PeriodVector<Common.MyValue>();
+            return clone;
         }
         #endregion
 
@@ -329,10 +329,6 @@ namespace Xcam.Technologies
             }
         }
 
-        /// <summary>
-        /// Clone copies this reference, so a clone and its original share and write the same
-        /// vector.
-        /// </summary>
         protected Common.PeriodVector<Common.MyValue> _physicalOutputs = new Common.PeriodVector<Common.MyValue>();
     }
 }
