@@ -78,10 +78,14 @@ namespace Xcam.Tests
             Assert.Contains("R1 ,fuel,oil,Total,", File.ReadAllText("log/cal.log"));
         }
 
+        /// <summary>
+        /// With the technology example, the fuel-ccs vintages of 2005 and 2010 both run in 2010;
+        /// the fuel and heat edges carry all the oil the region uses.
+        /// </summary>
         [Fact]
         public void PrintResWritesTheRegionGraphWithItsFlows()
         {
-            Scenario scenario = Load();
+            Scenario scenario = Load("", "input/technology-example.xml");
             scenario.Run();
 
             string dot = Path.Combine(_tmp, "graphs", "R1.dot");
@@ -89,7 +93,8 @@ namespace Xcam.Tests
 
             string[] lines = File.ReadAllLines(dot);
             Assert.Equal("digraph R1 {", lines[0]);
-            Assert.Contains("\toil -> fuel [label=\"6.18\"]", lines);
+            double Flow(string sector) => double.Parse(lines.Single(line => line.StartsWith("\toil -> " + sector + " [label=\"")).Split('"')[1]);
+            Assert.Equal(scenario.World.Marketplace.GetDemand("oil", "R1", 1), Flow("fuel") + Flow("heat"), 2);
             Assert.Equal("}", lines.Last());
         }
 

@@ -142,14 +142,8 @@ namespace Xcam.Reporting {
             // use that input; the edge carries their summed demand.
             Dictionary<string, double> energyInputs = new Dictionary<string, double>();
             foreach (Subsector subsec in sector.Subsectors) {
-                foreach (ITechnologyContainer tc in subsec.TechContainers) {
-                    // Only the new vintage for this period is looked at, so inputs used only by
-                    // older vintages are not drawn.
-                    Technology tech = tc.GetNewVintageTechnology(period) as Technology;
-                    if (tech == null) {
-                        continue;
-                    }
-
+                // Every vintage operating in this period adds its flow.
+                foreach (Technology tech in subsec.TechContainers.SelectMany(tc => tc.VintageIterator(period)).OfType<Technology>()) {
                     foreach (IInput input in tech.Inputs) {
                         if (input is EnergyInput) {
                             string inName = Util.MakeStringGraphvizCompatible(input.Name);
