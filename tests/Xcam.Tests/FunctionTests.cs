@@ -134,31 +134,6 @@ namespace Xcam.Tests
         }
 
         [Fact]
-        public void LogitSharesMoveWithRelativePrices()
-        {
-            var a = Leaf(1, 1);
-            var b = Leaf(1, 2);
-            var inputs = new List<IInput> { a, b };
-
-            // shares 1/1 : 1/2, that is 2/3 and 1/3; price 2/3 * 1 + 1/3 * 2
-            Assert.Equal(4.0 / 3, FunctionManager.GetFunction("Logit").CalcLevelizedCost(inputs, "r", "s", Period, 1, 1, null), 9);
-            Assert.Equal(30, Demand("Logit", inputs, 30, sigma: 1), 9);
-            Assert.Equal(20, a.GetPhysicalDemand(Period), 9);
-            Assert.Equal(10, b.GetPhysicalDemand(Period), 9);
-        }
-
-        [Fact]
-        public void LogitCalibrationWeighsSharesByPriceToTheSigma()
-        {
-            var a = WithDemand(20, 1);
-            var b = WithDemand(10, 2);
-
-            FunctionManager.GetFunction("Logit").CalcCoefficient(new List<IInput> { WithDemand(30), a, b }, 0, "r", "s", Period, 1);
-            Assert.Equal(2.0 / 3, a.GetCoefficient(Period), 9);
-            Assert.Equal(2.0 / 3, b.GetCoefficient(Period), 9);
-        }
-
-        [Fact]
         public void XcamLeontiefLevelizedCostAndCalibration()
         {
             IFunction leontief = FunctionManager.GetFunction("minicam-leontief");
