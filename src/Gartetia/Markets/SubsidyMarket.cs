@@ -17,29 +17,5 @@ namespace Xcam.Markets
         {
             // NOP
         }
-
-        /// <summary>
-        /// A subsidy that is not solved in a period is 0 there; a solved one opens at 1.
-        /// </summary>
-        internal override void InitPrice()
-        {
-            if (!_price.IsInited)
-            {
-                _price = _solveMarket ? 1 : 0;
-            }
-        }
-
-        internal override void SetPriceToLast(double lastPrice)
-        {
-            if (_solveMarket)
-            {
-                base.SetPriceToLast(lastPrice);
-            }
-        }
-
-        public override bool MeetsSpecialSolutionCriteria
-        {
-            get { return !_solveMarket; }
-        }
     }
 }
