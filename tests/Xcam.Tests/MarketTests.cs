@@ -139,7 +139,7 @@ namespace Xcam.Tests
 
         /// <summary>
         /// A summer for CH4 and one for N2O: period 2005 adds 2 + 5, period 2010 only CH4's 3, and
-        /// CO2 is not counted. Period -1 visits every period at once.
+        /// CO2 is not counted. Each period is visited in turn, as a region does.
         /// </summary>
         [Fact]
         public void GroupedSummerAddsItsSummersEmissions()
@@ -151,9 +151,12 @@ namespace Xcam.Tests
             grouped.AddEmissionsSummer(new EmissionsSummer("CH4"));
             grouped.AddEmissionsSummer(new EmissionsSummer("N2O"));
 
-            foreach (Emission ghg in new[] { ch4, n2o, co2 })
+            for (int per = 0; per < 3; per++)
             {
-                ghg.Accept(grouped, -1);
+                foreach (Emission ghg in new[] { ch4, n2o, co2 })
+                {
+                    ghg.Accept(grouped, per);
+                }
             }
 
             Assert.Equal(7, grouped.GetEmissions(0));

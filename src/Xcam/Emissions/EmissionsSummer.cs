@@ -25,15 +25,8 @@ namespace Xcam.Emissions
 			// Only count shared gases, like CO2.
 			if( ghg.Name == _ghgName ) {
 				// Periods with no matching gas are never added to, so their entry stays
-				// uninitialised. Period -1 adds the gas's emissions of every period.
-				if( period == -1 ) {
-					for( int per = 0; per < _emissionsByPeriod.Length; per++ ) {
-						_emissionsByPeriod[ per ] += ghg.GetEmission( per );
-					}
-				}
-				else {
-					_emissionsByPeriod[ period ] += ghg.GetEmission( period );
-				}
+				// uninitialised.
+				_emissionsByPeriod[ period ] += ghg.GetEmission( period );
 			}
 		}
 
