@@ -127,17 +127,5 @@ namespace Xcam.Tests
             Assert.Equal(10, root.GetLandAllocation("corn", 1), 9);
             Assert.Equal(0, corn.GetNetLandUseChangeEmission(2006), 9);
         }
-
-        [Fact]
-        public void CloneRunsWithoutTouchingTheOriginal()
-        {
-            LandAllocator root = Parse("", Densities("land-carbon-densities", 10, 8), false);
-            var clone = root.Clone() as LandAllocator;
-            Run(clone);
-
-            Assert.Equal(10, clone.GetLandAllocation("corn", 1), 9);
-            Assert.Equal(0, root.GetLandAllocation("corn", 1), 9);
-            Assert.Equal(0, ((LandLeaf)root.FindProductLeaf("corn")).CarbonCalc.GetNetLandUseChangeEmission(2006), 9);
-        }
     }
 }

@@ -403,7 +403,7 @@ namespace Xcam.LandAllocators
             clone._landAllocation = _landAllocation.Clone();
             clone._isNewTech = _isNewTech.Clone();
             clone._carbonPriceIncreaseRate = _carbonPriceIncreaseRate.Clone();
-            clone._carbonContentCalc = _carbonContentCalc?.Clone();
+            clone._carbonContentCalc = _carbonContentCalc.Clone();
             return clone;
         }
 

@@ -44,7 +44,7 @@ namespace Xcam.Sectors
 
         /// <summary>
         /// Period vectors and owned objects are cloned so that a copy can be solved without
-        /// changing the original; the consumer is optional, the demand function is set by parsing.
+        /// changing the original; the consumer and demand function must not be null here.
         /// </summary>
         internal override FinalDemand Clone()
         {
@@ -54,7 +54,7 @@ namespace Xcam.Sectors
             clone._incomeElasticity = this._incomeElasticity.Clone();
             clone._serviceDemands = this._serviceDemands.Clone();
             clone._preTechChangeServiceDemand =this._preTechChangeServiceDemand.Clone();
-            clone._finalEnergyConsumer = this._finalEnergyConsumer?.Clone();
+            clone._finalEnergyConsumer = this._finalEnergyConsumer.Clone();
             clone._demandFunction = this._demandFunction.Clone();
             return clone;
         }
