@@ -11,8 +11,7 @@ namespace Xcam.Containers
             return
                 type == SingleScenarioRunner.XmlNameStatic ||
                 type == BatchRunner.XmlNameStatic ||
-                type == PolicyTargetRunner.XmlNameStatic ||
-                type == MACGeneratorScenarioRunner.XmlNameStatic;
+                type == PolicyTargetRunner.XmlNameStatic;
         }
 
         /// <summary>
@@ -31,10 +30,6 @@ namespace Xcam.Containers
             if (type == PolicyTargetRunner.XmlNameStatic)
             {
                 return new PolicyTargetRunner();
-            }
-            if (type == MACGeneratorScenarioRunner.XmlNameStatic)
-            {
-                return new MACGeneratorScenarioRunner();
             }
             return null;
         }
