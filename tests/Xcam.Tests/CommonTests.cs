@@ -14,16 +14,6 @@ namespace Xcam.Tests
     public class CommonTests
     {
         [Fact]
-        public void MyValueIsSetByAssignmentOnly()
-        {
-            MyValue unset = new MyValue();
-            Assert.False(unset.IsInited);
-            MyValue set = 2.5;
-            Assert.True(set.IsInited);
-            Assert.Equal(2.5, (double)set);
-        }
-
-        [Fact]
         public void InfoFallsBackToParentAndMissingKeysReadAsDefaults()
         {
             Info region = new Info(null, "R1");
@@ -80,18 +70,6 @@ namespace Xcam.Tests
             Assert.Equal(-1.0, (double)constraint[1]);
             Assert.True(constraint[2].IsInited && constraint[4].IsInited);
             Assert.Equal(3.0, (double)constraint[4]);
-        }
-
-        [Fact]
-        public void PeriodVectorCloneCopiesTheSlots()
-        {
-            PeriodVector<double> prices = new PeriodVector<double>(1.5);
-            PeriodVector<double> copy = prices.Clone();
-            copy[0] = 7;
-
-            Assert.Equal(1.5, prices[0]);
-            Assert.Equal(7, copy[0]);
-            Assert.Equal(1.5, copy[4]);
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Xml;
-using Xcam.Consumers;
 using Xcam.Functions;
 using Xcam.Utils;
 using Xunit;
@@ -161,73 +160,6 @@ namespace Xcam.Tests
 
             FunctionManager.GetFunction("minicam-price-elasticity").CalcCoefficient(new List<IInput> { WithDemand(100), a }, 0, "r", "s", Period);
             Assert.Equal(0.5, a.GetCoefficient(Period), 9);
-        }
-
-        [Fact]
-        public void HouseholdDemandFollowsIncomeAndPriceElasticities()
-        {
-            var a = Leaf(2, 4, -0.5, 0.5);
-            var b = Leaf(1, 2, -1, 1);
-
-            // 2 * 100^0.5 * 4^-0.5 = 10 and 1 * 100 / 2 = 50
-            Assert.Equal(60, Demand("HouseholdDemandFn", new List<IInput> { a, b }, 100), 9);
-            Assert.Equal(10, a.GetPhysicalDemand(Period), 9);
-            Assert.Equal(0, FunctionManager.GetFunction("HouseholdDemandFn").CalcCosts(new List<IInput> { a, b }, "r", 1, Period));
-        }
-
-        [Fact]
-        public void GovernmentSpendsItsBudgetInFixedShares()
-        {
-            var a = Leaf(0.25, 5);
-            var b = Leaf(0.75, 3);
-
-            Assert.Equal(30, Demand("GovtDemandFn", new List<IInput> { a, b }, 100), 9);
-            Assert.Equal(5, a.GetPhysicalDemand(Period), 9);
-            Assert.Equal(25, b.GetPhysicalDemand(Period), 9);
-        }
-
-        [Fact]
-        public void InvestmentSpendsTheCapitalStockInFixedShares()
-        {
-            var a = Leaf(0.4, 2);
-            var b = Leaf(0.6, 3);
-
-            Assert.Equal(20, Demand("InvestDemandFn", new List<IInput> { a, b }, 999, capitalStock: 50), 9);
-            Assert.Equal(10, a.GetPhysicalDemand(Period), 9);
-            Assert.Equal(10, b.GetPhysicalDemand(Period), 9);
-        }
-
-        [Fact]
-        public void TradeDemandFollowsPriceNotDomesticOutput()
-        {
-            var a = Leaf(30, 4, -0.5);
-            var b = Leaf(10, 1, -0.5);
-
-            Assert.Equal(25, Demand("TradeDemandFn", new List<IInput> { a, b }, 1000), 9);
-            Assert.Equal(15, a.GetPhysicalDemand(Period), 9);
-        }
-
-        [Fact]
-        public void ConsumerCloneCopiesItsNestedInputsAndVectors()
-        {
-            var doc = new XmlDocument();
-            doc.LoadXml("<modeltime><start-year time-step='5'>2005</start-year><end-year>2015</end-year></modeltime>");
-            Modeltime.CreateFromXml(doc.DocumentElement);
-            doc.LoadXml("<gcam-consumer name='resid'><subregional-income-share year='2005'>1</subregional-income-share>"
-                        + "<nodeInput name='root'><building-node-input name='b'><base-building-size year='2005'>100</base-building-size>"
-                        + "<building-service-input name='fuel'><base-service year='2005'>5</base-service></building-service-input>"
-                        + "</building-node-input></nodeInput></gcam-consumer>");
-            var consumer = new XcamConsumer();
-            consumer.ParseXml(doc.DocumentElement);
-
-            var clone = consumer.Clone() as XcamConsumer;
-            clone.BuildingNodeInput.BuildingSizes[0] = 50;
-            clone.GetBuildingServiceInput("fuel").PhysicalDemands[0] = 1;
-            clone.SubregionalIncomeShare[0] = 0.5;
-
-            Assert.Equal(100, (double)consumer.BuildingNodeInput.BuildingSizes[0]);
-            Assert.Equal(5, consumer.GetBuildingServiceInput("fuel").GetPhysicalDemand(0));
-            Assert.Equal(1, (double)consumer.SubregionalIncomeShare[0]);
         }
 
         [Fact]

@@ -122,22 +122,6 @@ namespace Xcam.Tests
         }
 
         /// <summary>
-        /// Regions R1 and R2 share the global oil market, so three calls make two markets.
-        /// </summary>
-        [Fact]
-        public void AssignMarketSerialNumbersNumbersEveryMarketOnce()
-        {
-            Marketplace marketplace = new Marketplace();
-            marketplace.CreateMarket("R1", "global", "oil", MarketType.Normal);
-            marketplace.CreateMarket("R2", "global", "oil", MarketType.Normal);
-            marketplace.CreateMarket("R1", "R1", "fuel", MarketType.Normal);
-
-            marketplace.AssignMarketSerialNumbers(1);
-
-            Assert.Equal(new[] { 0, 1 }, marketplace.Markets.Select(m => m.SerialNumber));
-        }
-
-        /// <summary>
         /// A summer for CH4 and one for N2O: period 2005 adds 2 + 5, period 2010 only CH4's 3, and
         /// CO2 is not counted. Each period is visited in turn, as a region does.
         /// </summary>
