@@ -118,7 +118,7 @@ namespace Xcam.Tests
         }
 
         [Fact]
-        public void FixedTaxRaisesTheEmittingCostAndLowersItsShare()
+        public void PolicyRunTaxesTheEmissionsAndHoldsTheConstraintAndShare()
         {
             XElement db = Run("sys/policy.xml");
 
@@ -129,12 +129,6 @@ namespace Xcam.Tests
             double share = Value(db, "fuel", 2010, "share");
             Assert.Equal(1 / (1 + Math.Pow(cost / 2, 3)), share, 4);
             Assert.True(share < 1 / (1 + Math.Pow(oil / 2, 3)) - 0.1);
-        }
-
-        [Fact]
-        public void ConstraintSolvesToTheTaxThatMeetsIt()
-        {
-            XElement db = Run("sys/policy.xml");
 
             // The 2015 constraint is 60 MTC, and the solved tax is the one in the fuel cost.
             Assert.Equal(60, Value(db, "fuel", 2015, "CO2/emissions"), 3);
@@ -142,24 +136,12 @@ namespace Xcam.Tests
             double tax = Market(db, "CO2", 2015);
             Assert.True(tax > 0);
             Assert.Equal(Market(db, "oil", 2015) + tax * PerTax, Value(db, "fuel", 2015, "cost"), 4);
-        }
-
-        [Fact]
-        public void PortfolioStandardHoldsItsShare()
-        {
-            XElement db = Run("sys/policy.xml");
 
             // bio-cap holds bio at 0.4 of the fuel output in 2015 with a tax on bio.
             Assert.Equal(0.4, Value(db, "bio", 2015, "share"), 4);
-            double tax = Market(db, "bio-cap", 2015);
-            Assert.True(tax > 0);
-            Assert.Equal(2 + tax, Value(db, "bio", 2015, "cost"), 4);
-        }
-
-        [Fact]
-        public void ConstraintAndShareSetTheFuelPrice()
-        {
-            XElement db = Run("sys/policy.xml");
+            double bioTax = Market(db, "bio-cap", 2015);
+            Assert.True(bioTax > 0);
+            Assert.Equal(2 + bioTax, Value(db, "bio", 2015, "cost"), 4);
 
             // Oil is 0.6 of fuel and emits 20 a unit, so 60 MTC leaves a demand of 5. Demand is
             // 10 P2005 / P at elasticity -1, with P2005 = 8/9 * 1 + 1/9 * 2 = 10/9: P = 20/9.
@@ -168,7 +150,7 @@ namespace Xcam.Tests
             Assert.Equal(5, Market(db, "fuel", 2015, "demand"), 4);
             Assert.Equal(price, Market(db, "fuel", 2015), 4);
             double bio = price / (0.4 + 0.6 * Math.Pow(2.0 / 3, 1.0 / 3));
-            Assert.Equal(bio - 2, Market(db, "bio-cap", 2015), 4);
+            Assert.Equal(bio - 2, bioTax, 4);
         }
 
         [Fact]
