@@ -8,7 +8,8 @@ using static Xcam.Utils.Logger;
 namespace Xcam.Solutions
 {
 	/// <summary>
-	/// NOT SUPPORTED - Replaced by BisectionNRSolver
+	/// Runs log Newton-Raphson, bisect all, bisect one and bisect policy, in that order, each round
+	/// until the period solves or has used 2000 model calculations.
 	/// </summary>
 	/// <remarks>
 	/// <para>Parses and solves as a UserConfigurableSolver that starts with its four components.</para>
