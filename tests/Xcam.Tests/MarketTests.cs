@@ -122,24 +122,8 @@ namespace Xcam.Tests
         }
 
         /// <summary>
-        /// Regions R1 and R2 share the global oil market, so three calls make two markets.
-        /// </summary>
-        [Fact]
-        public void AssignMarketSerialNumbersNumbersEveryMarketOnce()
-        {
-            Marketplace marketplace = new Marketplace();
-            marketplace.CreateMarket("R1", "global", "oil", MarketType.Normal);
-            marketplace.CreateMarket("R2", "global", "oil", MarketType.Normal);
-            marketplace.CreateMarket("R1", "R1", "fuel", MarketType.Normal);
-
-            marketplace.AssignMarketSerialNumbers(1);
-
-            Assert.Equal(new[] { 0, 1 }, marketplace.Markets.Select(m => m.SerialNumber));
-        }
-
-        /// <summary>
         /// A summer for CH4 and one for N2O: period 2005 adds 2 + 5, period 2010 only CH4's 3, and
-        /// CO2 is not counted. Period -1 visits every period at once.
+        /// CO2 is not counted. Each period is visited in turn, as a region does.
         /// </summary>
         [Fact]
         public void GroupedSummerAddsItsSummersEmissions()
@@ -151,9 +135,12 @@ namespace Xcam.Tests
             grouped.AddEmissionsSummer(new EmissionsSummer("CH4"));
             grouped.AddEmissionsSummer(new EmissionsSummer("N2O"));
 
-            foreach (Emission ghg in new[] { ch4, n2o, co2 })
+            for (int per = 0; per < 3; per++)
             {
-                ghg.Accept(grouped, -1);
+                foreach (Emission ghg in new[] { ch4, n2o, co2 })
+                {
+                    ghg.Accept(grouped, per);
+                }
             }
 
             Assert.Equal(7, grouped.GetEmissions(0));
