@@ -16,20 +16,17 @@ namespace Xcam.Tests
         const int Period = 1;
 
         /// <summary>
-        /// A node input whose price and income elasticities are given; NodeInput reads none from
-        /// XML.
+        /// A node input whose price elasticity is given; NodeInput reads none from XML.
         /// </summary>
         class ElasticNode : NodeInput
         {
             public double PriceElasticity;
-            public double IncomeElasticity;
             public override double GetPriceElasticity(int period) { return PriceElasticity; }
-            public override double GetIncomeElasticity(int period) { return IncomeElasticity; }
         }
 
-        static NodeInput Leaf(double coefficient, double price, double priceElasticity = 0, double incomeElasticity = 0)
+        static NodeInput Leaf(double coefficient, double price, double priceElasticity = 0)
         {
-            var input = new ElasticNode { PriceElasticity = priceElasticity, IncomeElasticity = incomeElasticity };
+            var input = new ElasticNode { PriceElasticity = priceElasticity };
             input.SetCoefficient(coefficient, Period);
             input.SetPrice("r", price, Period);
             return input;
@@ -160,18 +157,6 @@ namespace Xcam.Tests
 
             FunctionManager.GetFunction("minicam-price-elasticity").CalcCoefficient(new List<IInput> { WithDemand(100), a }, 0, "r", "s", Period);
             Assert.Equal(0.5, a.GetCoefficient(Period), 9);
-        }
-
-        [Fact]
-        public void UtilityDemandIsSubsistencePlusShareOfTheIncomeLeft()
-        {
-            var a = Leaf(10, 1, 0, 0.6);
-            var b = Leaf(5, 2, 0, 0.4);
-
-            // 100 - (10 * 1 + 5 * 2) = 80 left: 10 + 0.6 * 80 / 1 and 5 + 0.4 * 80 / 2
-            Assert.Equal(79, Demand("UtilityDemandFunction", new List<IInput> { a, b }, 100), 9);
-            Assert.Equal(58, a.GetPhysicalDemand(Period), 9);
-            Assert.Equal(21, b.GetPhysicalDemand(Period), 9);
         }
     }
 }
