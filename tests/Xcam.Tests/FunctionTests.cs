@@ -1,5 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Xml;
+using System.Xml.Linq;
+using System.Xml.XPath;
 using Xcam.Functions;
 using Xcam.Utils;
 using Xunit;
@@ -157,6 +161,63 @@ namespace Xcam.Tests
 
             FunctionManager.GetFunction("minicam-price-elasticity").CalcCoefficient(new List<IInput> { WithDemand(100), a }, 0, "r", "s", Period);
             Assert.Equal(0.5, a.GetCoefficient(Period), 9);
+        }
+
+        /// <summary>The started example's region R1 and markets.</summary>
+        static (XElement region, XElement markets) StartExample(string name)
+        {
+            Assert.Equal(0, Repo.Start("sys/" + name + ".xml"));
+            string run = Repo.LatestRun(name);
+            return (XElement.Load(Path.Combine(run, "R1.xml")), XElement.Load(Path.Combine(run, "marketplace.xml")));
+        }
+
+        static double Value(XElement parent, string element, int year)
+        {
+            return (double)parent.Elements(element).Single(e => (int?)(e.Attribute("year") ?? e.Attribute("vintage")) == year);
+        }
+
+        static double MarketDemand(XElement markets, string good, int year)
+        {
+            return (double)markets.XPathSelectElement($"market[@name='R1{good}'][@year='{year}']/demand");
+        }
+
+        static XElement Named(XElement region, string element, string name)
+        {
+            return region.Descendants(element).Single(e => (string)e.Attribute("name") == name);
+        }
+
+        /// <summary>
+        /// The consumer example (sys/consumer.xml): the building's fuel service is calibrated to
+        /// its 2010 base service of 5, and in every year the fuel market gets the final demand's
+        /// service and the building's.
+        /// </summary>
+        [Fact]
+        public void ConsumerExampleDemandsItsCalibratedServiceFromTheFuelMarket()
+        {
+            var (region, markets) = StartExample("consumer");
+            XElement service = Named(region, "building-service-input", "fuel");
+            XElement finalDemand = Named(region, "energy-final-demand", "fuel");
+            Assert.Equal(5, Value(service, "demand-physical", 2010), 3);
+            foreach (int year in new[] { 2010, 2015 })
+            {
+                Assert.Equal(Value(finalDemand, "service", year) + Value(service, "demand-physical", year), MarketDemand(markets, "fuel", year), 3);
+            }
+        }
+
+        /// <summary>
+        /// The nested-input example (sys/nested-input.xml): the Leontief building node keeps the
+        /// 2010 services, fuel 3 and oil 2 on 100 of floor space, per unit of floor space in 2015,
+        /// and the oil service adds to the oil the fuel sector buys.
+        /// </summary>
+        [Fact]
+        public void NestedInputExampleKeepsItsServicesPerUnitOfFloorspace()
+        {
+            var (region, markets) = StartExample("nested-input");
+            double floorspace = Value(Named(region, "building-node-input", "resid-nested-building"), "floorspace", 2015);
+            double oilService = Value(Named(region, "thermal-building-service-input", "oil"), "demand-physical", 2015);
+            Assert.Equal(0.03 * floorspace, Value(Named(region, "thermal-building-service-input", "fuel"), "demand-physical", 2015), 3);
+            Assert.Equal(0.02 * floorspace, oilService, 3);
+            Assert.Equal(MarketDemand(markets, "fuel", 2015) + oilService, MarketDemand(markets, "oil", 2015), 3);
         }
     }
 }
