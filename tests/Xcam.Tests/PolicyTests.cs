@@ -154,6 +154,33 @@ namespace Xcam.Tests
         }
 
         [Fact]
+        public void SubsidyStandardSubsidisesOnlyThePeriodsItIsSetFor()
+        {
+            // bio, at an input cost of 2, must be at least 0.5 of the fuel output in 2015 only.
+            Directory.CreateDirectory(_tmp);
+            string component = Path.Combine(_tmp, "bio-min.xml");
+            File.WriteAllText(component, "<scenario><world><region name=\"R1\"><policy-portfolio-standard name=\"bio-min\">"
+                + "<market>R1</market><policyType>subsidy</policyType><isShareBased>1</isShareBased>"
+                + "<share-of-sector-output year=\"2015\">0.5</share-of-sector-output></policy-portfolio-standard>"
+                + "<supplysector name=\"fuel\"><subsector name=\"fuel\"><technology name=\"bio\"><period year=\"2005\">"
+                + "<share-weight>1</share-weight><minicam-non-energy-input name=\"land\"><input-cost>2</input-cost>"
+                + "</minicam-non-energy-input><input-subsidy name=\"bio-min\"/></period></technology></subsector></supplysector>"
+                + "</region></world></scenario>");
+            string configuration = Path.Combine(_tmp, "subsidy.xml");
+            File.WriteAllText(configuration, File.ReadAllText(Path.Combine(Repo.Root, "sys/configuration.xml"))
+                .Replace("</Bools>", "</Bools><ScenarioComponents><Value>" + component + "</Value></ScenarioComponents>"));
+
+            XElement db = Run(configuration);
+
+            Assert.Equal(2, Value(db, "bio", 2005, "cost"), 6);
+            Assert.Equal(2, Value(db, "bio", 2010, "cost"), 6);
+            Assert.Equal(0.5, Value(db, "bio", 2015, "share"), 4);
+            double subsidy = Market(db, "bio-min", 2015);
+            Assert.True(subsidy > 0);
+            Assert.Equal(2 - subsidy, Value(db, "bio", 2015, "cost"), 4);
+        }
+
+        [Fact]
         public void FixedTaxGapIsInterpolatedBetweenTheGivenYears()
         {
             var doc = new XmlDocument();

@@ -3,7 +3,7 @@ namespace Xcam.Markets
     /// <summary>
     /// Utility class for allowing the split-supply PriceMakrets to be solved
     /// </summary>
-    class SubsidyMarket : Market
+    class SubsidyMarket : ResMarket
     {
         public SubsidyMarket(MarketContainer container) : base(container)
         {
