@@ -31,7 +31,7 @@ namespace Xcam.Markets
 
             set
             {
-                _demand = value;
+                _price = value;
             }
         }
 
