@@ -46,18 +46,18 @@ namespace Xcam.Technologies {
 		}
 
 		/// <summary>
-		/// The input references and the info object are cleared on this instance, not the clone, so
-		/// both stay unresolved until InitializeInputLocations runs again. The backup calculator is
+		/// The input references and the info object are cleared on the clone, not this instance, so
+		/// the clone's stay unresolved until InitializeInputLocations runs again. The backup calculator is
 		/// cloned so the two do not share state.
 		/// </summary>
 		public override ITechnology Clone() {
 			var clone = base.Clone() as IntermittentTechnology;
 
-			_backupInput = null;
-			_backupCapCostInput = null;
-			_resourceInput = null;
-			_techCostInput = null;
-			_intermittTechInfo = null;
+			clone._backupInput = null;
+			clone._backupCapCostInput = null;
+			clone._resourceInput = null;
+			clone._techCostInput = null;
+			clone._intermittTechInfo = null;
 			if(_backupCalculator != null) {
 				clone._backupCalculator = _backupCalculator.Clone();
 			}
