@@ -168,7 +168,7 @@ namespace Xcam.CarbonModels
                     double bltGrndCarbon = _landUseHistory.HistoricBelowGroundCarbonDensity;
                     // Above-ground stock tracked through the history loop. Each year's
                     // above-ground emission is taken off it.
-                    double prevLandBase = _landUseHistory.HistoricAboveGroundCarbonDensity * _landUseHistory.GetAllocation(CarbonModelUtil.StartYear);
+                    double prevLandBase = _landUseHistory.HistoricAboveGroundCarbonDensity * _landUseHistory.GetAllocation(CarbonModelUtil.StartYear - 1);
                     double prevLandValue = _landUseHistory.GetAllocation(CarbonModelUtil.StartYear - 1);
 
                     for (int year = CarbonModelUtil.StartYear; year <= _landUseHistory.MaxYear; year++)
