@@ -156,7 +156,7 @@ namespace Xcam.Containers
 
             _gdpPerCapita[period] = _gdpValue[period] / population;
             _gdpPerCapitaAdjusted[period] = _gdpPerCapita[period];
-            _gdpPerCapitaAdjustedPPP[period] = _gdpValue[period] / population;
+            _gdpPerCapitaAdjustedPPP[period] = CalculatePPPPerCap(period, _gdpPerCapita[period]);
             _gdpPerCapitaApproxPPP[period] = CalculatePPPPerCap(period, _gdpPerCapita[period]);
         }
 
