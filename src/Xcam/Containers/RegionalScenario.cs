@@ -60,7 +60,10 @@ namespace Xcam.Containers
                 foreach (XmlDocument doc in baseScenario.XmlDocuments)
                 {
                     XmlDocuments.Add(doc);
-                    ParseXml(doc.DocumentElement);
+                    if (doc.DocumentElement.SelectSingleNode("world/Marketplace") == null)
+                    {
+                        ParseXml(doc.DocumentElement);
+                    }
                 }
             }
 
