@@ -74,12 +74,12 @@ namespace Xcam.Demographics
         {
             visitor.StartVisitDemographic(this, period);
 
-            // A period of -1 visits every population at its own period; period then holds the last
-            // one's value for EndVisit.
+            // A period of -1 visits every population at its own period; period itself stays as
+            // passed for EndVisit.
             if (period == -1) {
                 foreach (Population curPop in _populations.Values) {
-                    period = Modeltime.Instance.YearToPeriod(curPop.Year);
-                    curPop.Accept(visitor, period);
+                    int popPeriod = Modeltime.Instance.YearToPeriod(curPop.Year);
+                    curPop.Accept(visitor, popPeriod);
                 }
             }
             else {
