@@ -109,9 +109,8 @@ namespace Xcam.Emissions
 		public override void CompleteInit( string regionName, string sectorName, Info techInfo,
 			Marketplace marketplace )
 		{
-			// A dependency on the CO2 market is always registered, even when market-name selects
-			// another market.
-			marketplace.DependencyFinder.AddDependency( sectorName, regionName, "CO2", regionName, true );
+			// A dependency on the price market is registered; market-name selects which market.
+			marketplace.DependencyFinder.AddDependency( sectorName, regionName, _priceMarketName, regionName, true );
 
             // MaxX being double.MinValue is taken to mean the point set is empty.
             if ( _macCurve.MaxX == double.MinValue ) {
