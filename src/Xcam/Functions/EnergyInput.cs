@@ -286,14 +286,14 @@ namespace Xcam.Functions
         /// <summary>
         /// Interpolates the coefficient linearly between the neighbouring years and stores it as an
         /// intensity, so a read-in efficiency becomes an intensity here. Nothing changes when the
-        /// previous input has no coefficient.
+        /// previous or next input has no coefficient.
         /// </summary>
         public override void DoInterpolations(int year, int previousYear, int nextYear, IInterpolatable previousItem,
             IInterpolatable nextItem)
         {
             EnergyInput previousInput = previousItem as EnergyInput;
             EnergyInput nextInput = nextItem as EnergyInput;
-            if(previousInput._coefficient != null)
+            if(previousInput._coefficient != null && nextInput._coefficient != null)
             {
                 double interpolatedCoefficient = Util.LinearInterpolateY(year, previousYear, nextYear,
                 previousInput._coefficient.Coefficient, nextInput._coefficient.Coefficient);
@@ -329,7 +329,14 @@ namespace Xcam.Functions
             get => _coefficient == null? 0 : _coefficient.Coefficient;
             set
             {
-                _coefficient.Coefficient = value;
+                if (_coefficient == null)
+                {
+                    _coefficient = new Intensity(value);
+                }
+                else
+                {
+                    _coefficient.Coefficient = value;
+                }
                 _adjustedCoefficients.Assign(value);
             }
         }
