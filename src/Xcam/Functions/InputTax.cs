@@ -135,7 +135,7 @@ namespace Xcam.Functions
 
         /// <summary>
         /// A share-based market gets the quantity as a fraction of sector demand; a sector demand
-        /// of zero gives infinity or NaN.
+        /// of zero gives a share of zero.
         /// </summary>
         public override void SetPhysicalDemand(double physicalDemand, double subsecShare, double techShare,
             string regionName, int period)
@@ -144,7 +144,8 @@ namespace Xcam.Functions
             if (marketInfo != null && marketInfo.HasValue("isShareBased") &&
                 marketInfo.GetBool("isShareBased"))
             {
-                physicalDemand /= _marketplace.GetDemand(_sectorName, regionName, period);
+                double sectorDemand = _marketplace.GetDemand(_sectorName, regionName, period);
+                physicalDemand = sectorDemand != 0 ? physicalDemand / sectorDemand : 0;
             }
 
             _physicalDemand[period] = physicalDemand;
