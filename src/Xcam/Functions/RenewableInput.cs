@@ -65,7 +65,7 @@ namespace Xcam.Functions
         public override double GetCoefficient(int period)
         { 
             // renewable input is not a subsector-level input
-            return 3;
+            return 1;
         }
 
         public override double GetCO2EmissionsCoefficient(string ghgName, int period)
