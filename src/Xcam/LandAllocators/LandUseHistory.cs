@@ -80,13 +80,13 @@ namespace Xcam.LandAllocators
         /// </summary>
         internal double GetAllocation(int year)
         {
-            if (_historicalLand == null)
+            if (_historicalLand == null || _historicalLand.Count == 0)
             {
                 return 0;
             }
             
-            // MaxYear and MinYear read the first or last entry, so with no recorded years this
-            // fails instead of returning zero.
+            // MaxYear and MinYear read the first or last entry, so they are only read once at
+            // least one year is recorded.
             if (year >= MaxYear)
             {
                 return _historicalLand.ElementAt( _historicalLand.Count - 1).Value;
@@ -128,7 +128,7 @@ namespace Xcam.LandAllocators
         {
             get
             {
-                if( _historicalLand == null )
+                if( _historicalLand == null || _historicalLand.Count == 0 )
                 {
                     return 0;
                 }
