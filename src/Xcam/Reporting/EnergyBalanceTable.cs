@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Common;
@@ -225,7 +226,7 @@ namespace Xcam.Reporting {
                     foreach (String col in cols) {
                         double val = _table.GetValue(row, col);
                         if (val != 0) {
-                            line += string.Format("{0:G6},", val);
+                            line += string.Format(CultureInfo.InvariantCulture, "{0:G6},", val);
                         } else {
                             line += ",";
                         }
