@@ -99,7 +99,9 @@ namespace Xcam.Sectors
 		        marketplace.SetPriceVector( _name, _regionName, _prices );
 
 				//! Set price to calibration period if there is one.
-				marketplace.SetPrice( _name, _regionName, _calPrice, 0, true );
+				if (_calPrice > 0) {
+					marketplace.SetPrice( _name, _regionName, _calPrice, 0, true );
+				}
 
 				//! Don't solve before first period.
 				for ( int per = 1; per < modeltime.MaxPeriod; per++ ) {
