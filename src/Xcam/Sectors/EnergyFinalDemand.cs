@@ -44,7 +44,7 @@ namespace Xcam.Sectors
 
         /// <summary>
         /// Period vectors and owned objects are cloned so that a copy can be solved without
-        /// changing the original; the consumer and demand function must not be null here.
+        /// changing the original; a null consumer or demand function stays null in the copy.
         /// </summary>
         internal override FinalDemand Clone()
         {
@@ -54,8 +54,8 @@ namespace Xcam.Sectors
             clone._incomeElasticity = this._incomeElasticity.Clone();
             clone._serviceDemands = this._serviceDemands.Clone();
             clone._preTechChangeServiceDemand =this._preTechChangeServiceDemand.Clone();
-            clone._finalEnergyConsumer = this._finalEnergyConsumer.Clone();
-            clone._demandFunction = this._demandFunction.Clone();
+            clone._finalEnergyConsumer = this._finalEnergyConsumer != null ? this._finalEnergyConsumer.Clone() : null;
+            clone._demandFunction = this._demandFunction != null ? this._demandFunction.Clone() : null;
             return clone;
         }
 
@@ -314,6 +314,11 @@ namespace Xcam.Sectors
             double priceElasticity, double incomeElasticity, int period, Marketplace marketplace)
         {
             double priceRatio = SectorUtil.CalcPriceRatio(regionName, _name, period - 1, period, marketplace);
+            if (!Util.IsValidNumber(priceRatio))
+            {
+                priceRatio = 1.0;
+            }
+
             double adjustedPriceRatio = Math.Max(priceRatio, SectorUtil.DemandPriceThreshold);
             double unscaledDemand = _demandFunction.CalcDemand(pop, prevPop, gdp, prevGdp, priceElasticity, incomeElasticity, adjustedPriceRatio, period);
 
