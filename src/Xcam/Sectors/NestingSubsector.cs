@@ -233,13 +233,13 @@ namespace Xcam.Sectors
         {
             foreach( Subsector subsector in Subsectors )
             {
-                // True as soon as any one child holds only fixed-output technologies.
-                if( subsector.ContainsOnlyFixedOutputTechnologies( period ) )
+                // False as soon as any one child holds a variable-output technology.
+                if( !subsector.ContainsOnlyFixedOutputTechnologies( period ) )
                 {
-                    return true;
+                    return false;
                 }
             }
-            return false;
+            return true;
         }
 
         public override double GetOutput( int period )
