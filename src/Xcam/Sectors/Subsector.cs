@@ -531,6 +531,9 @@ namespace Xcam.Sectors {
 						if (tech.InterpolatedShare.IsInited) {
 							if (intrpSharesInSubsector == null) {
 								intrpSharesInSubsector = new double[ _techContainers.Count ];
+								for (int k = 0; k < intrpSharesInSubsector.Length; ++k) {
+									intrpSharesInSubsector[ k ] = Double.NaN;
+								}
 							}
 							intrpSharesInSubsector[ j ] = tech.InterpolatedShare;
 						}
@@ -540,13 +543,27 @@ namespace Xcam.Sectors {
 
 			// Rescale base and renewable techs  based on interpolated shares.
 			if (intrpSharesInSubsector != null) {
-				// Only index 0 takes its interpolated share, and the difference is taken from or
-				// given to index 3 so the sum stays the same. For example, an interpolated 0.4
-				// against a computed 0.3 moves index 3 down by 0.1. This assumes at least four
-				// containers.
-				double adjShareDiff = intrpSharesInSubsector[ 0 ] - fShares[ 0 ];
-				fShares[ 3 ] -= adjShareDiff;
-				fShares[ 0 ] = intrpSharesInSubsector[ 0 ];
+				// Each container with an interpolated share takes it, and the remaining containers
+				// are rescaled proportionally so the sum stays the same. Entries left NaN have no
+				// interpolated share.
+				double totalShareSum = 0;
+				double fixedShareSum = 0;
+				double otherShareSum = 0;
+				for (int j = 0; j < fShares.Length; ++j) {
+					totalShareSum += fShares[ j ];
+					if (Double.IsNaN( intrpSharesInSubsector[ j ] )) {
+						otherShareSum += fShares[ j ];
+					} else {
+						fixedShareSum += intrpSharesInSubsector[ j ];
+					}
+				}
+				for (int j = 0; j < fShares.Length; ++j) {
+					if (!Double.IsNaN( intrpSharesInSubsector[ j ] )) {
+						fShares[ j ] = intrpSharesInSubsector[ j ];
+					} else if (otherShareSum > 0) {
+						fShares[ j ] *= ( totalShareSum - fixedShareSum ) / otherShareSum;
+					}
+				}
 			}
 
 			// Update technology's share-weight for record
