@@ -308,7 +308,7 @@ namespace Xcam.Solutions
 				do
 				{
 					
-					lu = J.LU();
+					lu = A.LU();
 					J = (lu.L + lu.U - DenseMatrix.CreateIdentity(n)) as Matrix;
 				
 				if (!(Math.Abs(lu.Determinant) < Util.VerySmallNumber)) { //Otherwise it fails.
@@ -320,7 +320,7 @@ namespace Xcam.Solutions
 					// Preconditioning is attempted only on the first singular pass; a second
 					// singular factorization returns 1.
 					if (precondCount == 0) {
-						precondflag = SolverLibrary.JacobianPrecondition(x, fx, J, F, true, 0.0001);
+						precondflag = SolverLibrary.JacobianPrecondition(x, fx, A, F, true, 0.0001);
 					}
 					if (precondflag != 0) {
 						SolverLog.Log(Level.None, "Singular Jacobian:");
