@@ -45,6 +45,21 @@ namespace Xcam.Solutions
 					foreach (var item in GetSolutionInfoValuesFromAttrs(childNode)) {
 						item.MaxNRPriceJump = val;
 					}
+				} else if (childNode.Name == "solution-tolerance") {
+					double val = Utils.XmlHelper.GetValue<double>(childNode);
+					foreach (var item in GetSolutionInfoValuesFromAttrs(childNode)) {
+						item.SolutionTolerance = val;
+					}
+				} else if (childNode.Name == "solution-floor") {
+					double val = Utils.XmlHelper.GetValue<double>(childNode);
+					foreach (var item in GetSolutionInfoValuesFromAttrs(childNode)) {
+						item.SolutionFloor = val;
+					}
+				} else if (childNode.Name == "delta-price") {
+					double val = Utils.XmlHelper.GetValue<double>(childNode);
+					foreach (var item in GetSolutionInfoValuesFromAttrs(childNode)) {
+						item.DeltaPrice = val;
+					}
 				} else {
 					Utils.XmlHelper.ProcessUnknownNode(this, childNode.Name);
 				}
