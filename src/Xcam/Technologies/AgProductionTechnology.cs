@@ -290,7 +290,7 @@ namespace Xcam.Technologies
 			double profitRate
                 // var cost = ($/TJ + $/kg)
                 // price - variableCost = ($/TJ)
-				= ( price - _nonLandVariableCost - nonAgVarCost + secValue )
+				= ( price + subsidy - _nonLandVariableCost - nonAgVarCost + secValue )
 					* _yield
                     * 1e9; // $/TJ * GJ/km2 = $/km2 * 1e9
 			return profitRate;
