@@ -75,6 +75,9 @@ namespace Xcam.Technologies {
 				if ( Xcam.Emissions.Emission.IsGhgNode(curr.Name) )
 				{
 					XmlHelper.ParseContainerNode( curr, _ghgs, Emission.Create(curr.Name), "name" );
+					if ( !_ghgNameMap.ContainsKey( curr.Name ) ) {
+						_ghgNameMap.Add( curr.Name, _ghgs.Count - 1 );
+					}
 				}
 				else if (curr.Name == "share-weight")
 				{
