@@ -221,12 +221,13 @@ namespace Xcam.Technologies
             foreach (var kvp in _vintages)
             {
                 int techYear = kvp.Key;
-                // This branch only logs; a vintage before the initial year is not added to the
-                // delete list and stays in the dictionary, but is not mapped to a period.
+                // A vintage before the initial year is added to the delete list and is not mapped
+                // to a period.
                 if (_initialAvailableYear != -1 && techYear < _initialAvailableYear)
                 {
                     string txt = String.Format("Removing technology {0} vintage {1} since it is before the intial year {2}", _name, techYear, _initialAvailableYear);
                     Logger.Default.Log(Logger.Level.Debug, txt);
+                    vintagesToDelete.Add(techYear);
                 }
                 else if (_finalAvailableYear != -1 && techYear > _finalAvailableYear)
                 {
@@ -597,14 +598,15 @@ namespace Xcam.Technologies
             }
 
             clone._vintages = new SortedDictionary<int, ITechnology>();
-            int period = 0;
             foreach(var kvp in _vintages)
             {
                 ITechnology vintage = kvp.Value.Clone();
                 clone._vintages.Add(kvp.Key, vintage);
-                // Periods are assigned by vintage position, not by year, so this matches the
-                // original only while each vintage sits in its own consecutive model period.
-                clone._vintagesByPeriod[period++] = vintage;
+                // Periods are assigned by vintage year; non-model years are not mapped.
+                if (Modeltime.Instance.IsModelYear(kvp.Key))
+                {
+                    clone._vintagesByPeriod[Modeltime.Instance.YearToPeriod(kvp.Key)] = vintage;
+                }
             }
 
             return clone;
