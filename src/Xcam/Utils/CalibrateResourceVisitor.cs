@@ -64,7 +64,8 @@ namespace Xcam.Utils
                 {
                     cheaperGradeCost = subResource.Grades[i - 1].GetCost(period);
                 }
-                double currGradeCost = subResource.Grades[i].GetCost(period);
+                // The last grade has no dearer grade above it, so a target within it takes its cost.
+                double currGradeCost = i < subResource.Grades.Count ? subResource.Grades[i].GetCost(period) : cheaperGradeCost;
                 // This is the same as cheaperGradeCost + fraction * (currGradeCost -
                 // cheaperGradeCost). With costs 2 and 4 and a fraction of 0.75 it gives 3.5.
                 double aveGradeCost = currGradeCost - (1 - fractionOfGradeNeeded) * (currGradeCost - cheaperGradeCost);
@@ -130,7 +131,7 @@ namespace Xcam.Utils
 		        }
 
                 Util.Assert(i > 0);
-                double cheaperGradeAvail = subResource.Grades[i - 1].Available;
+                double cheaperGradeAvail = subResource.Grades[i - 1].Available * subResource.GetMaxAnnualSubResource(period);
                 double fractionOfGradeNeeded = (target - cheaperGradeAvail) / ((topOfGrade) - cheaperGradeAvail);
 		        double cheaperGradeCost = subResource.Grades[i-1].GetCost(period);
 		        double moreExpensiveGradeCost = subResource.Grades[i].GetCost(period);
