@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using System.Xml;
 
 namespace Xcam.Utils
@@ -88,9 +89,8 @@ namespace Xcam.Utils
         /// <returns>Double value of the requested key</returns>
         internal double GetDouble(string key, double defaultValue) {
             if (_doubleMap.ContainsKey(key)) {
-                // Double.Parse uses the current culture, so the decimal separator it expects
-                // depends on the machine settings.
-                return Double.Parse(_doubleMap[key]);
+                // Parsed with the invariant culture, so the decimal separator is always a dot.
+                return Double.Parse(_doubleMap[key], CultureInfo.InvariantCulture);
             }
             return defaultValue;
         }
@@ -169,6 +169,7 @@ namespace Xcam.Utils
             // Only direct children of the root element are read. Any unlisted element name aborts
             // the load.
             foreach (XmlNode node in doc.DocumentElement.ChildNodes) {
+                if (node.NodeType == XmlNodeType.Comment) continue;
                 if (node.Name == "Files") {
                     LoadSection(node, _fileMap);
                 }
