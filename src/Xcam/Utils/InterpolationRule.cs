@@ -167,7 +167,7 @@ namespace Xcam.Utils
             // point uses the parsed to-value, or the fixed function's.
             XYDataPoint left = new XYDataPoint( _fromYear, (double) ( _fromValue.IsInited ? _fromValue : (valuesToInterpolate)[currP] ) );
             XYDataPoint right = new XYDataPoint( _toYear, (double) ( _toValue.IsInited || _isFixedFunction ? _toValue : (valuesToInterpolate)[toP] ) );
-            if( _isFixedFunction ) {
+            if( _isFixedFunction && modeltime.IsModelYear( _toYear ) ) {
                 // A fixed function also writes the to-year period itself, so the loop end moves
                 // one period further.
                 toP = toP + 1;
@@ -198,7 +198,7 @@ namespace Xcam.Utils
             }
 
             // Don't need to interpolate to an inited value
-            if( _fromValue.IsInited ) {
+            if( _fromValue.IsInited && modeltime.IsModelYear( _fromYear ) ) {
                 // Endpoint values are written only into empty slots and never replace existing
                 // data.
                 if( !(valuesToInterpolate)[currP].IsInited ) {
