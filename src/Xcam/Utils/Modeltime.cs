@@ -154,6 +154,11 @@ namespace Xcam.Utils
 
             foreach (XmlNode nd in mtNode.ChildNodes)
             {
+                if (nd.NodeType != XmlNodeType.Element)
+                {
+                    continue;
+                }
+
                 if (nd.Name == ("start-year"))
                 {
                     _instance._startYear = Convert.ToInt32(nd.InnerText);
