@@ -59,10 +59,15 @@ namespace Xcam.Utils
 
         /// <summary>
         /// Trapezoid-rule integral over [lowDomain, highDomain]. With no points in the range the
-        /// result is 0.
+        /// result is 0, unless the range lies between two stored points, where it is interpolated.
         /// </summary>
         internal double GetIntegral(double lowDomain, double highDomain) {
              var pairs = _pointSet.GetSortedPairs(lowDomain, highDomain);
+            if(pairs.Count == 0 && lowDomain < highDomain
+                && _pointSet.GetNearestXBelow(lowDomain) != double.MinValue
+                && _pointSet.GetNearestXAbove(highDomain) != double.MaxValue) {
+                pairs.Add(Tuple.Create(lowDomain, GetY(lowDomain)));
+            }
 
             double sum = 0;
             if(pairs.Count > 0) {
