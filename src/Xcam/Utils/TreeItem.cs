@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Xcam.Utils
 {
@@ -13,10 +14,34 @@ namespace Xcam.Utils
         public abstract TreeItem GetChildAt(int index);
 
         /// <summary>
-        /// Recurses into the children of node in index order and returns the first non-null result.
+        /// Searches node and its children in index order, depth-first or breadth-first, and returns the first item satisfying IsGoal.
         /// </summary>
         public TreeItem FindItem<T>(SearchType searchType, TreeItem node, Predicate<T> IsGoal)
         {
+            if (searchType == SearchType.BFS)
+            {
+                Queue<TreeItem> queue = new Queue<TreeItem>();
+                queue.Enqueue(node);
+                while (queue.Count > 0)
+                {
+                    TreeItem current = queue.Dequeue();
+                    if (current is T && IsGoal((T)(object)current))
+                    {
+                        return current;
+                    }
+                    for (int j = 0; j < current.ChildrenCount; ++j)
+                    {
+                        queue.Enqueue(current.GetChildAt(j));
+                    }
+                }
+                return null;
+            }
+
+            if (node is T && IsGoal((T)(object)node))
+            {
+                return node;
+            }
+
             for (int i = 0; i < node.ChildrenCount; ++i)
             {
                 TreeItem item = FindItem(searchType, node.GetChildAt(i), IsGoal);
