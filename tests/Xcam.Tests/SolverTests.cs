@@ -61,6 +61,17 @@ namespace Xcam.Tests
         }
 
         [Fact]
+        public void SolutionToleranceAndFloorReadFromTheScenarioTightenTheSolvedPrice()
+        {
+            // The default floor 1e-4 takes the oil excess demand of about 7e-5 as cleared.
+            Scenario scenario = Load("<solution-info-param-parser><solution-tolerance market-type=\"Normal\" period=\"1\">1e-6</solution-tolerance>"
+                + "<solution-floor market-type=\"Normal\" period=\"1\">1e-12</solution-floor></solution-info-param-parser>");
+            scenario.Run();
+
+            Assert.Equal((1 + Math.Sqrt(5)) / 2, scenario.World.Marketplace.GetPrice("oil", "R1", 1), 6);
+        }
+
+        [Fact]
         public void UnknownComponentNameStopsParsing()
         {
             Assert.Throws<ApplicationException>(() => Load(
