@@ -129,7 +129,7 @@ namespace Xcam.Functions
 
         /// <summary>
         /// When the market is share-based, the quantity is divided by total sector demand, so it is
-        /// reported as a share. A zero sector demand yields an infinite or NaN value.
+        /// reported as a share. A zero sector demand gives a share of zero.
         /// </summary>
         public override void SetPhysicalDemand(double physicalDemand, double subsecShare, double techShare,
             string regionName, int period)
@@ -138,7 +138,8 @@ namespace Xcam.Functions
             if (marketInfo != null && marketInfo.HasValue("isShareBased") &&
                 marketInfo.GetBool("isShareBased"))
             {
-                physicalDemand /= _marketplace.GetDemand(_sectorName, regionName, period);
+                double sectorDemand = _marketplace.GetDemand(_sectorName, regionName, period);
+                physicalDemand = sectorDemand != 0 ? physicalDemand / sectorDemand : 0;
             }
 
             _physicalDemand[period] = physicalDemand;
