@@ -111,6 +111,54 @@ namespace Xcam.Tests
                 Assert.Equal(100, Area("corn") + Area("forest"), 3);
                 Assert.Equal(yield * Area("corn"), (double)markets.XPathSelectElement($"market[@name='R1corn'][@year='{year}']/supply"), 3);
             }
+            // The history ends in the start year, so each leaf starts with the history density
+            // times its 2005 area: corn 5 * 40, forest 100 * 60.
+            double Stock(string leaf) => (double)region.Descendants("LandLeaf").Single(l => (string)l.Attribute("name") == leaf)
+                .Descendants("above-ground-carbon-stock").Single(s => (int)s.Attribute("year") == 2005);
+            Assert.Equal(200, Stock("corn"), 6);
+            Assert.Equal(6000, Stock("forest"), 6);
+        }
+
+        /// <summary>Starts the land example, as name, with its calPrice line replaced, and returns the run folder.</summary>
+        private static string StartLandWith(string name, string calPriceLine)
+        {
+            string tmp = Directory.CreateTempSubdirectory("xcam-land-").FullName;
+            string component = Path.Combine(tmp, "land-example.xml");
+            File.WriteAllText(component, File.ReadAllText(Path.Combine(Repo.Root, "input/land-example.xml"))
+                .Replace("<calPrice>1</calPrice>", calPriceLine));
+            string configuration = Path.Combine(tmp, name + ".xml");
+            File.WriteAllText(configuration, File.ReadAllText(Path.Combine(Repo.Root, "sys/land.xml"))
+                .Replace("input/land-example.xml", component));
+            int code = Repo.Start(configuration);
+            Directory.Delete(tmp, true);
+            Assert.Equal(0, code);
+            return Repo.LatestRun(name);
+        }
+
+        /// <summary>
+        /// calPrice is optional: without it the corn market starts at the price read in (1) and
+        /// rises as the demand of 50 draws land from forest.
+        /// </summary>
+        [Fact]
+        public void AgSupplySectorWithoutCalPriceStartsAtItsReadInPrice()
+        {
+            XElement markets = XElement.Load(Path.Combine(StartLandWith("landprice", "<price year=\"2005\">1</price>"), "marketplace.xml"));
+            double Price(int year) => (double)markets.XPathSelectElement($"market[@name='R1corn'][@year='{year}']/price");
+            Assert.Equal(1, Price(2005), 6);
+            Assert.True(Price(2010) > 1);
+        }
+
+        /// <summary>
+        /// A corn subsidy of 0.5 from 2010 adds to corn's profit rate, so corn takes more land than
+        /// the 47.94 it has in 2010 without it.
+        /// </summary>
+        [Fact]
+        public void CornSubsidyMovesLandToCorn()
+        {
+            string run = StartLandWith("landsubsidy", "<calPrice>1</calPrice><subsidy year=\"2010\" fillout=\"1\">0.5</subsidy>");
+            double corn = (double)XElement.Load(Path.Combine(run, "R1.xml")).Descendants("LandLeaf").Single(l => (string)l.Attribute("name") == "corn")
+                .Elements("land-allocation").Single(a => (int)a.Attribute("year") == 2010);
+            Assert.True(corn > 53, $"corn land {corn}");
         }
 
         [Fact]

@@ -54,5 +54,34 @@ namespace Xcam.Tests
             Assert.Equal(price, (double)market.Element("price"), 4);
             Assert.Equal(10 / price, (double)market.Element("demand"), 3);
         }
+
+        /// <summary>Runs sys/configuration.xml with one more component, as name, and returns its database.</summary>
+        private static XElement RunWith(string name, string region)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "xcam-start-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string component = Path.Combine(dir, "component.xml");
+            File.WriteAllText(component, "<scenario><world><region name=\"R1\">" + region + "</region></world></scenario>");
+            string configuration = Path.Combine(dir, name + ".xml");
+            File.WriteAllText(configuration, File.ReadAllText(Path.Combine(Repo.Root, "sys/configuration.xml"))
+                .Replace("</Bools>", "</Bools><ScenarioComponents><Value>" + component + "</Value></ScenarioComponents>"));
+            int code = Repo.Start(configuration);
+            Directory.Delete(dir, true);
+            Assert.Equal(0, code);
+            return XElement.Load(Path.Combine(Repo.LatestRun(name), "global.xml"));
+        }
+
+        /// <summary>A share rule on the second of two technologies gives it 0.3 in 2010; the other takes the rest.</summary>
+        [Fact]
+        public void ShareRuleSetsItsTechnologysShare()
+        {
+            XElement db = RunWith("sharerule", "<supplysector name=\"fuel\"><subsector name=\"fuel\"><technology name=\"bio\">"
+                + "<interpolation-rule apply-to=\"share\" from-year=\"2005\" to-year=\"2015\"><from-value>0.2</from-value>"
+                + "<to-value>0.4</to-value><interpolation-function name=\"linear\"/></interpolation-rule><period year=\"2005\">"
+                + "<share-weight>1</share-weight><minicam-non-energy-input name=\"land\"><input-cost>2</input-cost>"
+                + "</minicam-non-energy-input></period></technology></subsector></supplysector>");
+            Assert.Equal(0.3, (double)db.XPathSelectElement("//technology[@name='bio'][@year='2010']/share"), 6);
+            Assert.Equal(0.7, (double)db.XPathSelectElement("//technology[@name='fuel'][@year='2010']/share"), 6);
+        }
     }
 }
