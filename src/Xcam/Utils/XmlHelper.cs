@@ -554,6 +554,7 @@ namespace Xcam.Utils
         }
 
         internal static void ProcessUnknownNode(object obj, string nodeName) {
+            if (nodeName == "#comment") return;
             	string err = string.Format("Unknown node: {0}.{1}", obj, nodeName);
                 System.Console.WriteLine(err);
                 // Printed to the console and also thrown, so an unknown tag stops parsing.
