@@ -43,7 +43,7 @@ namespace Xcam.Sectors
                 {
                     XmlHelper.InsertValueIntoList(node, _calFinalEnergy);
                 }
-                else
+                else if (node.NodeType != XmlNodeType.Comment)
                 {
                     // Unlike most parsers here, an unknown child throws instead of going to the
                     // unknown-node handler.
