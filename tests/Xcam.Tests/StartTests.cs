@@ -58,8 +58,7 @@ namespace Xcam.Tests
         /// <summary>Runs sys/configuration.xml with one more component, as name, and returns its database.</summary>
         private static XElement RunWith(string name, string region)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "xcam-start-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
+            string dir = Directory.CreateTempSubdirectory("xcam-start-").FullName;
             string component = Path.Combine(dir, "component.xml");
             File.WriteAllText(component, "<scenario><world><region name=\"R1\">" + region + "</region></world></scenario>");
             string configuration = Path.Combine(dir, name + ".xml");
@@ -82,6 +81,31 @@ namespace Xcam.Tests
                 + "</minicam-non-energy-input></period></technology></subsector></supplysector>");
             Assert.Equal(0.3, (double)db.XPathSelectElement("//technology[@name='bio'][@year='2010']/share"), 6);
             Assert.Equal(0.7, (double)db.XPathSelectElement("//technology[@name='fuel'][@year='2010']/share"), 6);
+        }
+
+        /// <summary>A fixed share-weight rule may run past the model's end year.</summary>
+        [Fact]
+        public void FixedShareWeightRuleToAYearPastTheEndRuns()
+        {
+            RunWith("fixedrule", "<supplysector name=\"fuel\"><subsector name=\"fuel\"><technology name=\"fuel\">"
+                + "<interpolation-rule apply-to=\"share-weight\" from-year=\"2005\" to-year=\"2050\">"
+                + "<interpolation-function name=\"fixed\"/></interpolation-rule></technology></subsector></supplysector>");
+        }
+
+        /// <summary>Comments in the configuration file and in the scenario are skipped.</summary>
+        [Fact]
+        public void CommentedConfigurationAndScenarioRun()
+        {
+            string dir = Directory.CreateTempSubdirectory("xcam-start-").FullName;
+            string scenario = Path.Combine(dir, "scenario.xml");
+            File.WriteAllText(scenario, File.ReadAllText(Path.Combine(Repo.Root, "input/scenario.xml"))
+                .Replace("<modeltime>", "<modeltime><!-- 5-year steps -->").Replace("<grade name=\"g1\">", "<grade name=\"g1\"><!-- cheapest -->"));
+            string configuration = Path.Combine(dir, "commented.xml");
+            File.WriteAllText(configuration, File.ReadAllText(Path.Combine(Repo.Root, "sys/configuration.xml"))
+                .Replace("<Files>", "<!-- the example --><Files>").Replace("input/scenario.xml", scenario));
+            int code = Repo.Start(configuration);
+            Directory.Delete(dir, true);
+            Assert.Equal(0, code);
         }
     }
 }
