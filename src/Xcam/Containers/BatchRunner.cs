@@ -158,10 +158,9 @@ namespace Xcam.Containers
 
                 // Every runner is cleaned up after each combination so that state does not carry
                 // into the next one. A failure from any runner makes the final result false.
-                foreach(IScenarioRunner ISR in _scenarioRunner) {
-                    bool currRet = RunSingleScenario(ISR, name, files, marketplace);
-                    ret &= currRet;
-                    ISR.Cleanup();
+                foreach(IScenarioRunner runner in _scenarioRunner) {
+                    ret &= RunSingleScenario(runner, name, files, marketplace);
+                    runner.Cleanup();
                 }
 
                 // Update indices for cross product iteration
@@ -254,8 +253,8 @@ namespace Xcam.Containers
 
         public void Cleanup()
         {
-            foreach (IScenarioRunner ISO in _scenarioRunner) {
-                ISO.Cleanup();
+            foreach (IScenarioRunner runner in _scenarioRunner) {
+                runner.Cleanup();
             }
         }
         // End IScenarioRunner Implementation

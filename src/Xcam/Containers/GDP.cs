@@ -174,8 +174,8 @@ namespace Xcam.Containers
         {
             double retValue;
 
-            int targetYear = Modeltime.Instance.YearToPeriod(BASE_PPP_YEAR);
-            if (_constRatio || period < targetYear || _PPPConversionFact < 1)
+            int basePPPPeriod = Modeltime.Instance.YearToPeriod(BASE_PPP_YEAR);
+            if (_constRatio || period < basePPPPeriod || _PPPConversionFact < 1)
             {
                 retValue = _PPPConversionFact;
             }
@@ -183,7 +183,7 @@ namespace Xcam.Containers
             {
                 // _PPPDelta is set only when this period is evaluated. Later periods rely on it
                 // having been computed first, so periods must be evaluated in increasing order.
-                if (period == targetYear)
+                if (period == basePPPPeriod)
                 {
                     // calculate the delta assuming no change after 2000
                     // note: this assumes that the ratio continues to trend toward 1 at an

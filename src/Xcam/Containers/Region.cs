@@ -213,22 +213,22 @@ namespace Xcam.Containers
                 return;
             }
 
-            GhgPolicy oldTax = null;
+            GhgPolicy newTax = null;
             for (int i = 0; i < _ghgPolicies.Count; ++i)
             {
                 if (_ghgPolicies[i].Name == tax.Name)
                 {
                     // Clones keep the caller's policy object separate from the one this region
                     // changes.
-                    _ghgPolicies[i] = oldTax = tax.Clone();
+                    _ghgPolicies[i] = newTax = tax.Clone();
                 }
             }
-            if (oldTax == null)
+            if (newTax == null)
             {
-                oldTax = tax.Clone();
-                _ghgPolicies.Add(oldTax);
+                newTax = tax.Clone();
+                _ghgPolicies.Add(newTax);
             }
-            oldTax.CompleteInit(_name, marketplace);
+            newTax.CompleteInit(_name, marketplace);
         }
 
         public void PrintRES(string fileName, int period, bool condensed)

@@ -387,8 +387,7 @@ namespace Xcam.Containers
         {
             // This is the sum of the weighted energy prices of all final demands. With no final
             // demands it is 0.
-            double totalDemand = _finalDemands.Sum(demand => demand.GetWeightedEnergyPrice(_name, period, marketplace));
-            return totalDemand;
+            return _finalDemands.Sum(demand => demand.GetWeightedEnergyPrice(_name, period, marketplace));
         }
 
         public override void Accept(IVisitor visitor, int period)

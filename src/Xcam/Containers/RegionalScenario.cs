@@ -197,20 +197,20 @@ namespace Xcam.Containers
             }
             // The curve always comes from the 2010 data, whatever the period.
             LoadDurationCurve ldc = LoadDataManager.GetData(2010, "").AnnualLDC;
-            TechnologyContainer hiLoad = (region.GetSector("electricity") as SupplySector).GetSubsector("electricity").GetTechnology("electricity") as TechnologyContainer;
-            hiLoad.UpdateCoef(PeakElectricityName, ldc.PeakHourLoadRatio);
-            hiLoad.UpdateCoef(SubPeakElectricityName, ldc.SubPeakHourLoadRatio);
-            hiLoad.UpdateCoef(OffPeakElectricityName, ldc.OffPeakHourLoadRatio);
-            TechnologyContainer medLoad = (region.GetSector(PeakElectricityName) as SupplySector).GetSubsector(PeakElectricityName).GetTechnology(PeakElectricityName) as TechnologyContainer;
-            medLoad.UpdateCoef(PeakGenerationName, ldc.PeakGenerationInPeakHourRatio);
-            medLoad.UpdateCoef(IntermediateGenerationName, ldc.IntermediateGenerationInPeakHourRatio);
-            medLoad.UpdateCoef(BaseGenerationName, ldc.BaseGenerationInPeakHourRatio);
-            TechnologyContainer loLoad = (region.GetSector(SubPeakElectricityName) as SupplySector).GetSubsector(SubPeakElectricityName).GetTechnology(SubPeakElectricityName) as TechnologyContainer;
-            loLoad.UpdateCoef(IntermediateGenerationName, ldc.IntermediateGenerationInSubPeakHourRatio);
-            loLoad.UpdateCoef(BaseGenerationName, ldc.BaseGenerationInSubPeakHourRatio);
-            TechnologyContainer baseLoad = (region.GetSector(OffPeakElectricityName) as SupplySector).GetSubsector(OffPeakElectricityName).GetTechnology(OffPeakElectricityName) as TechnologyContainer;
+            TechnologyContainer electricityTech = (region.GetSector("electricity") as SupplySector).GetSubsector("electricity").GetTechnology("electricity") as TechnologyContainer;
+            electricityTech.UpdateCoef(PeakElectricityName, ldc.PeakHourLoadRatio);
+            electricityTech.UpdateCoef(SubPeakElectricityName, ldc.SubPeakHourLoadRatio);
+            electricityTech.UpdateCoef(OffPeakElectricityName, ldc.OffPeakHourLoadRatio);
+            TechnologyContainer peakTech = (region.GetSector(PeakElectricityName) as SupplySector).GetSubsector(PeakElectricityName).GetTechnology(PeakElectricityName) as TechnologyContainer;
+            peakTech.UpdateCoef(PeakGenerationName, ldc.PeakGenerationInPeakHourRatio);
+            peakTech.UpdateCoef(IntermediateGenerationName, ldc.IntermediateGenerationInPeakHourRatio);
+            peakTech.UpdateCoef(BaseGenerationName, ldc.BaseGenerationInPeakHourRatio);
+            TechnologyContainer subPeakTech = (region.GetSector(SubPeakElectricityName) as SupplySector).GetSubsector(SubPeakElectricityName).GetTechnology(SubPeakElectricityName) as TechnologyContainer;
+            subPeakTech.UpdateCoef(IntermediateGenerationName, ldc.IntermediateGenerationInSubPeakHourRatio);
+            subPeakTech.UpdateCoef(BaseGenerationName, ldc.BaseGenerationInSubPeakHourRatio);
+            TechnologyContainer offPeakTech = (region.GetSector(OffPeakElectricityName) as SupplySector).GetSubsector(OffPeakElectricityName).GetTechnology(OffPeakElectricityName) as TechnologyContainer;
             // Off-peak electricity is met wholly by base generation, so its coefficient is 1.
-            baseLoad.UpdateCoef(BaseGenerationName, 1);
+            offPeakTech.UpdateCoef(BaseGenerationName, 1);
         }
 
         public void Run(int stopPeriod = -1)
@@ -229,8 +229,8 @@ namespace Xcam.Containers
                 }
             }
             // With no stop period, the loop runs through the last model period.
-            int maxPeriod = stopPeriod == -1? Modeltime.Instance.MaxPeriod - 1 : stopPeriod;
-            for (int per = 0; per <= maxPeriod; ++per)
+            int lastPeriod = stopPeriod == -1? Modeltime.Instance.MaxPeriod - 1 : stopPeriod;
+            for (int per = 0; per <= lastPeriod; ++per)
             {
                 // Cancellation clears the flag and returns without building a database, so
                 // Database keeps its previous value.

@@ -62,8 +62,7 @@ namespace Xcam.Containers
 
             foreach (string comp in comps)
             {
-                string logstring = string.Format("Parsing {0} scenario component.", comp);
-                Logger.Default.Log(Logger.Level.Notice, logstring);
+                Logger.Default.Log(Logger.Level.Notice, string.Format("Parsing {0} scenario component.", comp));
                 Console.WriteLine("=== Parsing {0}", comp);
                 doc = new XmlDocument();
                 doc.Load(comp);
@@ -186,10 +185,10 @@ namespace Xcam.Containers
         private void LogPeriodBeginning(int period)
         {
             int year = Modeltime.Instance.PeriodToYear(period);
-            string string1 = string.Format("Period {0}:{1}", period, year);
-            Logger.Default.Log(Logger.Level.Notice, string1);
-            Logger.CalLog.Log(Logger.Level.Debug, string1);
-            Logger.WorstMarketLog.Log(Logger.Level.Debug, string1);
+            string periodMessage = string.Format("Period {0}:{1}", period, year);
+            Logger.Default.Log(Logger.Level.Notice, periodMessage);
+            Logger.CalLog.Log(Logger.Level.Debug, periodMessage);
+            Logger.WorstMarketLog.Log(Logger.Level.Debug, periodMessage);
             Console.WriteLine("<<< Beginning Period {0}", period);
             MyStopwatch.Start();
 
@@ -224,32 +223,31 @@ namespace Xcam.Containers
             // scenario in the same second share a directory.
             string runName = $"{Name}_{DateTime.Now:yyyyMMdd_HHmmss}";
 
-            string xmlDBFileName = Path.Combine(dbPath, subdir, runName);
+            string xmlDBDirectory = Path.Combine(dbPath, subdir, runName);
 
-            if (!Directory.Exists(xmlDBFileName))
+            if (!Directory.Exists(xmlDBDirectory))
             {
-                Directory.CreateDirectory(xmlDBFileName);
+                Directory.CreateDirectory(xmlDBDirectory);
             }
 
             {
                 // Print global marketplace.
-                DBOutputter dbOut = new DBOutputter(Path.Combine(xmlDBFileName, "global.xml"), _world.Marketplace);
+                DBOutputter dbOut = new DBOutputter(Path.Combine(xmlDBDirectory, "global.xml"), _world.Marketplace);
                 Accept(dbOut, period);
                 dbOut.Finish();
 
                 // Print region database file and extract marketplace as xml
                 string debugRegion = Configuration.Instance.GetString("debug-region", "");
-                string fileName = Path.Combine(xmlDBFileName, debugRegion + ".xml");
+                string fileName = Path.Combine(xmlDBDirectory, debugRegion + ".xml");
                 SaveRegionXml(period, debugRegion, fileName);
                 XElement regionalDB = XElement.Load(fileName);
                 // The region file must contain a world/Marketplace element. XPathSelectElement
                 // returns null otherwise, and Save would throw.
                 XElement marketplaceTemp = regionalDB.XPathSelectElement("world/Marketplace");
-                string regionMarketplacePath = Path.Combine(xmlDBFileName, "marketplace.xml");
+                string regionMarketplacePath = Path.Combine(xmlDBDirectory, "marketplace.xml");
                 marketplaceTemp.Save(regionMarketplacePath);
 
-                string string1 = string.Format(">>>>>>>> Complete writing XML DB");
-                Logger.Default.Log(Logger.Level.Notice, string1);
+                Logger.Default.Log(Logger.Level.Notice, ">>>>>>>> Complete writing XML DB");
             }
         }
 

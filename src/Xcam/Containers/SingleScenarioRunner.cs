@@ -19,8 +19,7 @@ namespace Xcam.Containers
         public bool SetupScenarios(string name, List<string> scenComponents)
         {
             _scenario = new Scenario(name);
-            Configuration config = Configuration.Instance;
-            _scenario.Load(config, scenComponents);
+            _scenario.Load(Configuration.Instance, scenComponents);
             return true;
         }
 

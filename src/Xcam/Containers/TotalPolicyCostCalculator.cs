@@ -17,7 +17,7 @@ namespace Xcam.Containers
     class TotalPolicyCostCalculator
     {
         // Price value used by the marketplace when there is no market
-        const double NoMarketPrice = 1e+06;
+        const double NoMarketPrice = Marketplace.NoMarketPrice;
 
         IScenarioRunner _singleScenario;
         Dictionary<string, Curve>[] _emissionsQCurves;
@@ -113,7 +113,7 @@ namespace Xcam.Containers
                 marketplace.StorePricesForCostCalculation();
             }
             
-            // Don't run zero on the first trial since we've already run and saved it.
+            // The full-tax point (_numPoints) was run and saved above, so the trials start below it.
             for( int i = _numPoints-1; i >= 0; i-- )
             {
                 // With _numPoints = 4 the fractions are 0.75, 0.5, 0.25 and 0, applied to the
@@ -138,10 +138,10 @@ namespace Xcam.Containers
 
                 // Now re-run
                 Logger.Default.Log(Logger.Level.Notice, string.Format("Starting cost curve point run number {0}.", i));
-                int stopYear = Configuration.Instance.GetInt("stop-period", -1);
+                int stopPeriod = Configuration.Instance.GetInt("stop-period", -1);
                 // The run's return value is treated as success when it is nonzero. Using &= means
                 // one failed trial marks the whole calculation as failed.
-                success &= _singleScenario.Scenario.Run( stopYear ) != 0;
+                success &= _singleScenario.Scenario.Run( stopPeriod ) != 0;
 
                 // Save these taxes
                 _emissionsQCurves[i] = _singleScenario.Scenario.GetEmissionsQuantityCurves(_ghgName);
@@ -185,11 +185,11 @@ namespace Xcam.Containers
                     for( int i = 0; i < _numPoints+1; i++ )
                     {
                         // This assumes a baseline of zero and the emissions reduction being +ve
-                        double qt = qe.Value.GetY(year);
-                        double qb = _emissionsQCurves[ i ][ name ].GetY(year) ;
+                        double zeroTaxEmissions = qe.Value.GetY(year);
+                        double trialEmissions = _emissionsQCurves[ i ][ name ].GetY(year) ;
                         // Reduction equals zero-tax emissions minus trial emissions. At i = 0 this
                         // is always 0, which anchors each curve at the origin.
-                        double er = qt - qb;
+                        double er = zeroTaxEmissions - trialEmissions;
 
                         double tax = _emissionsTCurves[ i ][ name ].GetY(year);
                         XYDataPoint point = new XYDataPoint(er, tax);
@@ -267,7 +267,7 @@ namespace Xcam.Containers
                 double discOrderedCost = costCurve.GetDiscountedValue( discountStartYear, mt.EndYear, discountRate );
 
                 // Save the data in the dictionaries
-                _regionalCostCurves    [ ge.Key ] = (Curve) costCurve;
+                _regionalCostCurves    [ ge.Key ] = costCurve;
                 _regionalCosts         [ ge.Key ] = orderedCost;
                 _regionalDiscountedCosts[ ge.Key ] = discOrderedCost;
 

@@ -124,16 +124,16 @@ namespace Xcam.Solutions
 				// The save-deriv component is used only when it exists and every solvable market
 				// has a relative excess demand below 1.0; a single market at or above 1.0 falls
 				// back to plain log Newton-Raphson.
-				bool toProceed = (_logNewtonRaphsonSaveDeriv != null);
-				for (int i = 0; i < solInfo.NumSolvable && toProceed; i++)
+				bool useSaveDeriv = (_logNewtonRaphsonSaveDeriv != null);
+				for (int i = 0; i < solInfo.NumSolvable && useSaveDeriv; i++)
 				{
 					if (solInfo.GetSolvable(i).RelativeED >= 1.0)
 					{
-						toProceed = false;
+						useSaveDeriv = false;
 					}
 				}
 				
-				if (!toProceed) {
+				if (!useSaveDeriv) {
 				 	_logNewtonRaphson.Solve(solInfo,period);
 				}
 				else

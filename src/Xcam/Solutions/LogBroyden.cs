@@ -124,7 +124,7 @@ namespace Xcam.Solutions
 				return SolverComponent.ReturnCode.Success;
 			}
 
-			List<SolutionInfo> analogousSolvSet = solutionSet.SolvableSet;
+			List<SolutionInfo> solvableInfoList = solutionSet.SolvableSet;
 			
 			// The initial guess is always P0 for this solver class.
 
@@ -134,8 +134,8 @@ namespace Xcam.Solutions
 			msg = "Initial market state:\nmkt,price,supply,demand";
 			Logger.SolverLog.Log(Logger.Level.None, msg);
 			
-			for (int i = 0; i < analogousSolvSet.Count; i++) {
-				SolutionInfo curr = analogousSolvSet[i];
+			for (int i = 0; i < solvableInfoList.Count; i++) {
+				SolutionInfo curr = solvableInfoList[i];
 				msg = String.Format("{0}, {1:f16}, {2:f16}, {3:f16}, {4}", new Object[]{i, curr.Price, curr.Supply, curr.Demand, curr.Name});
 				Logger.SolverLog.Log(Logger.Level.None, msg);
 			}
@@ -146,8 +146,8 @@ namespace Xcam.Solutions
 			//Take Log of the expected price.
 			int neval = 0;
 
-			for (int i = 0; i < analogousSolvSet.Count; i++) {
-				SolutionInfo curr = analogousSolvSet[i];
+			for (int i = 0; i < solvableInfoList.Count; i++) {
+				SolutionInfo curr = solvableInfoList[i];
 				// Solving is done in log space, so each price must be positive; a price of 0 gives
 				// negative infinity.
 				x[i] = (Math.Log(curr.Price));
@@ -226,7 +226,7 @@ namespace Xcam.Solutions
 		/// <summary>
 		/// Helper function to sum all entries of a matrix
 		/// </summary>
-		/// <param name="M">LogBroyden.Matrix to sum, </param>
+		/// <param name="M">Matrix to sum</param>
 		/// <returns>Number summation </returns>
 		private double CalcMatrixSum(Matrix M)
 		{

@@ -181,7 +181,7 @@ namespace Xcam.Solutions
             #endregion initialize namespace-specific items
 
             // Begin solve
-            int retVal2 = NRSolve(F, x, fx, jacobian, ref neval);
+            int nrResult = NRSolve(F, x, fx, jacobian, ref neval);
 
             msg = $"Newton-Raphson solver:  neval= {neval}";
             Logger.SolverLog.Log(Logger.Level.None, msg);
@@ -191,27 +191,27 @@ namespace Xcam.Solutions
             // Maps NRSolve codes to ReturnCode: 0 success, -1 iteration cap, -3 zero gradient,
             // positive values a singular matrix (the count of singular components), any other
             // negative value unknown.
-            if (retVal2 == 0)
+            if (nrResult == 0)
             {
                 retVal = ReturnCode.Success;
                 msg += "NR solution success.";
             }
-            else if (retVal2 == -1)
+            else if (nrResult == -1)
             {
                 retVal = ReturnCode.FailureIterMaxReached;
                 msg += "NR solution failed: Iteration max reached.";
             }
-            else if (retVal2 == -3)
+            else if (nrResult == -3)
             {
                 retVal = ReturnCode.FailureZeroGradient;
                 msg += "NR solution failed: Encountered zero gradient in F*F.";
             }
-            else if (retVal2 > 0)
+            else if (nrResult > 0)
             {
                 retVal = ReturnCode.FailureSingularMatrix;
-                msg += $"NR solution failed: Encountered singular matrix (# singular components = {retVal2})";
+                msg += $"NR solution failed: Encountered singular matrix (# singular components = {nrResult})";
             }
-            else // retVal2 <= -2
+            else // nrResult <= -2
             {
                 retVal = ReturnCode.FailureUnknown;
                 msg += $"NR solution failed for unknown reason.";
@@ -271,7 +271,7 @@ namespace Xcam.Solutions
                     return -3;
                 }
 
-                // Solve J * delta = fx 
+                // Solve J * delta = -fx
                 delta = -1 * fx;
                 // The Newton direction solves J delta = -F.
                 delta = J.Solve(delta) as DenseVector;

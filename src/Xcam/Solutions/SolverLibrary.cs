@@ -17,25 +17,25 @@ namespace Xcam.Solutions
 		/// </summary>
 		internal static double GetRelativeED(double excessDemand, double demand, double excessDemandFloor)
 		{
-			double ed;
+			double relativeED;
 
-			double x = Math.Abs(demand);
+			double absDemand = Math.Abs(demand);
 
-			if (x < Util.SmallNumber)
+			if (absDemand < Util.SmallNumber)
 			{
-				x = Util.SmallNumber;
+				absDemand = Util.SmallNumber;
 			}
 
 			if (Math.Abs(excessDemand) < excessDemandFloor)
 			{
-				ed = 0;
+				relativeED = 0;
 			}
 			else
 			{
-				ed = Math.Abs(excessDemand) / x;
+				relativeED = Math.Abs(excessDemand) / absDemand;
 			}
 
-			return ed;
+			return relativeED;
         }
 
 		/// <summary>

@@ -100,9 +100,9 @@ namespace Xcam.TargetFinder
                     {
                         var value = XmlHelper.GetValue<int>(curr);
 
-                        for (int m_periodNumber = 0; m_periodNumber < _numForwardLooking.Length; ++m_periodNumber)
+                        for (int per = 0; per < _numForwardLooking.Length; ++per)
                         {
-                            _numForwardLooking[m_periodNumber] = value;
+                            _numForwardLooking[per] = value;
                         }
                     }
                     else
@@ -141,8 +141,7 @@ namespace Xcam.TargetFinder
                     return false;
                 }
 
-                string tempStr = string.Format("Reading advanced target finder configuration file {0}", xmlInputFileName);
-                Logger.Default.Log(Level.Notice, tempStr);
+                Logger.Default.Log(Level.Notice, string.Format("Reading advanced target finder configuration file {0}", xmlInputFileName));
                 XmlDocument doc = new XmlDocument();
                 // A null resolver stops the configuration file from pulling in external resources
                 // during loading.
@@ -202,7 +201,7 @@ namespace Xcam.TargetFinder
                 // Find the policy price if it is bound.
                 double price = marketplace.GetPrice(_taxName, Scenario.World.Regions[0].Name, i, false);
                 // A price of 1e6 is treated as unbound and leaves that period's tax at 0.
-                if (price != 1e6)
+                if (price != Marketplace.NoMarketPrice)
                 {
                     taxes[i] = price;
                 }
@@ -266,9 +265,7 @@ namespace Xcam.TargetFinder
                 } // end, all periods loop
             }
 
-            string tempStr = string.Format("Target finding for all years completed with status {0}.", success);
-
-            Logger.TargetFinderLog.Log(Level.Notice, tempStr);
+            Logger.TargetFinderLog.Log(Level.Notice, string.Format("Target finding for all years completed with status {0}.", success));
             
             // The DB holds the last trial run of the search: the scenario at the taxes found.
             Scenario.PrintOutputDB();
