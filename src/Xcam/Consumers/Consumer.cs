@@ -74,12 +74,12 @@ namespace Xcam.Consumers
     {
         #region Class members
         /// <summary>
-        /// Absolute total regional population in each year.
+        /// Subregional population in each period.
         /// </summary>
         PeriodVector<MyValue> _subregionalPopulation = new PeriodVector<MyValue>();
 
         /// <summary>
-        /// Absolute total regional income.
+        /// Subregional income per person in each period.
         /// </summary>
         PeriodVector<MyValue> _subregionalIncome = new PeriodVector<MyValue>();
 

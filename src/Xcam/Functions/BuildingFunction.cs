@@ -74,15 +74,16 @@ internal class BuildingFunction : ProductionFunction
     }
 
     /// <summary>
-    /// Calibrates each input's satiation impedance from the demand already stored, and always
-    /// returns a coefficient of 1.
+    /// Calibrates each child input's satiation impedance from the demand already stored, and
+    /// always returns a coefficient of 1.
     /// </summary>
     public override double CalcCoefficient(
         List<IInput> inputs, int consumption, string regionName,
         string sectorName, int period, double sigma = 0,
         double TBT = 0, double capitalStock = 0, IInput parentInput = null )
     {
-        // The loop starts at 1, so the first input is never calibrated.
+        // Index 0 is the parent node, which NodeInput.CalcCoefficient puts first; only its
+        // children are calibrated.
         for( int i = 1; i < inputs.Count; i++ )
         {
             var input = inputs[ i ] as BuildingNodeInput;

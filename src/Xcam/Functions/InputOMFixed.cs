@@ -85,7 +85,7 @@ namespace Xcam.Functions
 
         /// <summary>
         /// Spreads the annual fixed cost over the energy produced in a year. For example, OM-fixed
-        /// 100 with capacity factor 0.5 divides by 8760 * 0.5 * GJ_PER_KWH. A capacity factor of
+        /// 100 with capacity factor 0.5 divides by HOURS_PER_YEAR (8766) * 0.5 * GJ_PER_KWH. A capacity factor of
         /// zero gives an infinite or NaN cost.
         /// </summary>
         private double CalcLevelizedOMFixedCost()

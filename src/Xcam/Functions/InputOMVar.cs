@@ -196,7 +196,7 @@ namespace Xcam.Functions
         public override List<ParameterDef> GetParameters(int period, string outputUnit, string priceUnit)
         {
             List<ParameterDef> parameters = new List<ParameterDef>();
-            var omFixedDef = new ParameterDef
+            var omVarDef = new ParameterDef
             {
                 IsEditable = true,
                 Unit = priceUnit,
@@ -207,7 +207,7 @@ namespace Xcam.Functions
                 DisplayName = "<",
                 Value = _OMVar
             };
-            parameters.Add(omFixedDef);
+            parameters.Add(omVarDef);
             var techChangeDef = new ParameterDef
             {
                 IsEditable = true,

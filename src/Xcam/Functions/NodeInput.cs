@@ -290,7 +290,7 @@ namespace Xcam.Functions
         public virtual void CalcCoefficient(string regionName, string sectorName, int period)
         {
             // The list passed to the demand function has this node first, then its children. The 0
-            // passed below is the index of that parent entry.
+            // passed below is the unused consumption argument.
             var inputs = new List<IInput>();
             inputs.Add(this);
             foreach (INestedInput nestedInput in _nestedInputs)

@@ -83,10 +83,9 @@ namespace Xcam.Functions
         /// <remarks>Public to satisfy IDiscreteChoice interface</remarks>
         public virtual double CalcUnnormalizedShare(MyValue shareWeight, double value, int period)
         {
-            double minMaxResult = System.Double.NegativeInfinity;
             // A shareweight of zero or below gives log share -Infinity, so the option's share
             // comes out as 0 after exponentiation.
-            double logShareWeight = (double) shareWeight > 0 ? Math.Log( shareWeight ) : minMaxResult;
+            double logShareWeight = (double) shareWeight > 0 ? Math.Log( shareWeight ) : Double.NegativeInfinity;
             double logValue = Math.Log( Math.Max( value, MinValueThreshold ));
 
             // Log of sw·value^e. For example, sw=1, value=2, e=-3 gives -3·ln2 ≈ -2.08.

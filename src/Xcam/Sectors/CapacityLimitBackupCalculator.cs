@@ -108,10 +108,10 @@ namespace Xcam.Sectors
             Util.Assert(reserveMargin >= 0.0);
             Util.Assert(aveGridCapacityFactor > 0.0);
 
-            double intermittentShare = GetMarginalBackupCapacityFraction(sector, electricSector, resource, region,
+            double backupFraction = GetMarginalBackupCapacityFraction(sector, electricSector, resource, region,
                 techCapacityFactor, reserveMargin, aveGridCapacityFactor, period, marketplace);
 
-            return SectorUtil.ConvertEnergyToCapacity(techCapacityFactor, intermittentShare);
+            return SectorUtil.ConvertEnergyToCapacity(techCapacityFactor, backupFraction);
         }
 
         // Return the fraction of capacity require to backup the new req capacity
@@ -150,8 +150,8 @@ namespace Xcam.Sectors
         private double CalcIntermittentShare(string sector, string electricSector, string resource, string region,
             double techCapacityFactor, double reserveMargin, double aveGridCapacityFactor, int period, Marketplace marketplace)
         {
-            double tmpCapacity = Math.Min(Math.Max(SectorUtil.GetTrialSupply(region, sector, period, marketplace), 0.0), 1.0);
-            return tmpCapacity * aveGridCapacityFactor / techCapacityFactor;
+            double share = Math.Min(Math.Max(SectorUtil.GetTrialSupply(region, sector, period, marketplace), 0.0), 1.0);
+            return share * aveGridCapacityFactor / techCapacityFactor;
         }
 
         /// <summary>

@@ -156,36 +156,36 @@ namespace Xcam.Sectors
                 {
                     // Example with periods 5 to 8 and only period 7 set: periods 5 and 6 take
                     // period 7's value, and period 8 takes period 7's value through period - 1.
-                    int evenInitPoint = period + 1;
-                    while (evenInitPoint < modeltime.MaxPeriod && !this._incomeElasticity[evenInitPoint].IsInited)
+                    int nextInitedPeriod = period + 1;
+                    while (nextInitedPeriod < modeltime.MaxPeriod && !this._incomeElasticity[nextInitedPeriod].IsInited)
                     {
-                        ++evenInitPoint;
+                        ++nextInitedPeriod;
                     }
 
-                    if (evenInitPoint == modeltime.MaxPeriod)
+                    if (nextInitedPeriod == modeltime.MaxPeriod)
                     {
                         // no initialized value found.
-                        evenInitPoint = period - 1;
+                        nextInitedPeriod = period - 1;
                     }
 
-                    this._incomeElasticity[period] = this._incomeElasticity[evenInitPoint];
+                    this._incomeElasticity[period] = this._incomeElasticity[nextInitedPeriod];
                 }
 
                 if (!this._priceElasticity[period].IsInited)
                 {
-                    int evenInitPoint = period + 1;
-                    while (evenInitPoint < modeltime.MaxPeriod && !this._priceElasticity[evenInitPoint].IsInited)
+                    int nextInitedPeriod = period + 1;
+                    while (nextInitedPeriod < modeltime.MaxPeriod && !this._priceElasticity[nextInitedPeriod].IsInited)
                     {
-                        ++evenInitPoint;
+                        ++nextInitedPeriod;
                     }
 
-                    if (evenInitPoint == modeltime.MaxPeriod)
+                    if (nextInitedPeriod == modeltime.MaxPeriod)
                     {
                         // no initialized value found.
-                        evenInitPoint = period - 1;
+                        nextInitedPeriod = period - 1;
                     }
 
-                    this._priceElasticity[period] = this._priceElasticity[evenInitPoint];
+                    this._priceElasticity[period] = this._priceElasticity[nextInitedPeriod];
                 }
             }
 

@@ -68,19 +68,19 @@ namespace Xcam.Sectors
             {
                 if (!_AEEI[period].IsInited)
                 {
-                    int evenInitPoint = period + 1;
-                    while (evenInitPoint < maxPeriod && !_AEEI[evenInitPoint].IsInited)
+                    int nextInitedPeriod = period + 1;
+                    while (nextInitedPeriod < maxPeriod && !_AEEI[nextInitedPeriod].IsInited)
                     {
-                        ++evenInitPoint;
+                        ++nextInitedPeriod;
                     }
 
-                    if (evenInitPoint == maxPeriod)
+                    if (nextInitedPeriod == maxPeriod)
                     {
                         // no initialized value found.
-                        evenInitPoint = period - 1;
+                        nextInitedPeriod = period - 1;
                     }
 
-                    _AEEI[period] = _AEEI[evenInitPoint];
+                    _AEEI[period] = _AEEI[nextInitedPeriod];
                 }
             }
 
@@ -94,7 +94,7 @@ namespace Xcam.Sectors
                     marketplace.AddToSupply(_TFEMarketName, regionName, _calFinalEnergy[period], period, true);
                     // The starting price is the step multiplier from the prior AEEI; example: AEEI
                     // 0.01 over 5 years gives a price of 1.0510.
-                    double initialPrice = Math.Pow(1.0 + (double)_AEEI[period], (double)Modeltime.Instance.GetTimeStep(period));
+                    double initialPrice = Math.Pow(1.0 + (double)_AEEI[period], Modeltime.Instance.GetTimeStep(period));
                     marketplace.SetPrice(_TFEMarketName, regionName, initialPrice, period, true);
                 }
             }
@@ -141,7 +141,7 @@ namespace Xcam.Sectors
                 return techChange;
             }
 
-            techChange = CalcTechChange(period - 1) * Math.Pow(1.0 + (double)_AEEI[period], (double)Modeltime.Instance.GetTimeStep(period));
+            techChange = CalcTechChange(period - 1) * Math.Pow(1.0 + (double)_AEEI[period], Modeltime.Instance.GetTimeStep(period));
             return techChange;
         }
 

@@ -79,10 +79,10 @@ namespace Xcam.Sectors
         {
         }
 
-        // @param name Name of the good.
+        // @param regionName Name of the region.
         // @param period Model period.
         // @param marketplace The marketplace.
-        internal override double GetWeightedEnergyPrice( string _name, int period, Marketplace marketplace )
+        internal override double GetWeightedEnergyPrice( string regionName, int period, Marketplace marketplace )
         {
             // Contributes no energy price, so it never adds to a weighted energy price.
             return 0;

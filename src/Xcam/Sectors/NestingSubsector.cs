@@ -90,14 +90,14 @@ namespace Xcam.Sectors
         /// </summary>
         protected double[] CalcChildShares( GDP gdp, int period )
         {
-            double[] subsecDemands = new double[Subsectors.Count];
+            double[] subsecShares = new double[Subsectors.Count];
             for( int i = 0; i < Subsectors.Count; i++ )
             {
-                subsecDemands[i] = (double)( Subsectors[i].CalcShare( _discreteChoiceModel, gdp, period ) );
+                subsecShares[i] = Subsectors[i].CalcShare( _discreteChoiceModel, gdp, period );
             }
 
             // Item1 is the share sum and Item2 its log offset, as printed in the message below.
-            var ret = SectorUtil.NormalizeLogShares( subsecDemands );
+            var ret = SectorUtil.NormalizeLogShares( subsecShares );
 
             // If normalization fails (e.g. * exp(-200) == 0), then just apply all
             // of the demand to the lowest priced subsector.
@@ -111,11 +111,11 @@ namespace Xcam.Sectors
                 // minimum.
                 int minPriceSubSectorIndex = 0;
                 double minPrice = Subsectors[minPriceSubSectorIndex].GetPrice( gdp, period );
-                subsecDemands[0] = 0.0;
+                subsecShares[0] = 0.0;
                 for( int i = 1; i < Subsectors.Count; i++ )
                 {
                     double newPrice = Subsectors[i].GetPrice( gdp, period );
-                    subsecDemands[i] = 0.0;
+                    subsecShares[i] = 0.0;
                     if( newPrice < minPrice )
                     {
                         minPrice = newPrice;
@@ -124,9 +124,9 @@ namespace Xcam.Sectors
                 }
                 // The cheapest child takes the whole share, e.g. prices 5, 3, 4 give shares 0, 1,
                 // 0.
-                subsecDemands[minPriceSubSectorIndex] = 1;
+                subsecShares[minPriceSubSectorIndex] = 1;
             }
-            return subsecDemands;
+            return subsecShares;
         }
 
         public override double GetPrice( GDP aGDP, int aPeriod )

@@ -201,7 +201,7 @@ namespace Xcam.Sectors
 
         internal virtual void InitCalc( NationalAccount nationalAccount, Demographic demographic, int period )
         {
-            // Set shares in agriculture sector
+            // Initialize the discrete choice model for this period.
             _discreteChoiceModel.InitCalc( _regionName, _name, false, period );
 
             // Initialize time series variables for base year.
@@ -258,13 +258,13 @@ namespace Xcam.Sectors
         // a vector of the subsector shares that were computed.
         protected double[] CalcSubsectorShares( GDP gdp, int period )
         {
-            double[] subsecDemands = new double[_subsectors.Count];
+            double[] subsecShares = new double[_subsectors.Count];
             for( int i = 0; i < _subsectors.Count; i++ )
             {
-                subsecDemands[i] = (double)( _subsectors[i].CalcShare( _discreteChoiceModel, gdp, period ) );
+                subsecShares[i] = _subsectors[i].CalcShare( _discreteChoiceModel, gdp, period );
             }
 
-            var ret = SectorUtil.NormalizeLogShares( subsecDemands );
+            var ret = SectorUtil.NormalizeLogShares( subsecShares );
             // When all outputs are fixed a zero sum is expected, so the cheapest-subsector
             // fallback is skipped.
             if( ret.Item1 == 0.0 && !OutputsAllFixed( period ) )
@@ -277,11 +277,11 @@ namespace Xcam.Sectors
                 // of the demand to the lowest priced subsector.
                 int minPriceSubSectorIndex = 0;
                 double minPrice = _subsectors[minPriceSubSectorIndex].GetPrice( gdp, period );
-                subsecDemands[0] = 0;
+                subsecShares[0] = 0;
                 for( int i = 1; i < _subsectors.Count; i++ )
                 {
                     double newPrice = _subsectors[i].GetPrice( gdp, period );
-                    subsecDemands[i] = 0;
+                    subsecShares[i] = 0;
                     if( newPrice < minPrice )
                     {
                         minPrice = newPrice;
@@ -289,7 +289,7 @@ namespace Xcam.Sectors
                     }
                 }
                 // The cheapest subsector takes the whole share; ties keep the earliest.
-                subsecDemands[minPriceSubSectorIndex] = 1;
+                subsecShares[minPriceSubSectorIndex] = 1;
             }
 
             for( int i = 0; i < _subsectors.Count; i++ )
@@ -298,7 +298,7 @@ namespace Xcam.Sectors
                 Subsector currSubsector = _subsectors[i];
                 // Stores each subsector share for this period as a side effect of the price and
                 // share calculation.
-                currSubsector.Shares[period] = subsecDemands[i];
+                currSubsector.Shares[period] = subsecShares[i];
 
                 // update tech shares wrt. sector
                 foreach( var techContainer in currSubsector.TechContainers )
@@ -308,12 +308,12 @@ namespace Xcam.Sectors
                     var tech = techContainer.GetNewVintageTechnology( period ) as Technology;
                     // Share in sector is share in subsector times the subsector share, e.g. 0.5 ×
                     // 0.4 = 0.2.
-                    tech.ShareInSector = subsecDemands[i] * tech.ShareInSubsector;
+                    tech.ShareInSector = subsecShares[i] * tech.ShareInSubsector;
                 }
             }
 
-            Util.Assert( subsecDemands.Length == _subsectors.Count, "CalcSubsectorShares" );
-            return subsecDemands;
+            Util.Assert( subsecShares.Length == _subsectors.Count, "CalcSubsectorShares" );
+            return subsecShares;
         }
 
         // Determine if all subsectors have all their technologies' with fixed outputs, or

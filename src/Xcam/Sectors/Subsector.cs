@@ -80,7 +80,7 @@ namespace Xcam.Sectors {
 		public PeriodVector<MyValue> ShareWeights => _shareWeights;
 
 		/// <summary>
-		/// 子部门份额权重，各个时期的份额权重
+		/// 子部门份额，各个时期的份额
 		/// </summary>
 		public PeriodVector<double> Shares => _shares;
 
@@ -511,7 +511,7 @@ namespace Xcam.Sectors {
 				fShares[ j ] = techShare;
 			}
 
-			// Normalize to sum to one subsector - returns false if no calibrated value.
+			// Normalize the shares to sum to one.
 			SectorUtil.NormalizeLogShares( fShares );
 
 			// 在最终校准之后内插技术分享
@@ -566,7 +566,7 @@ namespace Xcam.Sectors {
 				}
 			}
 
-			// Update technology's share-weight for record
+			// Update technology's share in subsector for record
 			for (int j = 0; j < _techContainers.Count; ++j) {
 				Technology tech = _techContainers[ j ].GetNewVintageTechnology( period ) as Technology;
 				if (tech != null) {
@@ -604,15 +604,15 @@ namespace Xcam.Sectors {
 			// The subsector price acts as the cost term of the logit. An invalid price, including
 			// the NaN for zero total share, becomes a share of exactly zero through negative
 			// infinity.
-			double logitExp = GetPrice( gdp, period );
-			if (!Util.IsValidNumber( logitExp )) {
+			double subsectorPrice = GetPrice( gdp, period );
+			if (!Util.IsValidNumber( subsectorPrice )) {
 				return Double.NegativeInfinity;
 			}
 			double baseGDP = gdp.GetBestScaledGDPperCap( period );
 			Util.Assert( baseGDP > 0, "CalcShare" );
 			// The log share adds the fuel preference elasticity times ln(GDP per capita). For
 			// example, an elasticity of 0.5 with GDP per capita e^2 adds 1.0.
-			double subsectorShareLog = choiceFn.CalcUnnormalizedShare( _shareWeights[ period ], logitExp, period )
+			double subsectorShareLog = choiceFn.CalcUnnormalizedShare( _shareWeights[ period ], subsectorPrice, period )
 					+ _fuelPrefElasticity[ period ] * Math.Log( baseGDP );
 
 			if (!Util.IsValidNumber( subsectorShareLog ) && subsectorShareLog != Double.NegativeInfinity) {
@@ -709,7 +709,7 @@ namespace Xcam.Sectors {
 			foreach (ITechnologyContainer container in _techContainers) {
 				// Iterate all technologies across all vintages.
 				foreach (ITechnology vintage in container.VintageIterator( period, 0 )) {
-					double tempTechOutput =
+					double techFixedOutput =
 							vintage.GetFixedOutput( _regionName,
 								_sectorName,
 								false,
@@ -720,8 +720,8 @@ namespace Xcam.Sectors {
 							"GetFixedOutput" );
 					// Negative values from a technology are skipped so they cannot lower the
 					// total.
-					if (tempTechOutput > 0) {
-						output += tempTechOutput;
+					if (techFixedOutput > 0) {
+						output += techFixedOutput;
 					}
 				}
 			}

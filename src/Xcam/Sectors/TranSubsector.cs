@@ -71,8 +71,8 @@ namespace Xcam.Sectors
             if (_speed[period] <= 0.0)
             {
                 _speed[period] = 1;
-                var m = $"Speed was zero or negative in subsector: {this._name} in region {this._regionName}. Reset to 1.";
-                Logger.Default.Log(Logger.Level.Error, m);
+                var msg = $"Speed was zero or negative in subsector: {this._name} in region {this._regionName}. Reset to 1.";
+                Logger.Default.Log(Logger.Level.Error, msg);
             }
 
             _population[period] = demographic.GetTotal(period);

@@ -3,9 +3,9 @@ using System;
 namespace Xcam.Utils
 {
     /// <summary>
-	/// Implements a normalized cost curve, where market share increases asymptotically with decreasing cost. 
-	/// A value of 1 is asymptotically closer to a lower cost, a value of 0 indicates being asymptotically closer to a high cost.
-	/// Currently cost curves are restricted to output between 0 and 1 and must be strictly decreasing. 
+	/// Implements a normalized supply curve p^e/(m^e+p^e): the fraction of the maximum supply rises asymptotically
+	/// from 0 at a low price toward 1 at a high price, and is 0.5 at the mid price.
+	/// Output lies between 0 and 1 and, for a positive exponent, strictly increases with price.
     /// The high and low asymptotes are fixed to be 1 and 0.
     /// </summary>
     class CostCurve
@@ -32,7 +32,7 @@ namespace Xcam.Utils
 		/// Gets or sets the curve exponent.
 		/// </summary>
 		/// <description> The curvature of the transformation. Increasing the exponent, decreases the speed at which the value asymptotically approaches 
-        /// either asymptote. This value must be strictly positive; hence, the curve itself must be a decreasing function. Values near zero imply 
+        /// either asymptote. This value must be strictly positive; hence, the curve itself is an increasing function of price. Values near zero imply 
         /// slower convergence on a single asymptote. Larger values imply faster convergence on a single asymptote. </description> 
         public double CurveExponent {
             get { return _curveExponent; }
