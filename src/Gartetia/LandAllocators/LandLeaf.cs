@@ -290,7 +290,7 @@ namespace Xcam.LandAllocators
             
             // A price of 1e6 or a price that is not positive both count as having no carbon
             // policy, and then the subsidy is zero.
-            if (pricePerCKg_LUC != 1e6 && pricePerCKg_LUC > 0) {
+            if (pricePerCKg_LUC != Marketplace.NoMarketPrice && pricePerCKg_LUC > 0) {
         
                 //! Convert $/TonC back to $/tonCO2 to avoid conversion error (CarbonConversionConstant = 2.212, so convert the minicam price).
                 pricePerCKg_LUC /= 2.212;
@@ -317,7 +317,7 @@ namespace Xcam.LandAllocators
                     // A price of 1e6 means no policy, so the factor is 1 and the subsidy is
                     // unchanged. Otherwise the factor is 1 minus the price; for example, a price
                     // of -0.2 gives a factor of 1.2.
-                    pricePerCKg = pricePerCKg == 1e6 ? 1 : 1.0 - pricePerCKg; //it's negative by nature, so subtract 1 to make sure we set our net revenue to 0 if there's no policy present. 
+                    pricePerCKg = pricePerCKg == Marketplace.NoMarketPrice ? 1 : 1.0 - pricePerCKg; //it's negative by nature, so subtract 1 to make sure we set our net revenue to 0 if there's no policy present. 
                 
                     annualCarbonSubsidy *= pricePerCKg;
                 }

@@ -164,8 +164,8 @@ namespace Xcam.CarbonModels
                 //(Historic) emissions are calculated over the entire time horizon (StartYear/ EndYear)
                 if (!_hasCalculatedHistoricEmiss && endYear == CarbonModelUtil.EndYear)
                 {
-                    double abovGrndCarbon = _landUseHistory.HistoricAboveGroundCarbonDensity;
-                    double bltGrndCarbon = _landUseHistory.HistoricBelowGroundCarbonDensity;
+                    double aboveGroundCarbon = _landUseHistory.HistoricAboveGroundCarbonDensity;
+                    double belowGroundCarbon = _landUseHistory.HistoricBelowGroundCarbonDensity;
                     // Above-ground stock tracked through the history loop. Each year's
                     // above-ground emission is taken off it.
                     double prevLandBase = _landUseHistory.HistoricAboveGroundCarbonDensity * _landUseHistory.GetAllocation(CarbonModelUtil.StartYear - 1);
@@ -176,9 +176,9 @@ namespace Xcam.CarbonModels
                         double landValue = _landUseHistory.GetAllocation(year);
                         double landValueChange = prevLandValue - landValue;
                         //Above ground Live biomass
-                        CalcAboveGroundCarbonEmission(prevLandBase, prevLandValue, landValue, abovGrndCarbon, year, endYear, _totalEmissionsAbove);
+                        CalcAboveGroundCarbonEmission(prevLandBase, prevLandValue, landValue, aboveGroundCarbon, year, endYear, _totalEmissionsAbove);
                         //Below ground Live Biomass
-                        CalcBelowGroundCarbonEmission(landValueChange * bltGrndCarbon, year, endYear, _totalEmissionsBelow);
+                        CalcBelowGroundCarbonEmission(landValueChange * belowGroundCarbon, year, endYear, _totalEmissionsBelow);
 
                         prevLandValue = landValue;
                         prevLandBase -= _totalEmissionsAbove[year];

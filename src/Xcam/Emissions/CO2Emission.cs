@@ -76,19 +76,19 @@ namespace Xcam.Emissions
         {
             double inputEmissions = CalcInputCO2Emissions(inputs, regionName, period);
             double outputEmissions = CalcOutputEmissions(outputs, period);
-            double outputSum = inputEmissions - outputEmissions;
+            double netEmissions = inputEmissions - outputEmissions;
 
             if (sequestrationDevice != null)
             {
                 // Capture is applied to net emissions before storing. Output-side emissions are
                 // never captured.
-                double dSequesteredAmount = sequestrationDevice.CalcSequesteredAmount(regionName, _name, outputSum, period);
+                double dSequesteredAmount = sequestrationDevice.CalcSequesteredAmount(regionName, _name, netEmissions, period);
 
-                outputSum -= dSequesteredAmount;
+                netEmissions -= dSequesteredAmount;
             }
 
             // _emissions must be set before AddEmissionsToMarket, which reads this period's value.
-            _emissions[period] = outputSum;
+            _emissions[period] = netEmissions;
             _emissionsInput[period] = inputEmissions;
             _emissionsOutput[period] = outputEmissions;
 
@@ -127,7 +127,7 @@ namespace Xcam.Emissions
         {
             double summedCoef = 0;
 
-            // loop through each fuel input
+            // loop through each output
             for (int i = 0; i < outputs.Count; ++i)
             {
                 summedCoef += outputs[i].GetEmissionsPerOutput(_name, period);

@@ -57,12 +57,10 @@ namespace Xcam.Emissions
 		protected override bool ParseDerivedClassXml( XmlNode node )
 		{
 			if( node.Name == "max-reduction" ) {
-				var tempMaxRed = XmlHelper.GetValue<double>( node );
-				_maxReduction = tempMaxRed;
+				_maxReduction = XmlHelper.GetValue<double>( node );
 			}
 			else if( node.Name == "steepness" ) {
-				var steep = XmlHelper.GetValue<double>( node );
-				_steepness = steep;
+				_steepness = XmlHelper.GetValue<double>( node );
 			}
 			else {
 				return false;
@@ -107,8 +105,8 @@ namespace Xcam.Emissions
 		{
 			double gdpReduction = 0;
 			// reduction depends on gdp percap
-			int baseYear = Modeltime.Instance.FinalCalibrationPeriod;
-			double baseGdp = gdp.GetGDPperCap( baseYear );
+			int basePeriod = Modeltime.Instance.FinalCalibrationPeriod;
+			double baseGdp = gdp.GetGDPperCap( basePeriod );
 			double currentGDP = gdp.GetGDPperCap( period );
 			// The curve is 0 at base-year income and rises towards 1. For example, with steepness
 			// 1000 and per-capita GDP 1000 above the base, 1 - 1/2 = 0.5.

@@ -46,7 +46,7 @@ namespace Xcam.Emissions
 		/// <summary>
 		/// A GHG specific value used to convert GHG prices from $/tC to $/MTC.
 		/// </summary>
-		MyValue _covertPriceValue = 1;
+		MyValue _convertPriceValue = 1;
 
 		/// <summary>
 		/// Gets the XML node name for this object.
@@ -88,7 +88,7 @@ namespace Xcam.Emissions
 				_zeroCostPhaseInTime = XmlHelper.GetValue<int>( node );
 			}
 			else if( node.Name == "mac-price-conversion" ) {
-				_covertPriceValue = XmlHelper.GetValue<double>( node );
+				_convertPriceValue = XmlHelper.GetValue<double>( node );
 			}
 			else if( node.Name == "market-name" ) {
 				_priceMarketName = XmlHelper.GetValue<string>( node );
@@ -140,7 +140,7 @@ namespace Xcam.Emissions
 		protected override void CalcEmissionsReduction( string regionName, int period, GDP gdp, Marketplace marketplace )
 		{
 			// A negative conversion factor turns this control off entirely.
-			if( _covertPriceValue < 0 ) {
+			if( _convertPriceValue < 0 ) {
 				SetEmissionsReduction( 0 );
 				return;
 			}
@@ -148,10 +148,10 @@ namespace Xcam.Emissions
 			double carbonPrice = marketplace.GetPrice( _priceMarketName, regionName, period,
 				false );
 			// higher emissions price leads to higher emissions reduction
-			if( carbonPrice == 1e6 ) {
+			if( carbonPrice == Marketplace.NoMarketPrice ) {
 				carbonPrice = 0;
 			}
-			carbonPrice = carbonPrice * _covertPriceValue;
+			carbonPrice = carbonPrice * _convertPriceValue;
 			
 			double percentReduced = GetMACValue( carbonPrice );
 			percentReduced = AdjustForTechChange( period, percentReduced );

@@ -177,12 +177,10 @@ namespace Xcam.Emissions
 		protected override bool ParseDerivedClassXml( XmlNode node )
 		{
 			if( node.Name == "emiss-coef" ) {
-				double emissionCoefficient = XmlHelper.GetValue<double>( node );
-				_emissionsCoef = emissionCoefficient;
+				_emissionsCoef = XmlHelper.GetValue<double>( node );
 			}
 			else if( node.Name == "input-emissions" ) {
-				double inputEmissions = XmlHelper.GetValue<double>( node );
-				_inputEmissions = inputEmissions;
+				_inputEmissions = XmlHelper.GetValue<double>( node );
 			}
 			else if( EmissionsDriver.IsNode( node.Name ) ) {
 				// The driver is assumed non-null because IsNode matched; a second driver node
@@ -214,7 +212,7 @@ namespace Xcam.Emissions
 		{
 			double marketPrice = _cachedMarket.GetPrice( _name, regionName, period, false );
 			// A price of 1e6 contributes no cost.
-			if ( marketPrice == 1e6 ) {
+			if ( marketPrice == Marketplace.NoMarketPrice ) {
 				return 0;
 			}
 

@@ -132,7 +132,7 @@ namespace Xcam.LandAllocators
                 {
                     return 0;
                 }
-                // implementation - _historicLandUse is already sorted, so the last entry has the max year
+                // implementation - _historicalLand is already sorted, so the last entry has the max year
                 return _historicalLand.ElementAt( _historicalLand.Count - 1 ).Key;
             }
         }
@@ -145,7 +145,7 @@ namespace Xcam.LandAllocators
                 {
                     return 0;
                 }
-                // implementation - _historicLandUse is already sorted, so the first entry has the min year
+                // implementation - _historicalLand is already sorted, so the first entry has the min year
                 return _historicalLand.ElementAt( 0 ).Key;
             }
         }

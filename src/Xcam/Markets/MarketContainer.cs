@@ -196,7 +196,7 @@ namespace Xcam.Markets
                 }
             }
             // determine time slopes 
-            double sl01, sl12, exponent, temp_period;
+            double sl01, sl12, exponent, targetYear;
             sl01 = (y[1] - y[0]) / (x[1] - x[0]);
             sl12 = (y[2] - y[1]) / (x[2] - x[1]);
 
@@ -205,9 +205,9 @@ namespace Xcam.Markets
             // 0.44 per year.
             exponent = sl12 + 2.0 * (sl12 - sl01) / (x[2] - x[0]);
             // determine start time
-            temp_period = modeltime.PeriodToYear(period);
+            targetYear = modeltime.PeriodToYear(period);
 
-            return y[2] + (exponent * (temp_period - x[2]));
+            return y[2] + (exponent * (targetYear - x[2]));
         }
     }
 }

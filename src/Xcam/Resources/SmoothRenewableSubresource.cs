@@ -46,8 +46,7 @@ namespace Xcam.Resources
             }
             else if (node.Name == "curve-exponent")
             {
-                var exponent = XmlHelper.GetValue<double>(node);
-                _costCurve.CurveExponent = exponent;
+                _costCurve.CurveExponent = XmlHelper.GetValue<double>(node);
             }
             else if (node.Name == "price-exponent")
             {
@@ -90,8 +89,8 @@ namespace Xcam.Resources
                 // Needs the previous period computed first. For example, techChange 0.01 over a
                 // 5-year step multiplies by 1.01^5 ≈ 1.051, turning mid price 10 into about 9.51.
                 _cumulativeTechChange[period] = _cumulativeTechChange[period - 1] *
-                                                (double)(Math.Pow(1 + _techChange[period],
-                                                    (double)Modeltime.Instance.GetTimeStep(period)));
+                                                Math.Pow(1 + _techChange[period],
+                                                    Modeltime.Instance.GetTimeStep(period));
             }
 
             _costCurve.MidPrice = _midPrice / _cumulativeTechChange[period];

@@ -402,9 +402,9 @@ namespace Xcam.Resources
 
 			// find the price
 			double lowerGradeCost = _grades[i].GetCost( period );
-			double upperGradeCost = _grades[i + 1].GetCost( period ) - lowerGradeCost;
+			double gradeCostSpan = _grades[i + 1].GetCost( period ) - lowerGradeCost;
 			// The price is interpolated inside grade i by the share of its supply already used.
-			double price = lowerGradeCost + upperGradeCost * prod / gradeSupply;
+			double price = lowerGradeCost + gradeCostSpan * prod / gradeSupply;
 			return price - _priceAdder[period];
 		}
 

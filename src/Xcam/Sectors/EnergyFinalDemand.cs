@@ -297,7 +297,7 @@ namespace Xcam.Sectors
             }
 
             double price = marketplace.GetPrice(_name, regionName, period, true);
-            Util.Assert(price != 1e6);
+            Util.Assert(price != Marketplace.NoMarketPrice);
 
             // Weights by period-0 service demand, not by the demand of the requested period.
             return price * _serviceDemands[0];

@@ -62,7 +62,7 @@ namespace Xcam.Sectors
             bool bFindPath = Configuration.Instance.GetBool( "find-path", false );
             // A price of exactly 1e6 is read as the sign that no market was created for this good.
             bool bUsingDefaultValue = marketplace.GetPrice( _name, regionName, 0, false )
-                == 1e6;
+                == Marketplace.NoMarketPrice;
             if( bFindPath && bUsingDefaultValue )
             {
                 Logger.DebugLog.Log( Logger.Level.Warning, "Using " + XmlNameStatic + " wth target-finder without explicitly "
@@ -101,7 +101,7 @@ namespace Xcam.Sectors
             // Compute the negative emission value from the product of quantity and price.
             double price = marketplace.GetPrice( _name, regionName, period, false );
             // if not found for stored regions. return here
-            if( price == 1e6 )
+            if( price == Marketplace.NoMarketPrice )
             {
                 // No market for this good in this region, so nothing is added to the policy
                 // demand.

@@ -12,7 +12,7 @@ namespace Xcam.Technologies
     public class CalDataOutput : Xcam.Technologies.ICalData
     {
         /// <summary>
-        /// Stays 0 unless a calOutputValue element is parsed or SetCalOutout is called.
+        /// Stays 0 unless a calOutputValue element is parsed or SetCalOutput is called.
         /// </summary>
         private double mCalOutputValue;
 
@@ -68,7 +68,7 @@ namespace Xcam.Technologies
         /// </summary>
         /// <param name="cal"> the calibrated value
         /// </param>
-        internal void SetCalOutout(double cal)
+        internal void SetCalOutput(double cal)
         {
             // Overwrites any value read from XML.
             mCalOutputValue = cal;

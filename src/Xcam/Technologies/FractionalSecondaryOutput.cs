@@ -118,7 +118,7 @@ namespace Xcam.Technologies
         {
             // Stores the value for GetPhysicalOutput and adds the same amount to the market
             // supply.
-            _physicalOutputs[period] = (MyValue)CalcPhysicalOutputInternal(regionName, primaryOutput, period);
+            _physicalOutputs[period] = CalcPhysicalOutputInternal(regionName, primaryOutput, period);
             _marketplace.AddToSupply(Name, marketName != null ? marketName : regionName, _physicalOutputs[period], period, true);
         }
 
@@ -176,8 +176,8 @@ namespace Xcam.Technologies
             double price = _marketplace.GetPrice(Name, marketName != null ? marketName : regionName, period, true);
             // A price of exactly 1e6 trips the assert and, if execution continues, is returned as
             // 0.
-            Util.Assert(price != 1e6);
-            if (price == 1e6)
+            Util.Assert(price != Marketplace.NoMarketPrice);
+            if (price == Marketplace.NoMarketPrice)
             {
                 return 0;
             }

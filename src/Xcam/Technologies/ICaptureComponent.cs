@@ -20,7 +20,7 @@ namespace Xcam.Technologies
         double GetStorageCost(string regionName, string ghgName, int period);
         double GetRemoveFraction(string ghgName);
         double CalcSequesteredAmount(string regionName, string ghgName, double totalEmissions, int period);
-        double GetSequesteredAmount(string name, bool p, int period);
+        double GetSequesteredAmount(string ghgName, bool getGeologic, int period);
         string XmlName { get; }
 
         List<ParameterDef> GetParameters(int period);

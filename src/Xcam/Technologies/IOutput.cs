@@ -41,6 +41,6 @@ namespace Xcam.Technologies
         PeriodVector<MyValue> PhysicalOutputs { get; }
         string GetOutputUnits(string regionName);
 
-        void PresentDataTable(PeriodDataTable table, PeriodDataTable vintageTable, int i);
+        void PresentDataTable(PeriodDataTable table, PeriodDataTable vintageTable, int period);
     }
 }

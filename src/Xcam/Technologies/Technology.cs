@@ -43,7 +43,7 @@ namespace Xcam.Technologies {
 		protected MyValue _parsedShareWeight;
 		protected MyValue _shareWeight;
 		protected double _pMultiplier = 1.0;
-		protected double _fixedOutput = -1.0;
+		protected double _fixedOutput = FixedOutputDefault;
 		protected double _alphaZero = 1.0;
 		protected List<IInput> _inputs = new List<IInput>();
 		protected List<IOutput> _outputs = new List<IOutput>();
@@ -84,7 +84,7 @@ namespace Xcam.Technologies {
 			_year = year;
 			_lifetimeYears = -1;
 			_pMultiplier = 1.0;
-			_fixedOutput = -1.0;
+			_fixedOutput = FixedOutputDefault;
 			_alphaZero = 1.0;
 			_capacityFactor = 1.0;
 		}
@@ -287,7 +287,7 @@ namespace Xcam.Technologies {
 
 			// Fixed output and calibration cannot both apply, so the calibration value is dropped
 			// in favour of fixed output.
-			if( _fixedOutput != -1.0 && _calValue != null ){
+			if( _fixedOutput != FixedOutputDefault && _calValue != null ){
 				string msg = string.Format( "Cannot calibrate a fixed output Technology. Turning off calibration." );
 				Logger.Default.Log( Logger.Level.Error, msg );
 				_calValue = null;
@@ -321,7 +321,7 @@ namespace Xcam.Technologies {
 				_shareWeight = 0;
 			}
 
-			if( _fixedOutput != -1.0 ){
+			if( _fixedOutput != FixedOutputDefault ){
 				_shareWeight = _parsedShareWeight = 0;
 			}
 
@@ -419,7 +419,7 @@ namespace Xcam.Technologies {
 
 			// Only fixed-output vintages are touched here. The fixed output is interpolated only
 			// while the lifetime is still unset (-1). Otherwise it becomes 0.
-			if( _fixedOutput != -1 ){
+			if( _fixedOutput != FixedOutputDefault ){
 				_fixedOutput = _lifetimeYears == -1
 								   ? Util.LinearInterpolateY( _year, prevTech.Year, nextTech.Year,
 															  prevTech._fixedOutput, nextTech._fixedOutput )
@@ -604,7 +604,7 @@ namespace Xcam.Technologies {
 					// was initialized with zero share.  Adjust that here
 					// in case it is a logit nest.
 					if( GetCalibrationOutput( false, "", period ) > 0 && (double)_shareWeight == 0 &&
-						_fixedOutput == -1 ){
+						_fixedOutput == FixedOutputDefault ){
 						string msg = string.Format(
 							"Resetting zero shareweight for Technology {0} in sector {1} in region {2} since calibration value was present.",
 							_name, sectorName, regionName );
@@ -713,7 +713,7 @@ namespace Xcam.Technologies {
 
 		public virtual bool IsFixedOutputTechnology( int period )
 		{
-			if( _productionStates[ period ].IsNewInvestment && _fixedOutput != -1 ){
+			if( _productionStates[ period ].IsNewInvestment && _fixedOutput != FixedOutputDefault ){
 				return true;
 			}
 
@@ -736,7 +736,7 @@ namespace Xcam.Technologies {
 			}
 
 			if( _productionStates[ period ] == null || !_productionStates[ period ].IsNewInvestment ||
-				_fixedOutput != -1 || (double)_shareWeight == 0 ) {
+				_fixedOutput != FixedOutputDefault || (double)_shareWeight == 0 ) {
 				// share weight 0.0 means no investments are going to be made
 				return true;
 			}
@@ -814,7 +814,7 @@ namespace Xcam.Technologies {
 			}
 
 			if( !state.IsNewInvestment || // Must be new (not fixed)
-				_fixedOutput != -1 )
+				_fixedOutput != FixedOutputDefault )
 			{
 				return share;
 			}
@@ -868,7 +868,7 @@ namespace Xcam.Technologies {
 			Util.Assert( fixedOutputScaleFactor == 1 || variableDemand == 0 );
 			Util.Assert( variableDemand >= 0 && Util.IsValidNumber( variableDemand ) );
 			Util.Assert(
-				_fixedOutput == -1 || // Regular Variable Technology
+				_fixedOutput == FixedOutputDefault || // Regular Variable Technology
 				Util.IsEqual( variableDemand, 0.0, 1e-10 ) // Fixed Technology
 				);
 			Util.Assert( _productionStates[ period ] != null );
@@ -1018,7 +1018,7 @@ namespace Xcam.Technologies {
 		public virtual bool IsAvailable( int period )
 		{
 			//check for conditions that would prevent a technology from building or new investment
-			if( !_productionStates[ period ].IsNewInvestment || _fixedOutput != -1 || (double)_shareWeight == 0 ){
+			if( !_productionStates[ period ].IsNewInvestment || _fixedOutput != FixedOutputDefault || (double)_shareWeight == 0 ){
 				return false;
 			}
 
@@ -1195,12 +1195,12 @@ namespace Xcam.Technologies {
 
 			// For each year that is alive, do calculations
 			int numPeriodsActive = periodYearStarts;
-			int yearActiveActive = Year;
-			while( numPeriodsActive < modelTime.MaxPeriod && yearActiveActive < ( Year + LifeTimeYears ) ){
+			int yearActive = Year;
+			while( numPeriodsActive < modelTime.MaxPeriod && yearActive < ( Year + LifeTimeYears ) ){
 				numberOfVintagesCounter++;
 				numPeriodsActive++;
 				if( numPeriodsActive < modelTime.MaxPeriod ){
-					yearActiveActive = modelTime.PeriodToYear( numPeriodsActive );
+					yearActive = modelTime.PeriodToYear( numPeriodsActive );
 				}
 			}
 
@@ -1355,7 +1355,7 @@ namespace Xcam.Technologies {
 			aDef = new ParameterDef { Unit = "", Category = category, DisplayName = "share", Value = ShareInSubsector};
 			ndc.Add( aDef );
 			aDef = new ParameterDef { Unit = "year", Category = category, XmlName = "lifetime", DisplayName = "<",
-									  Value = (double)_lifetimeYears
+									  Value = _lifetimeYears
 								  };
 			ndc.Add( aDef );
 			aDef = new ParameterDef { Unit = "", Category = category, XmlName = "capacity-factor", DisplayName = "<",

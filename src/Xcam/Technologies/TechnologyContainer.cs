@@ -151,17 +151,17 @@ namespace Xcam.Technologies
         {
             // the "year" attribute is somewhat of a misnomer - we can think of it more as a "vintage tag". it is
             // also used to describe when a particular technology is expected to retire.
-            int tehcYear = XmlHelper.GetAttr<int>(node, "year"); // the year construct of operation of this vintage or tech
+            int techYear = XmlHelper.GetAttr<int>(node, "year"); // the year construct of operation of this vintage or tech
 
             ITechnology vintage;
-            if (!_vintages.ContainsKey(tehcYear))
+            if (!_vintages.ContainsKey(techYear))
             {
-                vintage = CreateVintage(techType, tehcYear);
-                _vintages[tehcYear] = vintage;
+                vintage = CreateVintage(techType, techYear);
+                _vintages[techYear] = vintage;
             }
             else
             {
-                vintage = _vintages[tehcYear];
+                vintage = _vintages[techYear];
             }
 
             vintage.ParseXml(node);
@@ -297,10 +297,10 @@ namespace Xcam.Technologies
                 // left neighbour.
                 if (techYear > year || i == _vintages.Count - 1)
                 {
-                    int prevTech = techYear > year ? i - 1 : i;
+                    int prevIndex = techYear > year ? i - 1 : i;
                     // Year lies before every vintage. When a previous vintage is not required, the
                     // first vintage is used as the source.
-                    if (prevTech < 0)
+                    if (prevIndex < 0)
                     {
                         if (mustUsePrev)
                         {
@@ -313,16 +313,16 @@ namespace Xcam.Technologies
                             // of the output of the producing technology. we don't want to cause a circularity
                             // so we use the technology to the right of the year. if there is no technology
                             // to the right, we just use the closest technology (which is the first).
-                            prevTech = 0;
+                            prevIndex = 0;
                         }
                     }
-                    tech = _vintages.Values.ElementAt(prevTech);
-                    if (prevTech >= _vintages.Count - 1)
+                    tech = _vintages.Values.ElementAt(prevIndex);
+                    if (prevIndex >= _vintages.Count - 1)
                     {
                         // there is no technology to the right, which wouldn't happen unless mustUsePrev is false
                         break;
                     }
-                    nextTech = _vintages.Values.ElementAt(prevTech + 1);
+                    nextTech = _vintages.Values.ElementAt(prevIndex + 1);
                     break;
                 }
             }

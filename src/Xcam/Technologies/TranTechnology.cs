@@ -153,7 +153,7 @@ namespace Xcam.Technologies
             //For variable technologies, demand should be greater than or equal to 0
             Util.Assert(variableDemand >= 0 && Util.IsValidNumber(variableDemand), "Production", "D:\\Proejct_VS\\Main\\src\\XcamCore\\Technologies\\TranTechnology.cs");
             //If fixed output, there should be no variable demand sent to this technology
-            Util.Assert(_fixedOutput == -1 || Util.IsEqual(variableDemand, 0, 1e-10), "Production", "D:\\Proejct_VS\\Main\\src\\XcamCore\\Technologies\\TranTechnology.cs");
+            Util.Assert(_fixedOutput == FixedOutputDefault || Util.IsEqual(variableDemand, 0, 1e-10), "Production", "D:\\Proejct_VS\\Main\\src\\XcamCore\\Technologies\\TranTechnology.cs");
             Util.Assert(_productionStates[period] != null, "Production", "D:\\Proejct_VS\\Main\\src\\XcamCore\\Technologies\\TranTechnology.cs");
 
             // A non-operating state produces nothing, so inputs, emissions and outputs are left
@@ -258,13 +258,13 @@ namespace Xcam.Technologies
 
             // Exposes the load factor as an editable parameter alongside those from the base
             // class.
-            string prefix = "tech-trn";
+            string category = "tech-trn";
 
             ParameterDef prmDef = new ParameterDef()
             {
                 IsEditable = true,
                 Unit = "pass or ton",
-                Category = prefix,
+                Category = category,
                 XmlName = "loadFactor",
                 DisplayName = "<loadFactor",
                 Value = _loadFactor

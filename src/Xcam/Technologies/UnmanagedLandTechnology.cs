@@ -50,7 +50,7 @@ namespace Xcam.Technologies
             {
                 // The clone gets its own copy of the resource input rather than sharing this
                 // instance's object.
-                clone._resourceInput = (IInput)_resourceInput.Clone();
+                clone._resourceInput = _resourceInput.Clone();
             }
             return clone;
         }
