@@ -108,9 +108,9 @@ namespace Xcam.Functions
                     double physicalDemand = serviceInput.GetPhysicalDemand(period);
                     // Example: 500 units of service on 100 of floor area gives a ratio of 5.
                     double serviceRatio = physicalDemand / buildingSize;
-                    double unboundedPrice = Math.Max(serviceInput.GetPricePaid(regionName, period),
+                    double boundedPrice = Math.Max(serviceInput.GetPricePaid(regionName, period),
                         SectorUtil.DemandPriceThreshold);
-                    serviceInput.SatiationDemandFunction.CalibrateSatiationImpedance(serviceRatio, income / unboundedPrice,
+                    serviceInput.SatiationDemandFunction.CalibrateSatiationImpedance(serviceRatio, income / boundedPrice,
                         period);
 
                     double serviceDensity = CalcServiceDensity(serviceInput, income, regionName, period);

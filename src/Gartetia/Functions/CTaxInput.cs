@@ -83,7 +83,7 @@ namespace Xcam.Functions
             double CO2price = _marketplace.GetPrice("CO2", regionName, period, false);
 
             // The tax is zero when either price equals 1e6.
-            if (price!=1e6 && CO2price !=1e6)
+            if (price!=Marketplace.NoMarketPrice && CO2price !=Marketplace.NoMarketPrice)
             {   
                 // Example: 2 x 50 x 20 / 2.212 x 0.001 is about 0.904.
                 return price * CO2price * _cachedCCoef/2.212 * 0.001;

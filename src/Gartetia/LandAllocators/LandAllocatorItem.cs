@@ -147,7 +147,7 @@ namespace Xcam.LandAllocators
         {
         }
 
-        internal virtual void ResetCalLandAllocation( String regionName, double v, int techPeriod) { }
+        internal virtual void ResetCalLandAllocation( String regionName, double newLandAllocation, int period) { }
 
         /// <summary>
         /// Copy with its own period vectors, so changes to the copy leave this item untouched.
@@ -254,9 +254,9 @@ namespace Xcam.LandAllocators
 
                 if (_isGhostShareRelativeToDominantCrop)
                 {
-                    double avgDomLeafProfRate; // observed average profit rate of this item.
+                    double ownAverageProfitRate; // observed average profit rate of this item.
 
-                    GetObservedAverageProfitRate(out avgDomLeafProfRate, out averageShare, period);  //get "ghost" profit rate and share needed to compute share from choice function
+                    GetObservedAverageProfitRate(out ownAverageProfitRate, out averageShare, period);  //get "ghost" profit rate and share needed to compute share from choice function
 
                     double avgDomLeafProfitRate; // observed average profit rate of the dominant leaf at the same level in nesting.
 
@@ -272,7 +272,7 @@ namespace Xcam.LandAllocators
                         // rate, so future share weights stay relative to the dominant crop rather
                         // than absolute. A zero own profit rate makes this division infinite or
                         // NaN.
-                        profitRate *= avgDomLeafProfitRate / avgDomLeafProfRate;
+                        profitRate *= avgDomLeafProfitRate / ownAverageProfitRate;
                     }
                     else
                     {

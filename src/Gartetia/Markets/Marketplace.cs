@@ -213,7 +213,7 @@ namespace Xcam.Markets
             // -1 means the locator has no market for this region and good.
             int pos = _marketLocator.GetMarketNumber (regionName, goodName);
 
-            // Market not found.
+            // Market found.
             if (pos != -1) {
                 // Return this market's Info.
                 return _markets [pos] [period].Info;
@@ -232,7 +232,7 @@ namespace Xcam.Markets
         {
             int pos = _marketLocator.GetMarketNumber (regionName, goodName);
 
-            // Market not found.
+            // Market found.
             if (pos != -1) {
                 // Indexing by period assumes period is within the container's range.
                 return _markets [pos] [period];
@@ -250,7 +250,7 @@ namespace Xcam.Markets
         {
             int pos = _marketLocator.GetMarketNumber (regionName, goodName);
 
-            // Market not found.
+            // Market found.
             if (pos != -1) {
                 return _markets [pos];
             }
@@ -628,16 +628,16 @@ namespace Xcam.Markets
         public virtual void Accept (IVisitor visitor, int period)
         {
             visitor.StartVisitMarketplace (this, period);
-            foreach(MarketContainer Market in _markets) {
+            foreach(MarketContainer marketContainer in _markets) {
                 // -1 visits every period. Any other value visits periods 0 through period
                 // inclusive.
                 if (period == -1) { // visit all periods
-                    foreach (Xcam.Markets.Market market in Market.Markets) {
+                    foreach (Xcam.Markets.Market market in marketContainer.Markets) {
                         market.Accept (visitor, period);
                     }
                 } else {
                     for (int i = 0; i <= period; i ++) {
-                        Market [i].Accept (visitor, period);
+                        marketContainer [i].Accept (visitor, period);
                     }
                 }
             }

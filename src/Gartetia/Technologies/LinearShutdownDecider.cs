@@ -42,15 +42,15 @@ namespace Xcam.Technologies
 			int year = Modeltime.Instance.PeriodToYear( period );
 			// With half-life 45, a plant aged 9 keeps 1 - 9/45 = 0.8. A half-life of zero gives
 			// infinity or NaN, and NaN fails the >= test.
-			Double tempVariable = (year - installationYear) / _halfLife;
+			Double ageOverHalfLife = (year - installationYear) / _halfLife;
 			// Clamps at zero so plants older than half-life never get a negative coefficient.
-			if( tempVariable >= 1 )
+			if( ageOverHalfLife >= 1 )
 			{
 				return 0;
 			}
 			else
 			{
-				return 1 - tempVariable;
+				return 1 - ageOverHalfLife;
 			}
 		}
 

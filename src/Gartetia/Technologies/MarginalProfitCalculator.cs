@@ -17,11 +17,11 @@ namespace Xcam.Technologies {
 		internal double CalcShortTermMarginalProfit(string regionName, string sectorName, int period) {
 			// Note, this is capacity factor adjusted.
 			double ghgCost = _technology.GetTotalGHGCost(regionName, sectorName, period);
-			double n = _technology.GetMarginalRevenue(regionName, sectorName, period) + ghgCost;
-			double d = _technology.GetEnergyCost(regionName, sectorName, period) + ghgCost;
+			double revenue = _technology.GetMarginalRevenue(regionName, sectorName, period) + ghgCost;
+			double cost = _technology.GetEnergyCost(regionName, sectorName, period) + ghgCost;
 
 			// Cap loss at 100%
-			return Math.Max((n - d) / (Math.Abs(d) + Util.VerySmallNumber), -1);
+			return Math.Max((revenue - cost) / (Math.Abs(cost) + Util.VerySmallNumber), -1);
 		}
 
 		Technology _technology;

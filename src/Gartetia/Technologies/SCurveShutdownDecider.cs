@@ -49,10 +49,10 @@ namespace Xcam.Technologies
 			int year = Modeltime.Instance.PeriodToYear( period );
 			// With the defaults (0.1, 45), a plant aged 45 keeps 0.5; one aged 65 keeps 1/(1+e^2)
 			// ≈ 0.12. A negative steepness would make the coefficient rise with age instead.
-			Double tempVariable = 1 / ( 1 + Math.Exp( _steepness * ( year - installationYear - _halfLife ) ) );
+			Double coefficient = 1 / ( 1 + Math.Exp( _steepness * ( year - installationYear - _halfLife ) ) );
 			// Cached only so GetParameters can report the most recent coefficient.
-			_shutdownCoef = tempVariable;
-			return tempVariable;
+			_shutdownCoef = coefficient;
+			return coefficient;
 		}
 
 		public List<Common.ParameterDef> GetParameters()

@@ -174,8 +174,7 @@ namespace Xcam.Technologies
 		public virtual String GetOutputUnits( string regionName )
 		{
 			var marketInfo = _marketplace.GetMarketInfo( _name, regionName, 0, true );
-			string _outputUnit = marketInfo.GetString( "output-unit", false );
-			return _outputUnit;
+			return marketInfo.GetString( "output-unit", false );
 		}
 
 		public virtual void PresentDataTable( PeriodDataTable table, PeriodDataTable vintageTable, int period )

@@ -136,13 +136,13 @@ namespace Xcam.Technologies
 			double retval;
 			// DETERMINE CHOKE PRICE OF TRADEABLE INPUTS & DEMANDS 
 			// Get input price from marketplace [convert 75$1990/GJ]
-			double _price = _marketplace.GetPrice( _name, GetMarketName( regionName ), period, true );
+			double price = _marketplace.GetPrice( _name, GetMarketName( regionName ), period, true );
 
 			// make this bullet proof!!!
-			Util.Assert( _price != unknownMarketPrice );
+			Util.Assert( price != unknownMarketPrice );
 
 			// convert price to [$1990/GJ]
-			if( _price == unknownMarketPrice )
+			if( price == unknownMarketPrice )
 			{
 				retval = 0;
 			}
@@ -150,7 +150,7 @@ namespace Xcam.Technologies
 			{
 				// Revenue per unit of primary output. For example, a price of 5, ratio 0.2 and
 				// multiplier 1 give 1.
-				retval = _price * _outputRatio * _priceMult;
+				retval = price * _outputRatio * _priceMult;
 			}
 			return retval;
 		}
@@ -222,8 +222,7 @@ namespace Xcam.Technologies
 		public virtual string GetOutputUnits( string regionName )
 		{
 			var marketInfo = _marketplace.GetMarketInfo( _name, GetMarketName( regionName ), 0, true );
-			string _outputUnit = marketInfo.GetString( "output-unit", false );
-			return _outputUnit;
+			return marketInfo.GetString( "output-unit", false );
 		}
 		#endregion
 

@@ -106,9 +106,9 @@ namespace Xcam.Technologies
 			{
 				if( inputs[ i ].HasTypeFlag( InputType.Energy ) )
 				{
-					double tmp = inputs[ i ].GetCoefficient( period );
-					Util.Assert( tmp > 0 );
-					inputs[ i ].SetCoefficient( tmp * ( 1 + _intensityPenalty ), period );
+					double coefficient = inputs[ i ].GetCoefficient( period );
+					Util.Assert( coefficient > 0 );
+					inputs[ i ].SetCoefficient( coefficient * ( 1 + _intensityPenalty ), period );
 				}
 				else if( inputs[ i ].HasTypeFlag( InputType.Capital ) )
 				{

@@ -957,7 +957,7 @@ namespace Xcam.Reporting
             // Parse the name to find the crop (NAME), the land region (NUMBER),
             // and the optional keyword pair (irr or rfd) and (hi or lo).
             string[] nameParts = landLeaf.Name.Split('_');
-            int indexFIfirst = 0;
+            int landRegionIndex = 0;
             for( int i = nameParts.Length - 1; i >= 0; --i )
             {
                 string curr = nameParts[ i ];
@@ -972,18 +972,18 @@ namespace Xcam.Reporting
                 else
                 {
                     attrs["land-region"] = curr;
-                    indexFIfirst = i;
+                    landRegionIndex = i;
                     break;
                 }
             }
-            string temp = "";
+            string crop = "";
             // The crop is all parts before the land-region, joined without separators. A name with
             // no underscores becomes its own land-region with an empty crop.
-            for( int i = 0; i < indexFIfirst; ++i )
+            for( int i = 0; i < landRegionIndex; ++i )
             {
-                temp += nameParts[ i ];
+                crop += nameParts[ i ];
             }
-            attrs["crop"] = temp;
+            attrs["crop"] = crop;
             XmlHelper.StartWriteElementWithAttributes(_writer, LandLeaf.XmlNameStatic, attrs);
 
             int endPeriod = period == -1 ? Modeltime.Instance.MaxPeriod-1 : period;
@@ -1078,8 +1078,8 @@ namespace Xcam.Reporting
             attrs["unit"] = "unitless";
             // The satiation values are labelled with the year of period 4, whatever period is
             // being reported.
-            int yearz = Modeltime.Instance.PeriodToYear( 4 );
-            attrs["year"] = yearz.ToString();
+            int year = Modeltime.Instance.PeriodToYear( 4 );
+            attrs["year"] = year.ToString();
             double tauMax = nodeInput.SatiationDemandFunction.SatiationImpedance;
             XmlHelper.WriteElementWithAttributes(_writer, "satiation-impedance", attrs, tauMax.ToString(_numericFormat));
 
@@ -1092,8 +1092,8 @@ namespace Xcam.Reporting
             int endPeriod = period == -1 ? Modeltime.Instance.MaxPeriod-1 : period;
             for (int per = 0; per <= endPeriod; per++)
             {
-                yearz = Modeltime.Instance.PeriodToYear( per );
-                attrs["year"] = yearz.ToString();
+                year = Modeltime.Instance.PeriodToYear( per );
+                attrs["year"] = year.ToString();
 
                 attrs["unit"] = "1975$/m^2";
                 double price = nodeInput.GetPricePaid( _region, per );

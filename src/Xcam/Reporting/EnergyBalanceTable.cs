@@ -20,7 +20,7 @@ namespace Xcam.Reporting {
         private string _regionName;
         private Logger _logger;
         private StorageTable _table = new StorageTable();
-        private StorageTable _table2 = new StorageTable();
+        private StorageTable _resultTable = new StorageTable();
         private bool _isTechOperating;
         private string _sector;
         private string _subsector;
@@ -42,7 +42,7 @@ namespace Xcam.Reporting {
             var cols = _table.GetColLabels();
 
             _table.AddRow("Total");
-            _table2.AddRow("Total");
+            _resultTable.AddRow("Total");
 
             for (int colIdx = 0; colIdx < cols.Count; colIdx++) {
                 var colStr = cols[colIdx];
@@ -56,10 +56,10 @@ namespace Xcam.Reporting {
                         continue;
                     }
                     val += _table.GetValue(row, colStr);
-                    val2 += _table2.GetValue(row, colStr);
+                    val2 += _resultTable.GetValue(row, colStr);
                 }
                 _table.AddToType("Total", colStr, val);
-                _table2.AddToType("Total", colStr, val2);
+                _resultTable.AddToType("Total", colStr, val2);
             }
 
             if (_logger != null) {
@@ -73,7 +73,7 @@ namespace Xcam.Reporting {
         public override void StartVisitSector(Sector sector, int period) {
             _sector = sector.Name;
             _table.AddRow(_sector);
-            _table2.AddRow(_sector);
+            _resultTable.AddRow(_sector);
         }
 
         public override void EndVisitSector(Sector sector, int period) {
@@ -101,7 +101,7 @@ namespace Xcam.Reporting {
                 if (_tech != _sector) {
                     _tech = "   _" + technology.Name;
                     _table.AddRow(_tech);
-                    _table2.AddRow(_tech);
+                    _resultTable.AddRow(_tech);
                 }
             }
         }
@@ -124,13 +124,13 @@ namespace Xcam.Reporting {
                 double finalDem = physDem/coef;
 
    
-                _table2.AddToType(_tech, input.Name, finalDem);
+                _resultTable.AddToType(_tech, input.Name, finalDem);
 
                 // Indented technology rows are also added into the sector row; a technology using
                 // the sector row was already counted there.
                 if (_tech.StartsWith(" ")) {
                     _table.AddToType(_sector, input.Name, physDem);
-                    _table2.AddToType(_sector, input.Name, finalDem);
+                    _resultTable.AddToType(_sector, input.Name, finalDem);
                 }
             }
 
@@ -147,19 +147,19 @@ namespace Xcam.Reporting {
             // their own names and are skipped when unnamed.
             if (output is PrimaryOutput) {
                 _table.AddToType(_sector, _sector, physOut);
-                _table2.AddToType(_sector, _sector, physOut);
+                _resultTable.AddToType(_sector, _sector, physOut);
                 if (_tech.StartsWith(" ")) {
                     _table.AddToType(_tech, _sector, physOut);
-                    _table2.AddToType(_tech, _sector, physOut);
+                    _resultTable.AddToType(_tech, _sector, physOut);
                 }
             } else if (!string.IsNullOrEmpty(output.Name)) {
 
                 _table.AddToType(_sector, output.Name, physOut);
-                _table2.AddToType(_sector, output.Name, physOut);
+                _resultTable.AddToType(_sector, output.Name, physOut);
 
                 if (_tech.StartsWith(" ")) {
                     _table.AddToType(_tech, output.Name, physOut);
-                    _table2.AddToType(_tech, output.Name, physOut);
+                    _resultTable.AddToType(_tech, output.Name, physOut);
                 }
             }
 
@@ -168,11 +168,11 @@ namespace Xcam.Reporting {
 
         public override void StartVisitSubResource(SubResource subResource, int period) {
             _subsector = _tech = subResource.Name;
-            var wah = subResource.GetAnnualProd(period);
+            var annualProduction = subResource.GetAnnualProd(period);
         }
  
         public override void StartVisitEnergyFinalDemand(EnergyFinalDemand energyFinalDemand, int period) {
-            var who = energyFinalDemand.Name + "-Final-Demand";
+            var finalDemandName = energyFinalDemand.Name + "-Final-Demand";
         }
 
 
@@ -197,7 +197,7 @@ namespace Xcam.Reporting {
 
         public StorageTable ResultTable {
             get {
-                return _table2;
+                return _resultTable;
             }
         }
 

@@ -98,7 +98,7 @@ namespace Xcam.Utils
             // annual production rather than cumulative production.
             if (subResource.CalProduction[period] > 0 && period > 0)
             {
-                // target cumulative production
+                // target annual production
                 double target = subResource.CalProduction[period];
 
                 // loop through the grades

@@ -178,10 +178,10 @@ namespace Xcam.Utils
             }
             else if (container is NestingSubsector)
             {
-                var subsector = container as NestingSubsector;
-                foreach (var nestingSubsector in subsector.Subsectors)
+                var nestingSubsector = container as NestingSubsector;
+                foreach (var subsector in nestingSubsector.Subsectors)
                 {
-                    output.Add(nestingSubsector);
+                    output.Add(subsector);
                 }
             }
             else if (container is Subsector)

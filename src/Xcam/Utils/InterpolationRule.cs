@@ -73,20 +73,20 @@ namespace Xcam.Utils
 				else if( curr.Name == "overwrite-policy" )
 				{
                     _warnWhenOverwritten = XmlHelper.IsAttrTrue(curr, "warn"); 
-					string tempone = XmlHelper.GetValue<string>( curr ); 
+					string policyName = XmlHelper.GetValue<string>( curr ); 
 					// The text must match an enum name exactly, including case: NEVER,
 					// INTERPOLATED or ALWAYS.
-					if( tempone == OverwritePolicy.NEVER.ToString() ) {
+					if( policyName == OverwritePolicy.NEVER.ToString() ) {
 						_overwritePolicy = OverwritePolicy.NEVER;
 					}
-					else if( tempone == OverwritePolicy.INTERPOLATED.ToString() ) {
+					else if( policyName == OverwritePolicy.INTERPOLATED.ToString() ) {
 						_overwritePolicy = OverwritePolicy.INTERPOLATED;
 					}
-					else if( tempone == OverwritePolicy.ALWAYS.ToString() ) {
+					else if( policyName == OverwritePolicy.ALWAYS.ToString() ) {
 						_overwritePolicy = OverwritePolicy.ALWAYS;
 					}
 					else {
-                        throw new ApplicationException("InterpolationRule.ParseXml:unknown OverwritePolicy: " + tempone);
+                        throw new ApplicationException("InterpolationRule.ParseXml:unknown OverwritePolicy: " + policyName);
 					}
 				}
 				else {
@@ -190,8 +190,8 @@ namespace Xcam.Utils
                 // This warns only when an existing value is replaced; empty slots are filled
                 // silently.
                 if( (valuesToInterpolate)[curr].IsInited && _warnWhenOverwritten ) {
-                    string temp = "Overwriting value " + (valuesToInterpolate)[curr] + " with interpolated value " + value + " in year " + modeltime.PeriodToYear( curr );
-                    Logger.Default.Log( Logger.Level.Warning, temp );
+                    string message = "Overwriting value " + (valuesToInterpolate)[curr] + " with interpolated value " + value + " in year " + modeltime.PeriodToYear( curr );
+                    Logger.Default.Log( Logger.Level.Warning, message );
                 }
 
                 (valuesToInterpolate)[curr] = (MyValue) value;

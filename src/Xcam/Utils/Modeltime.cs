@@ -165,15 +165,15 @@ namespace Xcam.Utils
 
                     // The time-step attribute is required; a missing attribute fails with a null
                     // reference.
-                    int period = Convert.ToInt32(nd.Attributes["time-step"].InnerText);
-                    _instance._yearToTimeStep[_instance._startYear] = period;
+                    int timeStep = Convert.ToInt32(nd.Attributes["time-step"].InnerText);
+                    _instance._yearToTimeStep[_instance._startYear] = timeStep;
                 }
                 else if (nd.Name == ("inter-year"))
                 {
                     int year = Convert.ToInt32(nd.InnerText);
 
-                    int period = Convert.ToInt32(nd.Attributes["time-step"].InnerText);
-                    _instance._yearToTimeStep[year] = period;
+                    int timeStep = Convert.ToInt32(nd.Attributes["time-step"].InnerText);
+                    _instance._yearToTimeStep[year] = timeStep;
                 }
                 else if (nd.Name == ("end-year"))
                 {

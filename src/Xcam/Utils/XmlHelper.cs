@@ -518,9 +518,9 @@ namespace Xcam.Utils
             if(vector == null)
                 return;
 
-            Modeltime tempModelTime = Modeltime.Instance;
+            Modeltime modeltime = Modeltime.Instance;
             for(int per = 0; per < vector.Length; per++) {
-                int year = tempModelTime.PeriodToYear(per);
+                int year = modeltime.PeriodToYear(per);
 
                 // j counts how many following periods hold the same value, so a run is written as
                 // one tag with fillout.
