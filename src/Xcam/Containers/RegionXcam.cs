@@ -1,5 +1,6 @@
 using Common;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Xml;
 using Xcam.Consumers;
@@ -63,7 +64,7 @@ namespace Xcam.Containers
                 double value = 0.0;
                 if (node.InnerText != string.Empty)
                 {
-                    value = Convert.ToDouble(node.InnerText);
+                    value = Convert.ToDouble(node.InnerText, CultureInfo.InvariantCulture);
                 }
                 // The name attribute is required. If it is absent, the indexer returns null and
                 // InnerText throws.
@@ -72,7 +73,7 @@ namespace Xcam.Containers
             }
             else if (node.Name == "interest-rate")
             {
-                _interestRate = Convert.ToDouble(node.InnerText);
+                _interestRate = Convert.ToDouble(node.InnerText, CultureInfo.InvariantCulture);
             }
             else if (node.Name == GDP.XmlNameStatic)
             {

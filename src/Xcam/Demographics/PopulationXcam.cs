@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Common;
 using System.Xml;
 using Xcam.Utils;
@@ -15,11 +16,11 @@ namespace Xcam.Demographics
         protected override bool ParseDerivedClassXml(XmlNode node)
         {
             if (node.Name == "totalPop") {
-                _totalPop = Convert.ToDouble(node.InnerText);
+                _totalPop = Convert.ToDouble(node.InnerText, CultureInfo.InvariantCulture);
             }
             else if (node.Name == "fraction-working") {
                 // This is parsed and stored but not read in this class.
-                _fractionWorking = Convert.ToDouble(node.InnerText);
+                _fractionWorking = Convert.ToDouble(node.InnerText, CultureInfo.InvariantCulture);
             }
             else {
                 return false; // Not one of this classes elements

@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using System.Collections.Generic;
+using System.Globalization;
 
 
 namespace Xcam.Utils
@@ -304,10 +305,10 @@ namespace Xcam.Utils
             double value;
             // Text that is not a number becomes 0 for doubles, but for other numeric types such as
             // int, ChangeType throws on bad text.
-            if(typeof(T) == typeof(double) && !double.TryParse(str, out value))
+            if(typeof(T) == typeof(double) && !double.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                 str = "0";
 
-            return (T)Convert.ChangeType(str, typeof(T));
+            return (T)Convert.ChangeType(str, typeof(T), CultureInfo.InvariantCulture);
         }
 
         // Returns the value of the XML node. If the value cannot be found
@@ -325,10 +326,10 @@ namespace Xcam.Utils
             else {
                 // protecting against bad double string
                 double value;
-                if(typeof(T) == typeof(double) && !double.TryParse(str, out value))
+                if(typeof(T) == typeof(double) && !double.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                     str = "0";
             }
-            return (T)Convert.ChangeType(str, typeof(T));
+            return (T)Convert.ChangeType(str, typeof(T), CultureInfo.InvariantCulture);
         }
 
         // Helper function to create an XML element with an attribute.
