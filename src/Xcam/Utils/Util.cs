@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 
@@ -190,7 +191,7 @@ namespace Xcam.Utils
             for(int i = 0; i < v.Count; i++) {
                 // Every value is followed by a comma, including the last, so each line ends with a
                 // trailing comma.
-                builder.AppendFormat("{0:f16},",v[i]);
+                builder.AppendFormat(CultureInfo.InvariantCulture, "{0:f16},", v[i]);
             }
             return builder.ToString();
         }
@@ -199,7 +200,7 @@ namespace Xcam.Utils
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
             for(int i = 0; i < m.RowCount; i++) {
                 for(int j = 0; j < m.ColumnCount; j++) {
-                    builder.AppendFormat("{0:f16},",m[i,j]);
+                    builder.AppendFormat(CultureInfo.InvariantCulture, "{0:f16},", m[i,j]);
                 }
 
                 builder.AppendLine();
