@@ -96,6 +96,12 @@ namespace Xcam.Tests
             double Flow(string sector) => double.Parse(lines.Single(line => line.StartsWith("\toil -> " + sector + " [label=\"")).Split('"')[1]);
             Assert.Equal(scenario.World.Marketplace.GetDemand("oil", "R1", 1), Flow("fuel") + Flow("heat"), 2);
             Assert.Equal("}", lines.Last());
+
+            // A clone's graph of 2015 does not stand in for the region's own.
+            string own = Path.Combine(_tmp, "graphs", "R1-2015.dot");
+            scenario.World.Regions[0].Clone().PrintRES(Path.Combine(_tmp, "graphs", "clone.dot"), 2, false);
+            scenario.World.Regions[0].PrintRES(own, 2, false);
+            Assert.True(File.Exists(own));
         }
 
         [Fact]

@@ -292,9 +292,9 @@ namespace Xcam.Containers
         }
 
         /// <summary>
-        /// The memberwise copy shares everything not rebuilt below, including _policies, the graph
-        /// printers, the balance tables, _world and _regionInfo, with the original. Sectors,
-        /// resources, GHG policies and the demographic are cloned.
+        /// The memberwise copy shares everything not rebuilt below, including _policies, _world
+        /// and _regionInfo, with the original. Sectors, resources, GHG policies and the
+        /// demographic are cloned, and the clone keeps its own graph printers and balance tables.
         /// </summary>
         internal virtual Region Clone()
         {
@@ -315,6 +315,8 @@ namespace Xcam.Containers
             {
                 copy._ghgPolicies.Add(policy.Clone());
             }
+            copy._graphPrinters = _graphPrinters.Clone();
+            copy._balanceTables = _balanceTables.Clone();
             return copy;
         }
 
