@@ -171,6 +171,24 @@ namespace Xcam.Tests
         }
 
         /// <summary>
+        /// A fractional output with a calPrice sold in the market of region M marks that market
+        /// fully calibrated in the calibration period.
+        /// </summary>
+        [Fact]
+        public void FractionalOutputCalibratesItsNamedMarket()
+        {
+            var marketplace = new Marketplace();
+            marketplace.CreateMarket("M", "M", "h2", MarketType.Normal);
+            var fractional = Parse(new FractionalSecondaryOutput(), "<fractional-secondary-output name=\"h2\"><market-name>M</market-name>"
+                + "<calPrice>5</calPrice><fraction-produced price=\"0\">0</fraction-produced></fractional-secondary-output>");
+            fractional.CompleteInit("elec", Region, null, false, marketplace);
+
+            fractional.InitCalc(Region, "elec", 0);
+
+            Assert.True(marketplace.GetMarketInfo("h2", "M", 0).GetBool("fully-calibrated", false));
+        }
+
+        /// <summary>
         /// gas coefficient 2 × CO2 coefficient 25 is 50 per unit of output; capturing 0.9 of it
         /// at 0.005 energy per unit costs 0.225 of the output, so the coefficient becomes
         /// 2/0.775, and capital costs rise by the 0.1 non-energy penalty. Of 100 emitted, 90 go

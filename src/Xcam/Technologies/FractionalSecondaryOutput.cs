@@ -98,7 +98,7 @@ namespace Xcam.Technologies
             if (period <= Modeltime.Instance.FinalCalibrationPeriod
                 && calPrice.IsInited)
             {
-                _marketplace.GetMarketInfo(Name, regionName, period, true).SetBool("fully-calibrated", true);
+                _marketplace.GetMarketInfo(Name, GetMarketName(regionName), period, true).SetBool("fully-calibrated", true);
             }
 
             // Supply is bounded below by the lowest price on the cost curve and above by a large
