@@ -215,7 +215,7 @@ namespace Xcam.TargetFinder
             }
 
             // Create the target.
-            IClimateModel climate = null;
+            IClimateModel climate = Scenario.World.ClimateModel;
             var policyTarget = Target.Create(_targetType + "-target", climate, _targetValue, _firstTaxYear);
             if (policyTarget == null)
             {
